@@ -1,0 +1,143 @@
+using System;
+
+namespace GyroSensorAPI_CS_Space {
+/// <summary>
+/// Shared state for the orientation calculators: reference vectors, the reference quaternion, and
+/// scratch matrices and quaternions that are reused on each call.
+/// </summary>
+internal abstract class GyroCalculator_Base {
+
+	protected bool	m_useInitPosAsZeroRef;
+	protected bool	m_hasRef;
+	protected int	m_nQuatAMRef;
+	protected Vect3	m_refAcc;
+	protected Vect3	m_refMag;
+	protected Vect3	m_absRefAcc;
+	protected Vect3	m_absRefMag;
+	protected Quaternion	m_quatAMRef;
+	protected Quaternion	m_lastCalculatedQ;
+	protected QuaternionIntegrator m_integrator;
+	protected Derivator	m_derivator;
+	protected Quaternion	t_correctedQ;
+	protected Quaternion	t_quatInt;
+	protected Quaternion	t_deltaQ;
+	protected Mat33	t_constR;
+	protected Mat33	t_currentR;
+	protected Mat33	t_rotMat;
+
+	protected double	m_time;
+	protected double	m_filteredFreq;
+
+	public GyroCalculator_Base()
+{
+
+	m_useInitPosAsZeroRef = false;
+	m_hasRef = false;
+	m_nQuatAMRef = 0;
+	m_quatAMRef = new Quaternion();
+	m_refAcc = new Vect3();
+	m_refMag = new Vect3();
+	// The fixed magnetic reference is a unit vector at that angle in the x-z plane, with its z
+	// component pointing down.
+	m_absRefMag = new Vect3(Math.Sin(0.529707427980279), 0.0, - Math.Cos(0.529707427980279));
+	// The fixed gravity reference is the unit vector pointing down along -z.
+	m_absRefAcc = new Vect3(0,0,-1);
+	m_integrator = new QuaternionIntegrator();
+	m_derivator = new Derivator();
+	t_correctedQ = new Quaternion();
+	t_quatInt = new Quaternion();
+	t_deltaQ = new Quaternion();
+	t_constR = new Mat33(0);
+	t_currentR = new Mat33(0);
+	t_rotMat = new Mat33(0);
+	
+	m_refAcc.MakeZero();
+	m_refMag.MakeZero();
+	m_quatAMRef.MakeFullZero();
+	m_lastCalculatedQ = new Quaternion();
+	m_time = 0;
+	// -1 means no frequency has been filtered yet. ResetIntegration sets it back to this value.
+	m_filteredFreq = -1.0;
+	
+}
+	~GyroCalculator_Base()
+	{
+		m_integrator = null;
+		m_derivator = null;
+	}
+	
+	public void SetUseFirstPositionAsZeroRef(bool yesOrNot)
+	{
+		m_useInitPosAsZeroRef = yesOrNot;
+	}
+
+	public void ResetIntegration()
+	{
+		m_time = 0;
+		m_filteredFreq = -1;
+	}
+	
+	public abstract void ProcessConvData (ref ConvertedFrameData convData, ref ProcessedFrameData newProcessedFrameData);
+	
+	public void Oracle (ref Quaternion quatInt, ref Quaternion quatAM, ref ConvertedFrameData convData, ref Quaternion deltaQ)
+	{
+	
+		return;
+
+	}
+
+	public void EvalRotationFrom_ACC_MAG ( ref Vect3 currentACC,  ref Vect3 currentMAG,  ref Quaternion answer)
+{
+
+	// If the first-position option is on, the averaged startup vectors are the zero orientation.
+	// Otherwise the fixed absolute references are used.
+	if (m_useInitPosAsZeroRef)
+		t_constR.GetRFrom2Vect(ref m_refAcc, ref m_refMag);
+	else
+		t_constR.GetRFrom2Vect(ref m_absRefAcc, ref m_absRefMag);
+
+	t_currentR.GetRFrom2Vect(ref currentACC, ref currentMAG);
+	// Result is constR transposed times currentR, which is the rotation from the reference frame
+	// to the current frame.
+	t_rotMat.ProdTrasposeMatPerMat(ref t_constR, ref t_currentR);
+	MathTypeConversion.Mat33ToQuaternion(ref t_rotMat, ref answer);
+}
+
+/// <summary>
+/// Sums normalized acc and mag over the first 50 frames. It returns false until 50 have been
+/// collected, and true on every call after that.
+/// </summary>
+public bool ComputeRefGravityAndMagnet(ref ConvertedFrameData convData)
+{
+
+	if (m_hasRef)
+		return true;
+	
+	Vect3 normAcc = convData.m_acc;
+	Vect3 normMag = convData.m_mag;
+	// Vect3 is copied on assignment, so this normalizes a copy and leaves convData unchanged.
+	normAcc.Normalize();
+	normMag.Normalize();
+	
+	m_refAcc = m_refAcc+normAcc;
+	m_refMag = m_refMag+normMag;
+	m_nQuatAMRef = m_nQuatAMRef+1;
+	
+	if (m_nQuatAMRef < 50)
+		return false;
+	
+	m_refAcc.Normalize();	
+	m_refMag.Normalize();
+	// The reference quaternion uses only the current frame, measured against the averaged
+	// references just set.
+	EvalRotationFrom_ACC_MAG(ref convData.m_acc, ref convData.m_mag,ref m_quatAMRef);
+	m_hasRef = true;
+	return true;
+
+}
+
+	public void ProcessConvData_GyroPart(ref ConvertedFrameData convData, ref ProcessedFrameData newProcessedFrameData)
+	{
+	}
+}
+}
