@@ -12,7 +12,7 @@ internal abstract class DeviceComms_Base
 	{
 		// The checks are independent ifs. A type that matches none leaves m_hardwareComms null,
 		// and every forwarding call except CloseConnection would then throw.
-		if (type == HardwareComms_Base.HardwareCommsType.SerialCOM)
+		if (type == HardwareComms_Base.HardwareCommsType.Serial_COM)
 			this.m_hardwareComms = new HardwareComms_SerialCOM ();
 if (type == HardwareComms_Base.HardwareCommsType.ThirtyTwoFeet)
 			this.m_hardwareComms = new HardwareComms_32Feet ();

@@ -113,7 +113,7 @@ namespace GyroSensorAPI_CS_Space
 		/// </summary>
 		public override int GetAccelState()
 		{
-			return (int)GyroSensor.SensorState.ON;
+			return stateOK;
 		}
 
 		/// <summary>
@@ -121,7 +121,7 @@ namespace GyroSensorAPI_CS_Space
 		/// </summary>
 		public override int GetMagState()
 		{
-			return (int)GyroSensor.SensorState.ON;
+			return stateOK;
 		}
 
 		/// <summary>
@@ -129,7 +129,7 @@ namespace GyroSensorAPI_CS_Space
 		/// </summary>
 		public override int GetGyroState()
 		{
-			return (int)GyroSensor.SensorState.ON;
+			return stateOK;
 		}
 
 		/// <summary>

@@ -128,9 +128,9 @@ namespace GyroSensorAPI_CS_Space
 			// Accept pairing with no user involvement, using a known PIN.
 			Guid
 				service = BluetoothService.SerialPort;
-			// The PIN is registered before Connect so that pairing during the connect can complete
-			// without prompting the user.
-			BluetoothSecurity.SetPin(currentInfo.DeviceAddress, "0000");
+			// Pairing with the PIN before Connect lets the connect complete without prompting the
+			// user.
+			BluetoothSecurity.PairRequest(currentInfo.DeviceAddress, "0000");
 
 			// We need to use the wide-scale exception catch here, since Bluetooth calls can throw many kinds of exceptions.
 			try
@@ -242,7 +242,7 @@ namespace GyroSensorAPI_CS_Space
 			}
 
 			BluetoothDeviceInfo[]
-				btDev = cliDD.DiscoverDevices(255, authenticated, remembered, knownDevices);
+				btDev = cliDD.DiscoverDevices(255).ToArray();
 			int
 				iLen = btDev.Count();
 			for (int i = 0; i < iLen; i++)
@@ -259,9 +259,9 @@ namespace GyroSensorAPI_CS_Space
 						{
 							BluetoothClient
 								cliConnect = new BluetoothClient();
-							// Setting the PIN during discovery lets a later OpenConnection pair
-							// with this device without user input.
-							BluetoothSecurity.SetPin(btDev[i].DeviceAddress, "0000");
+							// Pairing with the PIN during discovery lets a later OpenConnection
+							// connect to this device without user input.
+							BluetoothSecurity.PairRequest(btDev[i].DeviceAddress, "0000");
 
 							// The device is added only if no exception was thrown before this
 							// point, so a device that fails is skipped without stopping the loop.

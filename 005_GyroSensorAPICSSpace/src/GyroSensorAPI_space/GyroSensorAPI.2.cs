@@ -12,7 +12,7 @@ using System.Runtime.InteropServices;    //for dll
 
 namespace GyroSensorAPI_space
 {
-    public abstract class GyroSensorAPI
+    public abstract partial class GyroSensorAPI
     {
         // These constants copy the errors returned byt the Gyro-sensor API in the exe processing
         public const int CommError = -1;
@@ -26,20 +26,6 @@ namespace GyroSensorAPI_space
         public const int gyroTrash  = -8;
         public const int nameError  = -9;
         public const int firmwareError = -10;
-        
-        //these functions have to be implemented:
-
-                public abstract bool IsCalculationModeAvailable(CalculationMode calculationMode, CommsType commsType);
-
-        public abstract void SetCalculationMode(CalculationMode calculationMode);
-
-        public abstract bool SetCalibrationFile(string fileName);
-        public abstract void SetUseFirstPositionAsZeroRef(bool yesOrNot);
-        public abstract void SetCommsType(CommsType commsType);
-        public abstract void SetBaudRate(int baudRate);
-        public abstract void SetRingDataBufferLength(int lengthInSecs);
-        public abstract void SetConnectionPort(string portName);
-        public abstract string GetConnectionPort();
 
         /// <summary>
         /// This is the only way to obtain an instance, since the class is abstract and its
@@ -73,65 +59,6 @@ namespace GyroSensorAPI_space
             versionInfo.version = assem.GetName().Version.ToString();
         }
 
-        //these functions have to be implemented:
-        public abstract void Destroy();
-        /// <summary>
-        /// Takes its wait limit in milliseconds and returns an int status, unlike the bool results
-        /// of most other members.
-        /// </summary>
-        public abstract int  Connect(int timeOutInMs);
-        
-        //asynchronous calls:
-        public abstract bool StartSerialAcquisition();
-        public abstract bool StartFileAcquisition(string rawFileName, int periodInMs);
-
-        public abstract bool IsRecording(int timeOutInMs);
-
-        public abstract void StopAcquisition();
-        //this stays here, discutable whether it should be in the interface
-        public abstract void Disconnect();
-
-        // non blocking calls:
-        public abstract int GetNumberOfArrivedPackets();
-        public abstract int GetNumberOfMissingPackets();
-        public abstract int GetNumberOfProcessedData();
-        public abstract int GetNumberOfUnprocessedData();
-        public abstract double GetFreqArrivingPackets();
-
-        /// <summary>
-        /// Each getter fills a caller-owned struct passed by ref for the given buffer index and
-        /// reports success as a bool, so a false result leaves the caller to decide what the struct
-        /// holds.
-        /// </summary>
-        public abstract bool GetRawData(int index, ref RawData rawData);
-        public abstract bool GetConvertedData(int index, ref ConvertedData convData);
-        
-        public abstract bool GetProcessedData(int index, ref ProcessedData procData);
-
-        public abstract bool GetAllData(int index, ref AllData allData);
-
-
-        public abstract int GetInitializationTime();
-
-        //these 3 function save the buffered data (even if it is not needed anymore)
-        public abstract bool SaveRawData(string rawFileName, bool useComma);
-        public abstract bool SaveConvertedData(string convFileName, bool useComma);
-        public abstract bool SaveProcessedData(string procFileName, bool useComma);
-
-
-        /// <summary>
-        /// Works from a recorded raw-data file together with an existing calibration file, both
-        /// named by path.
-        /// </summary>
-        public abstract bool CalibrateBiasOfMagnetometer(string fileWithRawDataAcq, string originalCalFile);
-
-        /// <summary>
-        /// The file name defaults to null, so callers may omit it.
-        /// </summary>
-        public abstract bool WriteBiasOfMagnetometer(string calFileName = null);
-
-        public abstract bool ResetMagnetometerBias();
-
         /// <summary>
         /// Protected, so only derived classes can construct; outside code must go through
         /// CreateGyroSensorAPI.
@@ -139,41 +66,6 @@ namespace GyroSensorAPI_space
         protected GyroSensorAPI()
         {
         }
-
-        public abstract Ranges GetAccRange();
-
-        public abstract Ranges GetGyroRange();
-
-        public abstract bool SetAccRange(Ranges range);
-
-        public abstract bool SetGyroRange(Ranges range);
-
-      
-
-        public abstract string GetFirmwareInfo();
-
-        public abstract string GetSerialVersion();
-
-        public abstract string GetUserData();
-        public abstract bool SetUserData(string userData);
-
-        public abstract bool IsCalibrationDataAvailableInMemory();
-        public abstract byte CalibrationDataFormatInMemory();
-
-        public abstract bool ReadCalibrationParametersFromSensor();
-        /// <summary>
-        /// The input file is optional and defaults to null, mirroring WriteBiasOfMagnetometer.
-        /// </summary>
-        public abstract bool WriteCalibrationParametersToSensor(string inCalFileName = null);
-
-        public abstract bool SaveSensorCalibrationParameters(string outCalFileName);
-
-        /// <summary>
-        /// Returns a double rather than a bool, so the caller receives a frequency value from the
-        /// set call.
-        /// </summary>
-        public abstract double SetHardwareFreq(double newFreq);
-        public abstract double GetHardwareFreq();
 
     }
 

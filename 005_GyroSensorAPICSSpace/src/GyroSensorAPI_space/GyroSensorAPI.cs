@@ -170,7 +170,7 @@ namespace GyroSensorAPI_space {
 	/// <summary>
 	/// This interface class contains all the API functions
 	/// </summary>
-	abstract public class GyroSensorAPI {
+	abstract public partial class GyroSensorAPI {
 
 #region Destructor
 		/// <summary>
@@ -342,7 +342,7 @@ namespace GyroSensorAPI_space {
 		/// </summary>
 		/// <param name="inCalFileName">The *.cal file to read calibration data from</param>
 		/// <returns>True if the calibration was written to the IMU memory successfully, False otherwise</returns>
-		abstract public bool WriteCalibrationParametersToSensor(string inCalFileName);
+		abstract public bool WriteCalibrationParametersToSensor(string inCalFileName = null);
 #endregion
 
 
