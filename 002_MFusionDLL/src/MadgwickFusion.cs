@@ -253,9 +253,7 @@ namespace MFusion_DLL
                 double[,] allMagValues = new double[nSamples, 3];
                 double checkSum = 0;
 
-                // The loop starts at 1, so row 0 stays at zero and is still passed to the
-                // ellipsoid fit as a sample at the origin.
-                for (int n = 1; n < nSamples; n++)
+                for (int n = 0; n < nSamples; n++)
                 {
                     allMagValues[n, 0] = pointer_data_all_sensor[nS][n].mag[0];
                     allMagValues[n, 1] = pointer_data_all_sensor[nS][n].mag[1];
