@@ -18,6 +18,8 @@ internal abstract class GyroCalculator_Base {
 	protected Quaternion	m_lastCalculatedQ;
 	protected QuaternionIntegrator m_integrator;
 	protected Derivator	m_derivator;
+	protected VectorIntegrator	m_velIntegrator;
+	protected VectorIntegrator	m_posIntegrator;
 	protected Quaternion	t_correctedQ;
 	protected Quaternion	t_quatInt;
 	protected Quaternion	t_deltaQ;
@@ -79,11 +81,21 @@ internal abstract class GyroCalculator_Base {
 	
 	public abstract void ProcessConvData (ref ConvertedFrameData convData, ref ProcessedFrameData newProcessedFrameData);
 	
+	/// <summary>
+	/// Gives the correction, as a quaternion derivative, that pulls the gyro quaternion toward the
+	/// acc/mag one. The pull weakens while the acceleration is away from 1 g or changes fast, since
+	/// the acc/mag quaternion is then not to be trusted.
+	/// </summary>
 	public void Oracle (ref Quaternion quatInt, ref Quaternion quatAM, ref ConvertedFrameData convData, ref Quaternion deltaQ)
 	{
-	
-		return;
+		Vect3 accDeriv = new Vect3();
+		m_derivator.SetNewData(ref convData.m_acc, m_time, ref accDeriv);
 
+		double gain = 0.5/(1.0 + 10.0*Math.Abs(convData.m_acc.Norm() - 1.0) + accDeriv.Norm());
+
+		t_correctedQ.Copy(ref quatAM);
+		t_correctedQ.AdaptSens(ref quatInt);
+		deltaQ = gain*(t_correctedQ - quatInt);
 	}
 
 	public void EvalRotationFrom_ACC_MAG ( ref Vect3 currentACC,  ref Vect3 currentMAG,  ref Quaternion answer)
@@ -136,8 +148,57 @@ public bool ComputeRefGravityAndMagnet(ref ConvertedFrameData convData)
 
 }
 
+	/// <summary>
+	/// Integrates the gyro from the reference orientation, corrected by the Oracle, then rotates
+	/// the acceleration into the global frame and integrates it into velocity and position.
+	/// </summary>
 	public void ProcessConvData_GyroPart(ref ConvertedFrameData convData, ref ProcessedFrameData newProcessedFrameData)
 	{
+		Quaternion quatAM = new Quaternion();
+		EvalRotationFrom_ACC_MAG(ref convData.m_acc, ref convData.m_mag, ref quatAM);
+
+		if (m_filteredFreq < 0.0)
+		{
+			// The first frame starts at the reference orientation, at rest.
+			m_filteredFreq = convData.m_freq;
+			m_time = 0;
+			t_quatInt.Copy(ref m_quatAMRef);
+			m_integrator.SetStep(ref convData, ref t_quatInt);
+			m_velIntegrator = new VectorIntegrator(1.0/m_filteredFreq);
+			m_posIntegrator = new VectorIntegrator(1.0/m_filteredFreq);
+		}
+		else
+		{
+			m_filteredFreq = 0.9*m_filteredFreq + 0.1*convData.m_freq;
+			double deltaT = 1.0/m_filteredFreq;
+			m_time += deltaT;
+
+			Oracle(ref m_lastCalculatedQ, ref quatAM, ref convData, ref t_deltaQ);
+			m_integrator.IntegrationStep(deltaT, ref convData, ref t_deltaQ, ref t_quatInt, true);
+		}
+		m_integrator.UpdateHistoric();
+		m_lastCalculatedQ.Copy(ref t_quatInt);
+
+		// With the gyro orientation the acceleration readout has its Z along gravity; taking away
+		// the gravity reference (1 g) leaves the motion, in m/s2.
+		t_rotMat = MathTypeConversion.QuaternionToMat33(ref t_quatInt);
+		Vect3 gyroAccConv = t_rotMat*convData.m_acc;
+		Vect3 gravity = m_useInitPosAsZeroRef ? m_refAcc : m_absRefAcc;
+		Vect3 globalAcc = 9.8*(gyroAccConv - gravity);
+
+		Vect3 globalVel = m_velIntegrator.IntegrationStep(m_time, ref globalAcc);
+		m_velIntegrator.UpdateHistoric();
+		Vect3 globalPos = m_posIntegrator.IntegrationStep(m_time, ref globalVel);
+		m_posIntegrator.UpdateHistoric();
+
+		newProcessedFrameData.m_time = m_time;
+		newProcessedFrameData.m_quaternion = t_quatInt;
+		newProcessedFrameData.m_quaternion_AM = quatAM;
+		newProcessedFrameData.m_gyroAccConv = gyroAccConv;
+		newProcessedFrameData.m_globalAcc = globalAcc;
+		newProcessedFrameData.m_globalVel = globalVel;
+		newProcessedFrameData.m_globalPos = globalPos;
+		newProcessedFrameData.m_uniqueID = convData.m_uniqueID;
 	}
 }
 }

@@ -44,8 +44,10 @@ namespace GyroSensorAPI_CS_Space
 			s_devicesPerRaspberry = new Dictionary<string, List<int>>();
 			
             // The probe goes to the limited broadcast address on UDP 2205; replies come back to
-            // port 2250 on the local address that sent it.
-            IPEndPoint ep = new IPEndPoint(IPAddress.Parse("255.255.255.255"), 2205);
+            // port 2250 on the local address that sent it. GYROSENSOR_RELAY_ADDRESS (127.0.0.1 for
+            // a relay on this machine) sends it to that address from the loopback adapter instead.
+            string relayAddress = Environment.GetEnvironmentVariable("GYROSENSOR_RELAY_ADDRESS");
+            IPEndPoint ep = new IPEndPoint(IPAddress.Parse(relayAddress ?? "255.255.255.255"), 2205);
 			byte[] communicationBuffer = System.Text.Encoding.ASCII.GetBytes("Knoc Knoc");
 			
             foreach (NetworkInterface ni in NetworkInterface.GetAllNetworkInterfaces())
@@ -53,13 +55,14 @@ namespace GyroSensorAPI_CS_Space
 				Console.WriteLine(ni.Name);
 				// Only up Wi-Fi and Ethernet adapters are probed, and any whose description
 				// mentions Bluetooth is skipped.
-				if (ni.NetworkInterfaceType == NetworkInterfaceType.Wireless80211 || ni.NetworkInterfaceType == NetworkInterfaceType.GigabitEthernet || ni.NetworkInterfaceType == NetworkInterfaceType.Ethernet)
+				if (relayAddress != null ? ni.NetworkInterfaceType == NetworkInterfaceType.Loopback : (ni.NetworkInterfaceType == NetworkInterfaceType.Wireless80211 || ni.NetworkInterfaceType == NetworkInterfaceType.GigabitEthernet || ni.NetworkInterfaceType == NetworkInterfaceType.Ethernet))
 				{
-					if (ni.Description.Contains("Bluetooth") == false && ni.OperationalStatus == OperationalStatus.Up)
+					if (relayAddress != null || ni.Description.Contains("Bluetooth") == false && ni.OperationalStatus == OperationalStatus.Up)
 					{
 						foreach (UnicastIPAddressInformation ip in ni.GetIPProperties().UnicastAddresses)
 						{
-							if (!ip.Address.IsIPv6LinkLocal && !ip.Address.IsIPv6Multicast && !ip.Address.IsIPv6SiteLocal)
+							// The sockets are IPv4, so only IPv4 addresses can be bound.
+							if (ip.Address.AddressFamily == AddressFamily.InterNetwork && !ip.Address.IsIPv6LinkLocal && !ip.Address.IsIPv6Multicast && !ip.Address.IsIPv6SiteLocal)
 							{
 					            IPEndPoint ep1 = new IPEndPoint(ip.Address, 2250);
 					            // One socket per local address, bound to that address so the

@@ -1,3 +1,5 @@
+using System;
+
 namespace GyroSensorAPI_CS_Space {
 /// <summary>
 /// Holds the previous and current frame, the matching quaternions, and scratch quaternions for the
@@ -95,7 +97,40 @@ internal class QuaternionIntegrator{
 	                                      ref Quaternion extDerivCorrection,
 										  ref Quaternion calculatedQ, bool hasExtCorrection)
     {
-        return;
+		// Runge-Kutta on dq/dt = 1/2 q * w, w being the gyro rate (degree/s to rad/s) taken
+		// between the previous and the new frame, plus the external correction if any.
+		m_currentConvFrameData = newFrameData;
+		double halfRad = 0.5*Math.PI/180.0;
+
+		EvalRotationSpeedAsQuat(-1.0, ref t_rotQuat);
+		t_k1.Prod(ref m_prevQ, ref t_rotQuat);
+		t_k1.Prod(halfRad);
+
+		EvalRotationSpeedAsQuat(-0.5, ref t_rotQuat);
+		t_tmpQ.AddPreFactor(ref m_prevQ, 0.5*deltaT, ref t_k1);
+		t_k2.Prod(ref t_tmpQ, ref t_rotQuat);
+		t_k2.Prod(halfRad);
+		t_tmpQ.AddPreFactor(ref m_prevQ, 0.5*deltaT, ref t_k2);
+		t_k3.Prod(ref t_tmpQ, ref t_rotQuat);
+		t_k3.Prod(halfRad);
+
+		EvalRotationSpeedAsQuat(0.0, ref t_rotQuat);
+		t_tmpQ.AddPreFactor(ref m_prevQ, deltaT, ref t_k3);
+		t_k4.Prod(ref t_tmpQ, ref t_rotQuat);
+		t_k4.Prod(halfRad);
+
+		if (hasExtCorrection)
+		{
+			t_derivCorrection.Copy(ref extDerivCorrection);
+			t_k1.Add(ref t_derivCorrection);
+			t_k2.Add(ref t_derivCorrection);
+			t_k3.Add(ref t_derivCorrection);
+			t_k4.Add(ref t_derivCorrection);
+		}
+
+		calculatedQ.Operation_Integ(ref m_prevQ, deltaT, ref t_k1, ref t_k2, ref t_k3, ref t_k4);
+		calculatedQ.Normalize();
+		m_calculatedQ = calculatedQ;
     }
 }
 }

@@ -1693,6 +1693,7 @@ public override bool ResetMagnetometerBias()
 				lock(m_serialDataNonProcQueue.SyncRoot)
 				{
 					m_serialDataNonProcQueue.Enqueue(rawFrame);
+					m_nArrivedPackets ++;
 				} // unlock
 				// Setting the event wakes the processing thread at once instead of waiting for its
 				// 20 ms timeout.
@@ -1700,8 +1701,6 @@ public override bool ResetMagnetometerBias()
 
 			}
 
-			// m_nArrivedPackets is never raised here, so arrival statistics stay 0 during file
-			// replay.
 			acqInputFile.Close();
 		}
 
@@ -1757,7 +1756,7 @@ public override bool ResetMagnetometerBias()
 
 			int bytesRead;
 
-			double prevTime = 0.0;
+			double prevTime = Environment.TickCount;
 			double nextTime = 0.0;
 			// Frequency is measured every 2 seconds' worth of packets: 500 at 250 Hz.
 			int nbrPktsToStat = (int)(2.0 * m_nominalHardwareFreq);
@@ -1839,7 +1838,7 @@ public override bool ResetMagnetometerBias()
 						} // unlock the needed variables
 
 						m_messageForProcessingThread.Set();
-						if (m_lastPacketUniqueID > 0)
+						if (m_lastPacketUniqueID >= 0)
 							m_missingPackets += ((int)pUniqueId-(m_lastPacketUniqueID+1));
 						m_lastPacketUniqueID = (int)pUniqueId;
 					}
