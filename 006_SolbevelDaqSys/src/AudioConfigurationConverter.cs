@@ -9,7 +9,7 @@ namespace Solbevel.DaqSys
         /// </summary>
         /// <param name="audioConfig">parameters to encode.</param>
         /// <param name="deviceAudioConfig">buffer, where the encoded configuration will be stored.</param>
-        /// <returns>DeviceError.NoError if OK, any another value in case of error conversion occured.</returns>
+        /// <returns>DeviceError.Success if OK, any another value in case of error conversion occured.</returns>
         internal static DeviceError EncodeParameters(IAudioConfiguration audioConfig, byte[] deviceAudioConfig)
         {		
             // The first 38 bytes are cleared before validation, so on any error return the buffer
@@ -22,24 +22,24 @@ namespace Solbevel.DaqSys
             // Validate the parameters
             if (audioConfig.SpeakerVolumeLevelInPercent > 100 || audioConfig.SpeakerVolumeLevelInPercent < 0)
             {
-                return DeviceError.ErrorAudioVolumeLevelOutOfRange;
+                return DeviceError.WrongAudioConfigurationSpeakerLevel;
             }
 		
             switch (audioConfig.AudioSource)
             {
-                case ChannelAudioMixing.MixUsbInputToLeftAndRight:
+                case ChannelAudioMixing.UsbInput:
                     // Bits 2-3 hold the source code: 0x04 USB input, 0x08 channel 1, 0x0C channel
                     // 2; 0x00 is never written.
                     deviceAudioConfig[0] |= 0x04;
                     break;
-                case ChannelAudioMixing.MixChannel1ToLeftAndRight:
+                case ChannelAudioMixing.Channel_1:
                     deviceAudioConfig[0] |= 0x08;
                     break;
-                case ChannelAudioMixing.MixChannel2ToLeftAndRight:
+                case ChannelAudioMixing.Channel_2:
                     deviceAudioConfig[0] |= 0x0C;
                     break;
                 default:
-                    return DeviceError.ErrorUnknownAudioSource;
+                    return DeviceError.WrongAudioConfigurationSource;
             }
 
             if (audioConfig.SpeakerEnabled)
@@ -52,7 +52,7 @@ namespace Solbevel.DaqSys
             // example 75 percent is stored as 0x4B.
             deviceAudioConfig[1] = (byte)audioConfig.SpeakerVolumeLevelInPercent;
 		
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace Solbevel.DaqSys
         /// </summary>
         /// <param name="audioConfig">parsed the parameters in this class.</param>
         /// <param name="deviceAudioConfig">array with encoded audio configuration parameters, trasfererred from device.</param>
-        /// <returns>DeviceError.NoError if OK, any another value in case of error conversion occured.</returns>
+        /// <returns>DeviceError.Success if OK, any another value in case of error conversion occured.</returns>
         internal static DeviceError DecodeParameters(IAudioConfiguration audioConfig, byte[] deviceAudioConfig)
         {
             byte config = deviceAudioConfig[0];
@@ -70,16 +70,16 @@ namespace Solbevel.DaqSys
             switch ((config & 0x0C))
             {
                 case 0x04:
-                    audioConfig.AudioSource = ChannelAudioMixing.MixUsbInputToLeftAndRight;
+                    audioConfig.AudioSource = ChannelAudioMixing.UsbInput;
                     break;
                 case 0x08:
-                    audioConfig.AudioSource = ChannelAudioMixing.MixChannel1ToLeftAndRight;
+                    audioConfig.AudioSource = ChannelAudioMixing.Channel_1;
                     break;
                 case 0x0C:
-                    audioConfig.AudioSource = ChannelAudioMixing.MixChannel2ToLeftAndRight;
+                    audioConfig.AudioSource = ChannelAudioMixing.Channel_2;
                     break;
                 default:
-                    return DeviceError.ErrorInvalidAudioSourceCode;
+                    return DeviceError.WrongAudioConfigurationSourceFromDevice;
             }
 		
             audioConfig.SpeakerEnabled = ((config & 0x10) != 0);
@@ -88,7 +88,7 @@ namespace Solbevel.DaqSys
             // pass through.
             audioConfig.SpeakerVolumeLevelInPercent = deviceAudioConfig[1];
 		
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
     }
 }

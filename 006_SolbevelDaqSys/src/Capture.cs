@@ -268,7 +268,7 @@ namespace Solbevel.DaqSys
                                                                     _device._sensor._gyroscopeFullScale,
                                                                     IsMemoryReading,
                                                                     _captureConfiguration.IMU_AcqType,
-                                                                    dataAvailableEventPeriod)) != DeviceError.ErrorDeviceNoError)
+                                                                    dataAvailableEventPeriod)) != DeviceError.Success)
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartCaptureDataTransfer,
                                                  dataTransferError);
@@ -284,7 +284,7 @@ namespace Solbevel.DaqSys
             else
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartCapturing,
-                                             DeviceError.ErrorWrongAction);
+                                             DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -302,13 +302,13 @@ namespace Solbevel.DaqSys
 
                 if (changeDeviceState)
                 {
-                    _device.SetDeviceState(DeviceState.Connected, true);
+                    _device.SetDeviceState(DeviceState.Idle, true);
                 }
             }
             else
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryReading,
-                                             DeviceError.ErrorWrongAction);
+                                             DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -330,7 +330,7 @@ namespace Solbevel.DaqSys
                     // to 2, and index 3 throws.
                     if (memorySelectiveTrial < 0 || memorySelectiveTrial >= MemoryTrialsNumber)
                     {
-                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorSelectiveMemoryReading, DeviceError.ErrorSensorMemoryTrialIndex);                        
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorSelectiveMemoryReading, DeviceError.WrongTrialNumber);                        
                     }
                     IsMemorySelectiveReading = isMemorySelectiveReading;
                     MemorySelectiveTrial = memorySelectiveTrial;
@@ -377,7 +377,7 @@ namespace Solbevel.DaqSys
                                                                     _device._sensor._gyroscopeFullScale,
                                                                     IsMemoryReading,
                                                                     _captureConfiguration.IMU_AcqType,
-                                                                    DataAvailableEventPeriod.Period_10ms)) != DeviceError.ErrorDeviceNoError)
+                                                                    DataAvailableEventPeriod.ms_10)) != DeviceError.Success)
                 {                    
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading,
                                                  dataTransferError);
@@ -392,7 +392,7 @@ namespace Solbevel.DaqSys
                     if (!_sensorSupportsSelectiveMemoryReading)
                     {
                         throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading,
-                                         DeviceError.ErrorSensorMemoryReadingProcess);
+                                         DeviceError.SensorDoesNotProvideSelectiveMemoryReading);
                     }
 
                     // The selective command asks the sensors for one stored trial. The other
@@ -414,14 +414,14 @@ namespace Solbevel.DaqSys
                 if (!isFromRestartCall)
                 {
                     // Set the device state.
-                    _device.SetDeviceState(DeviceState.SensorMemoryReading, true);
+                    _device.SetDeviceState(DeviceState.ReadingSensorMemory, true);
                     _memoryHeaderReadingAttempts = 0;
                 }
             }
             else
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading,
-                                             DeviceError.ErrorWrongAction);
+                                             DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -437,12 +437,12 @@ namespace Solbevel.DaqSys
                 // A restart stop leaves the device in SensorMemoryReading, so the
                 // StartFromSensorMemory that follows still passes its action check.
                 if (!isFromRestartCall)
-                    _device.SetDeviceState(DeviceState.Connected, true);
+                    _device.SetDeviceState(DeviceState.Idle, true);
             }
             else
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryReading,
-                                             DeviceError.ErrorWrongAction);
+                                             DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -503,16 +503,16 @@ namespace Solbevel.DaqSys
                     getSensorMemoryStatusError = GetSensorsMemoryStatus(sensorMemoryStatus, sensorInfoDataBytes, sensorInfoDataAvailable);
                     attempts++;
                     // If an error occour than wait 200 ms before to try again.
-                    if (attempts < 5 && getSensorMemoryStatusError != DeviceError.ErrorDeviceNoError) Thread.Sleep(200);
-                } while (attempts < 5 && getSensorMemoryStatusError != DeviceError.ErrorDeviceNoError);
+                    if (attempts < 5 && getSensorMemoryStatusError != DeviceError.Success) Thread.Sleep(200);
+                } while (attempts < 5 && getSensorMemoryStatusError != DeviceError.Success);
 
                 // Check if an error occour.
-                if (getSensorMemoryStatusError != DeviceError.ErrorDeviceNoError)
+                if (getSensorMemoryStatusError != DeviceError.Success)
                 {
                     // An empty-memory result is not treated as an error. The status filled in
                     // before the address table check failed is returned, with
                     // SensorSupportsSelectiveMemoryReading still false.
-                    if (getSensorMemoryStatusError == DeviceError.ErrorSensorMemoryEmpty)
+                    if (getSensorMemoryStatusError == DeviceError.SensorMemoryWrongTrialAddressFormat)
                     {
                         return sensorMemoryStatus;
                     }
@@ -527,7 +527,7 @@ namespace Solbevel.DaqSys
             else
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToReadSensorMemoryStatus, 
-                                             DeviceError.ErrorWrongAction);
+                                             DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -544,7 +544,7 @@ namespace Solbevel.DaqSys
                     // reading additionally needs the conditioned functionality. Without it the
                     // call throws before the transfer is touched.
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToReadSensorInfo,
-                                                 DeviceError.SensorInfoNotSupported);
+                                                 DeviceError.FunctionNotAvailable);
                 }
 
                 // Stop data transfer.
@@ -603,8 +603,8 @@ namespace Solbevel.DaqSys
                     }
 
                     // If an error occour than wait 200 ms before to try again.
-                    if (attempts < 5 && getSensorInfoDataError != DeviceError.ErrorDeviceNoError) Thread.Sleep(200);
-                } while (attempts < 5 && getSensorInfoDataError != DeviceError.ErrorDeviceNoError && !sensorInfoAvailable);
+                    if (attempts < 5 && getSensorInfoDataError != DeviceError.Success) Thread.Sleep(200);
+                } while (attempts < 5 && getSensorInfoDataError != DeviceError.Success && !sensorInfoAvailable);
                 // One entry is built for each of the 16 ports, enabled or not. Bytes 0, 1 and 2
                 // become the major numbers of System.Version with minor 0. Example: byte 0 equal
                 // to 3 gives FirmwareVersion_N 3.0. Non-GaitWatch sensors always have byte 1 at 0,
@@ -621,12 +621,12 @@ namespace Solbevel.DaqSys
                 }
 
                 // Check if an error occour.
-                if (getSensorInfoDataError != DeviceError.ErrorDeviceNoError)
+                if (getSensorInfoDataError != DeviceError.Success)
                 {
                     // As with the memory status, an empty memory still returns the info gathered
                     // so far. The info bytes come before the trial table in
                     // GetSensorsMemoryStatus.
-                    if (getSensorInfoDataError == DeviceError.ErrorSensorMemoryEmpty)
+                    if (getSensorInfoDataError == DeviceError.SensorMemoryWrongTrialAddressFormat)
                     {
                         return sensorsInfoData;
                     }
@@ -641,7 +641,7 @@ namespace Solbevel.DaqSys
             else
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToReadSensorInfo,
-                                             DeviceError.ErrorWrongAction);
+                                             DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -656,7 +656,7 @@ namespace Solbevel.DaqSys
             // are read 8 bytes lower. Example: the first check byte is at 18 or 10 for GaitWatch,
             // and at 10 or 2 for the other types.
             int ih = 8;  // Point to data in higher baord sensors.
-            if (_sensorType[0] == SensorType.RehaWatch || _sensorType[0] == SensorType.IXVATO3x3B || _sensorType[0] == SensorType.Other)
+            if (_sensorType[0] == SensorType.EMG_SENSOR || _sensorType[0] == SensorType.ANALOG_GP_SENSOR || _sensorType[0] == SensorType.UNKNOWN_SENSOR)
             {
                 ih = 8;
                 il = 0;
@@ -707,7 +707,7 @@ namespace Solbevel.DaqSys
                                                                      _device._sensor._gyroscopeFullScale,
                                                                      IsMemoryReading,
                                                                      _captureConfiguration.IMU_AcqType,
-                                                                     DataAvailableEventPeriod.Period_10ms)) != DeviceError.ErrorDeviceNoError)
+                                                                     DataAvailableEventPeriod.ms_10)) != DeviceError.Success)
             {
                 return dataTransferStartError;
             }
@@ -739,7 +739,7 @@ namespace Solbevel.DaqSys
             // stream keeps running after a failed attempt.
             if (i >= 20)
             {                
-                return DeviceError.ErrorSensorMemoryHeaderReadingTimeout;
+                return DeviceError.TimeoutReadingSensorMemoryStatus;
             }
 
             // Extract sensor info data and trial information from sensors memory status array.
@@ -750,27 +750,27 @@ namespace Solbevel.DaqSys
                 // port 0 disabled, nothing is checked.
                 if (_memoryStatusBuffer[0, 10] != 170)
                 {
-                    return DeviceError.ErrorSensorMemory;
+                    return DeviceError.SensorMemoryHeaderCorrupted;
                 }
                 if (_memoryStatusBuffer[0, 11] != 170)
                 {
-                    return DeviceError.ErrorSensorMemory;
+                    return DeviceError.SensorMemoryHeaderCorrupted;
                 }
                 if (_memoryStatusBuffer[0, 2] != 240)
                 {
-                    return DeviceError.ErrorSensorMemory;
+                    return DeviceError.SensorMemoryHeaderCorrupted;
                 }
                 if (_memoryStatusBuffer[0, 4] != 240)
                 {
-                    return DeviceError.ErrorSensorMemory;
+                    return DeviceError.SensorMemoryHeaderCorrupted;
                 }
                 if (_memoryStatusBuffer[0, 6] != 240)
                 {
-                    return DeviceError.ErrorSensorMemory;
+                    return DeviceError.SensorMemoryHeaderCorrupted;
                 }
                 if (_memoryStatusBuffer[0, 8] != 240)
                 {
-                    return DeviceError.ErrorSensorMemory;
+                    return DeviceError.SensorMemoryHeaderCorrupted;
                 }
             }
 
@@ -784,7 +784,7 @@ namespace Solbevel.DaqSys
                 {
                     if (_enabledSensors[i1])
                     {
-                        if (_sensorType[i1] == SensorType.GaitWatch)
+                        if (_sensorType[i1] == SensorType.INERTIAL_SENSOR)
                         {
                             // Check if sensor info data are valid of sensor i1.
                             bool sensorInfoDataValid = true;
@@ -833,15 +833,15 @@ namespace Solbevel.DaqSys
                         // These types use the il offset. When il is -8, offsets 2, 4 and 6 plus il
                         // would be negative, and the guard below skips those three checks when
                         // port 0 is GaitWatch.
-                        if (_sensorType[i1] == SensorType.RehaWatch ||
-                            _sensorType[i1] == SensorType.IXVATO3x3B || 
-                            _sensorType[i1] == SensorType.Other)
+                        if (_sensorType[i1] == SensorType.EMG_SENSOR ||
+                            _sensorType[i1] == SensorType.ANALOG_GP_SENSOR || 
+                            _sensorType[i1] == SensorType.UNKNOWN_SENSOR)
                         {
                             // Check if sensor info data are valid of sensor i1.
                             bool sensorInfoDataValid = true;
                             if (_memoryStatusBuffer[i1, 10 + il] != 170) sensorInfoDataValid = false;
                             if (_memoryStatusBuffer[i1, 11 + il] != 170) sensorInfoDataValid = false;
-                            if (_sensorType[0] != SensorType.GaitWatch)
+                            if (_sensorType[0] != SensorType.INERTIAL_SENSOR)
                             {
                                 if (_memoryStatusBuffer[i1, 2 + il] != 240) sensorInfoDataValid = false;
                                 if (_memoryStatusBuffer[i1, 4 + il] != 240) sensorInfoDataValid = false;
@@ -917,11 +917,11 @@ namespace Solbevel.DaqSys
                 int selectiveReadingLowerBoard = 0;
                 // The table starts at byte 28 for RehaWatch and IXVATO3x3B, at byte 20 for GaitWatch,
                 // and at 0 for any other type of port 0.
-                if (_sensorType[0] == SensorType.RehaWatch || _sensorType[0] == SensorType.IXVATO3x3B)
+                if (_sensorType[0] == SensorType.EMG_SENSOR || _sensorType[0] == SensorType.ANALOG_GP_SENSOR)
                 {
                     selectiveReadingLowerBoard = 28;
                 }
-                if (_sensorType[0] == SensorType.GaitWatch)
+                if (_sensorType[0] == SensorType.INERTIAL_SENSOR)
                 {
                     selectiveReadingLowerBoard = 20;
                 }
@@ -934,15 +934,15 @@ namespace Solbevel.DaqSys
                     // Check data consistency.
                     if (_memoryStatusBuffer[0, selectiveReadingLowerBoard] != 240)
                     {
-                        return DeviceError.ErrorSensorMemoryEmpty;
+                        return DeviceError.SensorMemoryWrongTrialAddressFormat;
                     }
                     if (_memoryStatusBuffer[0, selectiveReadingLowerBoard+2] != 240)
                     {
-                        return DeviceError.ErrorSensorMemoryEmpty;
+                        return DeviceError.SensorMemoryWrongTrialAddressFormat;
                     }
                     if (_memoryStatusBuffer[0, selectiveReadingLowerBoard+4] != 240)
                     {
-                        return DeviceError.ErrorSensorMemoryEmpty;
+                        return DeviceError.SensorMemoryWrongTrialAddressFormat;
                     }
                     // Extract address informations.
                     byte page = _memoryStatusBuffer[0, selectiveReadingLowerBoard + 1];
@@ -987,7 +987,7 @@ namespace Solbevel.DaqSys
                 _sensorSupportsSelectiveMemoryReading = true;
             }
 
-            return DeviceError.ErrorDeviceNoError;
+            return DeviceError.Success;
         }
 
         // Compute trial size in seconds.
@@ -1064,7 +1064,7 @@ namespace Solbevel.DaqSys
                 DeviceError setCaptureConfigurationError;
                 // Fields are copied one by one into the instance owned by this class, so later
                 // changes to the caller's object do not affect the stored configuration.
-                if ((setCaptureConfigurationError = SendConfiguration(captureConfiguration)) != DeviceError.ErrorDeviceNoError)
+                if ((setCaptureConfigurationError = SendConfiguration(captureConfiguration)) != DeviceError.Success)
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetCaptureConfiguration, setCaptureConfigurationError);
                 }
@@ -1102,7 +1102,7 @@ namespace Solbevel.DaqSys
             else
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetCaptureConfiguration,
-                                             DeviceError.ErrorWrongAction);
+                                             DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -1156,7 +1156,7 @@ namespace Solbevel.DaqSys
             else
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetCaptureConfiguration,
-                                             DeviceError.ErrorWrongAction);
+                                             DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -1170,14 +1170,14 @@ namespace Solbevel.DaqSys
                 byte[] inData = null;
 
                 DeviceError sendFirmwareError;
-                if ((sendFirmwareError = _device.SendCommand(216, ref inData)) != DeviceError.ErrorDeviceNoError)
+                if ((sendFirmwareError = _device.SendCommand(216, ref inData)) != DeviceError.Success)
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_OFF, sendFirmwareError);
                 }
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_OFF, DeviceError.ErrorWrongAction);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_OFF, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -1190,14 +1190,14 @@ namespace Solbevel.DaqSys
                 byte[] outData = null;
 
                 DeviceError sendFirmwareError;
-                if ((sendFirmwareError = _device.SendCommand(215, ref outData)) != DeviceError.ErrorDeviceNoError)
+                if ((sendFirmwareError = _device.SendCommand(215, ref outData)) != DeviceError.Success)
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_ON, sendFirmwareError);
                 }
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_ON, DeviceError.ErrorWrongAction);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnInternalTrigger_ON, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -1237,7 +1237,7 @@ namespace Solbevel.DaqSys
             _memoryScanToTransfer = 0;
             _memoryTransferredScan = 0;
             _memoryCurrentTrialTransferredScan = 0;
-            _memoryReadingErrorCode = DeviceError.ErrorDeviceNoError;
+            _memoryReadingErrorCode = DeviceError.Success;
             _memoryDataProcessingEnabled = true;
 
             // Initilialize memory status buffer.
@@ -1328,7 +1328,7 @@ namespace Solbevel.DaqSys
                         sensorMemoryEventArgs.DataTransferRate = e.DataTransferRate;
                         sensorMemoryEventArgs.LostPackets = e.USBLostPackets;
                         sensorMemoryEventArgs.SensorLostPackets = e.SensorRFLostPackets;
-                        sensorMemoryEventArgs.ErrorCode = DeviceError.ErrorSensorMemoryHeaderReadingTimeout;
+                        sensorMemoryEventArgs.ErrorCode = DeviceError.TimeoutReadingSensorMemoryStatus;
 
                         // One of these two IsDisposing checks has no effect. The handler is raised
                         // only while undisposed and when a subscriber exists.
@@ -1368,7 +1368,7 @@ namespace Solbevel.DaqSys
                     // IXVATO3x3B, and 0 for GaitWatch. The marker scan itself is stored at bytes 0
                     // and 1.
                     val = (ushort)e.Samples[0, scan];
-                    if (_sensorType[0] == SensorType.RehaWatch || _sensorType[0] == SensorType.IXVATO3x3B)
+                    if (_sensorType[0] == SensorType.EMG_SENSOR || _sensorType[0] == SensorType.ANALOG_GP_SENSOR)
                     {
                         // The start flag stops header values equal to the marker from restarting
                         // the count. The transfer counters are zeroed here, so each download's
@@ -1381,7 +1381,7 @@ namespace Solbevel.DaqSys
                             _memoryCurrentTrialTransferredScan = 0;
                         }
                     }
-                    if (_sensorType[0] == SensorType.GaitWatch)
+                    if (_sensorType[0] == SensorType.INERTIAL_SENSOR)
                     {
                         if (!_memoryStatusBytesCounterStarted && val == 0) //Find first marker byte.
                         {
@@ -1498,7 +1498,7 @@ namespace Solbevel.DaqSys
                                         sensorMemoryEventArgs.DataTransferRate = e.DataTransferRate;
                                         sensorMemoryEventArgs.LostPackets = e.USBLostPackets;
                                         sensorMemoryEventArgs.SensorLostPackets = e.SensorRFLostPackets;
-                                        sensorMemoryEventArgs.ErrorCode = DeviceError.ErrorSensorMemory;
+                                        sensorMemoryEventArgs.ErrorCode = DeviceError.SensorMemoryHeaderCorrupted;
 
                                         if (!IsDisposing &&
                                             !IsDisposing &&
@@ -1537,7 +1537,7 @@ namespace Solbevel.DaqSys
                                         sensorMemoryEventArgs.DataTransferRate = e.DataTransferRate;
                                         sensorMemoryEventArgs.LostPackets = e.USBLostPackets;
                                         sensorMemoryEventArgs.SensorLostPackets = e.SensorRFLostPackets;
-                                        sensorMemoryEventArgs.ErrorCode = DeviceError.ErrorDeviceNoError;
+                                        sensorMemoryEventArgs.ErrorCode = DeviceError.Success;
 
                                         if (!IsDisposing &&
                                             !IsDisposing &&
@@ -1582,14 +1582,14 @@ namespace Solbevel.DaqSys
                         // After 448 bytes, that is 225 scans counting the marker, the header is
                         // complete. The scan that reaches 448 still adds 2, and the next scan goes
                         // to the trial data branch.
-                        if (_sensorType[0] == SensorType.RehaWatch || _sensorType[0] == SensorType.IXVATO3x3B)
+                        if (_sensorType[0] == SensorType.EMG_SENSOR || _sensorType[0] == SensorType.ANALOG_GP_SENSOR)
                         {
                             if (_memoryStatusBytesCounter == 448)
                             {
                                 _isMemoryHeaderRead = true;
                             }
                         }
-                        if (_sensorType[0] == SensorType.GaitWatch)
+                        if (_sensorType[0] == SensorType.INERTIAL_SENSOR)
                         {
                             if (_memoryStatusBytesCounter == 448)
                             {
@@ -1607,7 +1607,7 @@ namespace Solbevel.DaqSys
                     // For RehaWatch and IXVATO3x3B, a port 0 sample other than 65535 is data and
                     // 65535 marks the end of a trial. The GaitWatch branch below is the same with
                     // 0 as the marker.
-                    if (_sensorType[0] == SensorType.RehaWatch || _sensorType[0] == SensorType.IXVATO3x3B)
+                    if (_sensorType[0] == SensorType.EMG_SENSOR || _sensorType[0] == SensorType.ANALOG_GP_SENSOR)
                     {
                         // A data scan clears the end-of-trial flag, so the next marker raises
                         // exactly one TrialEnd. Further markers in a row are ignored.
@@ -1728,7 +1728,7 @@ namespace Solbevel.DaqSys
                         }
                     }
                     // GaitWatch trial data is handled the same way, with 0 as the end marker.
-                    if (_sensorType[0] == SensorType.GaitWatch)
+                    if (_sensorType[0] == SensorType.INERTIAL_SENSOR)
                     {
                         if (e.Samples[0, scan] != 0f)
                         {
@@ -1895,26 +1895,26 @@ namespace Solbevel.DaqSys
         {
             // Defaults are applied once by the constructor. The sampling rate and footswitch
             // settings do not depend on the device type.
-            _captureConfiguration.SamplingRate = SamplingRate.SR020Hz;
+            _captureConfiguration.SamplingRate = SamplingRate.Hz_2000;
 
-            // The trigger defaults depend on the device request type: RehaWatch uses the internal
-            // trigger, active high. Other types keep whatever CaptureConfiguration sets by
-            // default.
-            if (_deviceReq == (int)DeviceType.RehaWatch)
+            // The trigger defaults depend on the device request: the master request uses the
+            // internal trigger, active high. Other requests keep whatever CaptureConfiguration sets
+            // by default.
+            if (_deviceReq == Definitions.DeviceConstant.DEVICE_MASTER_MASTERSLAVE_REQ)
             {
                 _captureConfiguration.ExternalTriggerEnabled = false;
-                _captureConfiguration.ExternalTriggerActiveLevel = (int)TriggerLevel.High;
+                _captureConfiguration.ExternalTriggerActiveLevel = (int)DaqSysInterface.ExternalTriggerActiveLevel.TriggerUp;
             }
 
-            // IXVATO3x3B and GaitWatch default to the external trigger, active low.
-            if (_deviceReq == (int)DeviceType.IXVATO3x3B || _deviceReq == (int)DeviceType.GaitWatch)
+            // The slave requests default to the external trigger, active low.
+            if (_deviceReq == Definitions.DeviceConstant.DEVICE_SLAVE_MASTERSLAVE_REQ || _deviceReq == Definitions.DeviceConstant.DEVICE_SLAVE_REQ)
             {
                 _captureConfiguration.ExternalTriggerEnabled = true;
-                _captureConfiguration.ExternalTriggerActiveLevel = (int)TriggerLevel.Low;
+                _captureConfiguration.ExternalTriggerActiveLevel = (int)DaqSysInterface.ExternalTriggerActiveLevel.TriggerDown;
             }
             // All eight transducers are enabled by default, each with a threshold of 20.
-            _captureConfiguration.FootSwProtocol = FootSwProtocol.SegMed;
-            _captureConfiguration.IMU_AcqType = ImuAcqType.IMU_X5_SDIO_CALIB;
+            _captureConfiguration.FootSwProtocol = FootSwProtocol.FullFoot;
+            _captureConfiguration.IMU_AcqType = ImuAcqType.RawData;
             
             _captureConfiguration.FootSwATransducerEnabled.T_A = true;
             _captureConfiguration.FootSwATransducerEnabled.T_1 = true;
@@ -1950,7 +1950,7 @@ namespace Solbevel.DaqSys
             // sent. It keeps the new value even if a later step fails.
             if (captureConfiguration.ExternalTriggerEnabled)
             {
-                if ((sendFirmwareError = _device.SendCommand(219, ref outData)) != DeviceError.ErrorDeviceNoError)
+                if ((sendFirmwareError = _device.SendCommand(219, ref outData)) != DeviceError.Success)
                 {
                     return sendFirmwareError;
                 }
@@ -1958,7 +1958,7 @@ namespace Solbevel.DaqSys
             else
             {
                 if ((sendFirmwareError = _device.SendCommand(218, ref outData))
-                    != DeviceError.ErrorDeviceNoError)
+                    != DeviceError.Success)
                 {
                     return sendFirmwareError;
                 }
@@ -1968,13 +1968,13 @@ namespace Solbevel.DaqSys
             byte[] outData1 = new byte[38];
             // The parameters are encoded into a 38-byte block. Command 211 takes the block by ref,
             // so the device reply replaces its contents.
-            if ((sendFirmwareError = CaptureConfigurationConverter.EncodeParameters(captureConfiguration, outData1)) != DeviceError.ErrorDeviceNoError)
+            if ((sendFirmwareError = CaptureConfigurationConverter.EncodeParameters(captureConfiguration, outData1)) != DeviceError.Success)
             {
                 return sendFirmwareError;
             }
 
             // Send capture configuration data to device and get data from device.
-            if ((sendFirmwareError = _device.SendCommand(211, ref outData1)) != DeviceError.ErrorDeviceNoError)
+            if ((sendFirmwareError = _device.SendCommand(211, ref outData1)) != DeviceError.Success)
             {
                 return sendFirmwareError;
             }
@@ -1983,7 +1983,7 @@ namespace Solbevel.DaqSys
             CaptureConfiguration captureConfigurationTest = new CaptureConfiguration();
             // The reply is decoded into a new configuration and compared with the one that was
             // sent.
-            if ((sendFirmwareError = CaptureConfigurationConverter.DecodeParameters(captureConfigurationTest, outData1)) != DeviceError.ErrorDeviceNoError)
+            if ((sendFirmwareError = CaptureConfigurationConverter.DecodeParameters(captureConfigurationTest, outData1)) != DeviceError.Success)
             {
                 return sendFirmwareError;
             }
@@ -2001,9 +2001,9 @@ namespace Solbevel.DaqSys
             // storing the new settings.
             if (captureConfiguration1.SamplingRate != captureConfiguration2.SamplingRate)
             {
-                return DeviceError.ErrorSamplingRateMismatch;
+                return DeviceError.ReadingBackCaptureConfigurationSamplingRate;
             }
-            return DeviceError.ErrorDeviceNoError;
+            return DeviceError.Success;
         }
 
         // Get the value of _isDisposing in a thread safe way.

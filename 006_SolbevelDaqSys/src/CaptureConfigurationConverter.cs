@@ -18,7 +18,7 @@ namespace Solbevel.DaqSys
 
             switch (captureConfiguration.SamplingRate)
             {
-                case SamplingRate.Sampling2000:
+                case SamplingRate.Hz_2000:
                     {
                         // Sampling2000 is stored as value 2 in the low two bits of byte 2, the
                         // same bits DecodeParameters masks with 3.
@@ -27,10 +27,10 @@ namespace Solbevel.DaqSys
                     }
                 default:
                     {
-                        return DeviceError.CmdParameterValueOutOfRange;
+                        return DeviceError.WrongCaptureConfigurationSamplingRate;
                     }
             }
-            return DeviceError.ResponseOk;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -48,15 +48,15 @@ namespace Solbevel.DaqSys
             {
                 case 2:
                     {
-                        captureConfiguration.SamplingRate = SamplingRate.Sampling2000;
+                        captureConfiguration.SamplingRate = SamplingRate.Hz_2000;
                         break;
                     }
                 default:
                     {
-                        return DeviceError.ResponseUnknown;
+                        return DeviceError.WrongCaptureConfigurationSamplingRateFromDevice;
                     }
             }
-            return DeviceError.ResponseOk;
+            return DeviceError.Success;
         }
     }
 }

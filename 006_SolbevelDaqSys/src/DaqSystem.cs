@@ -167,7 +167,7 @@ namespace Solbevel.DaqSys
                 _device1Enabled = false;
                 _device2Enabled = false;
 
-                _daqDeviceState = DeviceState.unknown;
+                _daqDeviceState = DeviceState.NotConnected;
 
                 _dataSyncBuffer1WriteIndex = 0;
                 _dataSyncBuffer2WriteIndex = 0;
@@ -225,15 +225,15 @@ namespace Solbevel.DaqSys
                 // for waveWRXMicro, 2 for waveWRX and 3 for INVALID. The same mapping is repeated
                 // in the removal handler.
                 Device1 = new DaqSys.Device(_usbDevices, 0, ref _device1Enabled);
-                if (Device1.Mode == DeviceMode.waveWRXMicro)
+                if (Device1.Mode == DeviceMode.MasterSlave)
                 {
                     Device2 = new DaqSys.Device(_usbDevices, 1, ref _device2Enabled);
                 }
-                if (Device1.Mode == DeviceMode.waveWRX)
+                if (Device1.Mode == DeviceMode.Master)
                 {
                     Device2 = new DaqSys.Device(_usbDevices, 2, ref _device2Enabled);
                 }
-                if (Device1.Mode == DeviceMode.INVALID)
+                if (Device1.Mode == DeviceMode.Undefined)
                 {
                     Device2 = new DaqSys.Device(_usbDevices, 3, ref _device2Enabled);
                 }
@@ -268,19 +268,19 @@ namespace Solbevel.DaqSys
 
                 if ((StateChanged != null) && (!IsDisposing))
                 {
-                    StateChanged(this, new DeviceStateChangedEventArgs(DeviceState.unknown));
+                    StateChanged(this, new DeviceStateChangedEventArgs(DeviceState.NotConnected));
                 }
 
                 Device1.DeviceRemoved(_usbDevices, 0, ref _device1Enabled);
-                if (Device1.Mode == DeviceMode.waveWRXMicro)
+                if (Device1.Mode == DeviceMode.MasterSlave)
                 {
                     Device2.DeviceRemoved(_usbDevices, 1, ref _device2Enabled);
                 }
-                if (Device1.Mode == DeviceMode.waveWRX)
+                if (Device1.Mode == DeviceMode.Master)
                 {
                     Device2.DeviceRemoved(_usbDevices, 2, ref _device2Enabled);
                 }
-                if (Device1.Mode == DeviceMode.INVALID)
+                if (Device1.Mode == DeviceMode.Undefined)
                 {
                     Device2.DeviceRemoved(_usbDevices, 3, ref _device2Enabled);
                 }
@@ -308,15 +308,15 @@ namespace Solbevel.DaqSys
 
                 if ((StateChanged != null) && (!IsDisposing))
                 {
-                    StateChanged(this, new DeviceStateChangedEventArgs(DeviceState.unknown));
+                    StateChanged(this, new DeviceStateChangedEventArgs(DeviceState.NotConnected));
                 }
 
                 Device1.DeviceAttached(_usbDevices, 0, ref _device1Enabled);
-                if (Device1.Mode == DeviceMode.waveWRXMicro)
+                if (Device1.Mode == DeviceMode.MasterSlave)
                 {
                     Device2.DeviceAttached(_usbDevices, 1, ref _device2Enabled);
                 }
-                if (Device1.Mode == DeviceMode.waveWRX)
+                if (Device1.Mode == DeviceMode.Master)
                 {
                     Device2.DeviceAttached(_usbDevices, 2, ref _device2Enabled);
                 }
@@ -400,8 +400,8 @@ namespace Solbevel.DaqSys
         /// </summary>
         private DeviceState GetDaqDeviceState()
         {
-            DeviceState device1State = DeviceState.unknown;
-            DeviceState device2State = DeviceState.unknown;
+            DeviceState device1State = DeviceState.NotConnected;
+            DeviceState device2State = DeviceState.NotConnected;
 
             if (_device1Enabled)
             {
@@ -415,18 +415,18 @@ namespace Solbevel.DaqSys
 
             switch (device1State)
             {
-                case DeviceState.unknown:
-                case DeviceState.hasError:
+                case DeviceState.NotConnected:
+                case DeviceState.InitializingError:
                     return device1State;
             }
 
             switch (device1State)
             {
-                case DeviceState.beConfiguring:
-                case DeviceState.souldBeVerified:
-                case DeviceState.beVerifying:
-                case DeviceState.idle:
-                case DeviceState.beDisconnected:
+                case DeviceState.UpdatingFirmware:
+                case DeviceState.CommunicationError:
+                case DeviceState.Initializing:
+                case DeviceState.Capturing:
+                case DeviceState.ReadingSensorMemory:
                     return (device1State);
             }
 
@@ -436,23 +436,23 @@ namespace Solbevel.DaqSys
             {
                 switch (device2State)
                 {
-                    case DeviceState.unknown:
-                    case DeviceState.hasError:
+                    case DeviceState.NotConnected:
+                    case DeviceState.InitializingError:
                         return device2State;
                 }
 
                 switch (device2State)
                 {
-                    case DeviceState.beConfiguring:
-                    case DeviceState.souldBeVerified:
-                    case DeviceState.beVerifying:
-                    case DeviceState.idle:
-                    case DeviceState.beDisconnected:
+                    case DeviceState.UpdatingFirmware:
+                    case DeviceState.CommunicationError:
+                    case DeviceState.Initializing:
+                    case DeviceState.Capturing:
+                    case DeviceState.ReadingSensorMemory:
                         return (device2State);
                 }
             }
 
-            return (DeviceState.souldBeConfigured);
+            return (DeviceState.Idle);
         }        
         #endregion
 
@@ -467,8 +467,8 @@ namespace Solbevel.DaqSys
             {
                 lock (_codeLocher)
                 {
-                    DeviceError d1InitialError = DeviceError.noDeviceError;
-                    DeviceError d2InitialError = DeviceError.noDeviceError;
+                    DeviceError d1InitialError = DeviceError.Success;
+                    DeviceError d2InitialError = DeviceError.Success;
 
                     if (_device1Enabled)
                     {
@@ -480,17 +480,17 @@ namespace Solbevel.DaqSys
                         d2InitialError = Device2.Error;
                     }
 
-                    if (d1InitialError != DeviceError.noDeviceError)
+                    if (d1InitialError != DeviceError.Success)
                     {
                         return d1InitialError;
                     }
 
-                    if (d2InitialError != DeviceError.noDeviceError)
+                    if (d2InitialError != DeviceError.Success)
                     {
                         return d2InitialError;
                     }
 
-                    return DeviceError.noDeviceError;
+                    return DeviceError.Success;
                 }
             }
         }        
@@ -750,7 +750,7 @@ namespace Solbevel.DaqSys
                     {
                         // Idle is the state this method treats as a successful start. The
                         // calibration routines use it the same way to detect running capture.
-                        if ((Device1.State == DaqSysInterface.DeviceState.idle) && (Device2.State == DaqSysInterface.DeviceState.idle))
+                        if ((Device1.State == DaqSysInterface.DeviceState.Capturing) && (Device2.State == DaqSysInterface.DeviceState.Capturing))
                         {
                             d1StartState = true;
                         }
@@ -792,7 +792,7 @@ namespace Solbevel.DaqSys
                     timeOutCount = 0;
                     do
                     {
-                        if ((Device1.State == DaqSysInterface.DeviceState.souldBeConfigured) && (Device2.State == DaqSysInterface.DeviceState.souldBeConfigured))
+                        if ((Device1.State == DaqSysInterface.DeviceState.Idle) && (Device2.State == DaqSysInterface.DeviceState.Idle))
                         {
                             d1StopState = true;
                         }
@@ -1127,16 +1127,16 @@ namespace Solbevel.DaqSys
             {
                 // && binds tighter than ||, so this reads as (device 1 enabled and waveWRXMicro)
                 // or (device 2 enabled and waveWRXMicro).
-                if ((_device1Enabled) && (Device1.Type == DeviceType.waveWRXMicro) ||
-                    (_device2Enabled) && (Device2.Type == DeviceType.waveWRXMicro))
+                if ((_device1Enabled) && (Device1.Type == DeviceType.SolbevelLight) ||
+                    (_device2Enabled) && (Device2.Type == DeviceType.SolbevelLight))
                 {
-                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDetectAccelerometerOffset, DeviceError.callNotSupportedByWaveWirelessXMicroDevice);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToDetectAccelerometerOffset, DeviceError.FeatureNotSupportedByTheDevice);
                 }
 
                 // Recorded before anything is stopped, because stopping changes the very states
                 // these flags must remember.
-                bool d1StartState = Device1.State == DeviceState.idle;
-                bool d2StartState = Device2.State == DeviceState.idle;
+                bool d1StartState = Device1.State == DeviceState.Capturing;
+                bool d2StartState = Device2.State == DeviceState.Capturing;
 
                 // Stopped with false, as every internal stop and restart pair here does. The
                 // public StartCapturing and StopCapturing pass true.
@@ -1341,7 +1341,7 @@ namespace Solbevel.DaqSys
                 SensorCheckReport[] SensorsReports = new SensorCheckReport[32];
                 for (int s = 0; s < 32; s++)
                 {
-                    SensorsReports[s] = SensorCheckReport.reportNotAvailable;
+                    SensorsReports[s] = SensorCheckReport.NotExecuted;
                 }
 
                 // Device 1's reports fill the first N1 slots one to one.
@@ -1470,7 +1470,7 @@ namespace Solbevel.DaqSys
                 {
                     return Device2.Sensor.DeviceRFChannel;
                 }
-                throw new Solbevel.DaqSys.Exceptions.DaqDeviceException(Solbevel.DaqSys.Exceptions.DaqDeviceExceptionType.unableToGetDeviceRFChannel, Solbevel.DaqSysInterface.DeviceError.deviceError);
+                throw new Solbevel.DaqSys.Exceptions.DaqDeviceException(Solbevel.DaqSys.Exceptions.DaqDeviceExceptionType.unableToGetDeviceRFChannel, Solbevel.DaqSysInterface.DeviceError.DeviceNotConnected);
             }
         }
 
@@ -1523,11 +1523,11 @@ namespace Solbevel.DaqSys
         {
             lock (_codeLocher)
             {
-                if ((_device1Enabled) && (Device1.Type == DeviceType.waveWRXMicro) ||
-                    (_device2Enabled) && (Device2.Type == DeviceType.waveWRXMicro))
+                if ((_device1Enabled) && (Device1.Type == DeviceType.SolbevelLight) ||
+                    (_device2Enabled) && (Device2.Type == DeviceType.SolbevelLight))
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryRecording,
-                                                    DeviceError.callNotSupportedByWaveWirelessXMicroDevice);
+                                                    DeviceError.FeatureNotSupportedByTheDevice);
                 }
 
                 if (_device1Enabled)
@@ -1544,11 +1544,11 @@ namespace Solbevel.DaqSys
         {
             lock (_codeLocher)
             {
-                if ((_device1Enabled) && (Device1.Type == DeviceType.waveWRXMicro) ||
-                    (_device2Enabled) && (Device2.Type == DeviceType.waveWRXMicro))
+                if ((_device1Enabled) && (Device1.Type == DeviceType.SolbevelLight) ||
+                    (_device2Enabled) && (Device2.Type == DeviceType.SolbevelLight))
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryRecording,
-                                                    DeviceError.callNotSupportedByWaveWirelessXMicroDevice);
+                                                    DeviceError.FeatureNotSupportedByTheDevice);
                 }
 
                 if (_device1Enabled)
@@ -1565,11 +1565,11 @@ namespace Solbevel.DaqSys
         {
             lock (_codeLocher)
             {
-                if ((_device1Enabled) && (Device1.Type == DeviceType.waveWRXMicro) ||
-                    (_device2Enabled) && (Device2.Type == DeviceType.waveWRXMicro))
+                if ((_device1Enabled) && (Device1.Type == DeviceType.SolbevelLight) ||
+                    (_device2Enabled) && (Device2.Type == DeviceType.SolbevelLight))
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToClearSensorMemory,
-                                                    DeviceError.callNotSupportedByWaveWirelessXMicroDevice);
+                                                    DeviceError.FeatureNotSupportedByTheDevice);
                 }
 
                 if (_device1Enabled)
@@ -1587,11 +1587,11 @@ namespace Solbevel.DaqSys
         {
             lock (_codeLocher)
             {
-                if ((_device1Enabled) && (Device1.Type == DeviceType.waveWRXMicro) ||
-                    (_device2Enabled) && (Device2.Type == DeviceType.waveWRXMicro))
+                if ((_device1Enabled) && (Device1.Type == DeviceType.SolbevelLight) ||
+                    (_device2Enabled) && (Device2.Type == DeviceType.SolbevelLight))
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToFormatSensorMemory,
-                                                    DeviceError.callNotSupportedByWaveWirelessXMicroDevice);
+                                                    DeviceError.FeatureNotSupportedByTheDevice);
                 }
 
                 if (_device1Enabled)
@@ -1615,8 +1615,8 @@ namespace Solbevel.DaqSys
             {
                 // Idle is taken to mean capture is running, as in StartCapturing. These flags
                 // decide which receivers are restarted at the end.
-                bool d1StartState = Device1.State == DeviceState.idle;
-                bool d2StartState = Device2.State == DeviceState.idle;
+                bool d1StartState = Device1.State == DeviceState.Capturing;
+                bool d2StartState = Device2.State == DeviceState.Capturing;
 
                 if ((_device1Enabled) && (d1StartState))
                 {
@@ -1730,8 +1730,8 @@ namespace Solbevel.DaqSys
         {
             lock (_codeLocher)
             {
-                bool d1StartState = Device1.State == DeviceState.idle;
-                bool d2StartState = Device2.State == DeviceState.idle;
+                bool d1StartState = Device1.State == DeviceState.Capturing;
+                bool d2StartState = Device2.State == DeviceState.Capturing;
 
                 if ((_device1Enabled) && (d1StartState))
                 {
@@ -1840,8 +1840,8 @@ namespace Solbevel.DaqSys
         {
             lock (_codeLocher)
             {
-                bool d1StartState = Device1.State == DeviceState.idle;
-                bool d2StartState = Device2.State == DeviceState.idle;
+                bool d1StartState = Device1.State == DeviceState.Capturing;
+                bool d2StartState = Device2.State == DeviceState.Capturing;
 
                 if ((_device1Enabled) && (d1StartState))
                 {
@@ -2014,17 +2014,17 @@ namespace Solbevel.DaqSys
                         // therefore maps to a different one.
                         switch (d1SensorConfig[s].AccelerometerFullScale)
                         {
-                            case AccelerometerFullScale.pm_2G:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.pm_4G;
+                            case AccelerometerFullScale.g_2:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_4;
                                 break;
-                            case AccelerometerFullScale.pm_4G:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.pm_8G;
+                            case AccelerometerFullScale.g_4:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_8;
                                 break;
-                            case AccelerometerFullScale.pm_8G:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.pm_16G;
+                            case AccelerometerFullScale.g_8:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_16;
                                 break;
-                            case AccelerometerFullScale.pm_16G:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.pm_8G;
+                            case AccelerometerFullScale.g_16:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_8;
                                 break;
                         }
                         Device1.Sensor.Configure(sensorConfig, s + 1);
@@ -2039,17 +2039,17 @@ namespace Solbevel.DaqSys
                     sensorConfig.SensorType = d1SensorConfig[sensor - 1].SensorType;
                     switch (d1SensorConfig[sensor - 1].AccelerometerFullScale)
                     {
-                        case AccelerometerFullScale.pm_2G:
-                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.pm_4G;
+                        case AccelerometerFullScale.g_2:
+                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_4;
                             break;
-                        case AccelerometerFullScale.pm_4G:
-                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.pm_8G;
+                        case AccelerometerFullScale.g_4:
+                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_8;
                             break;
-                        case AccelerometerFullScale.pm_8G:
-                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.pm_16G;
+                        case AccelerometerFullScale.g_8:
+                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_16;
                             break;
-                        case AccelerometerFullScale.pm_16G:
-                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.pm_8G;
+                        case AccelerometerFullScale.g_16:
+                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_8;
                             break;
                     }
                     Device1.Sensor.Configure(sensorConfig, sensor);
@@ -2066,17 +2066,17 @@ namespace Solbevel.DaqSys
                         sensorConfig.SensorType = d2SensorConfig[s].SensorType;
                         switch (d2SensorConfig[s].AccelerometerFullScale)
                         {
-                            case AccelerometerFullScale.pm_2G:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.pm_4G;
+                            case AccelerometerFullScale.g_2:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_4;
                                 break;
-                            case AccelerometerFullScale.pm_4G:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.pm_8G;
+                            case AccelerometerFullScale.g_4:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_8;
                                 break;
-                            case AccelerometerFullScale.pm_8G:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.pm_16G;
+                            case AccelerometerFullScale.g_8:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_16;
                                 break;
-                            case AccelerometerFullScale.pm_16G:
-                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.pm_8G;
+                            case AccelerometerFullScale.g_16:
+                                sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_8;
                                 break;
                         }
                         Device2.Sensor.Configure(sensorConfig, s + 1);
@@ -2091,17 +2091,17 @@ namespace Solbevel.DaqSys
                     sensorConfig.SensorType = d2SensorConfig[sensor - Device1.InstalledSensors - 1].SensorType;
                     switch (d2SensorConfig[sensor - Device1.InstalledSensors - 1].AccelerometerFullScale)
                     {
-                        case AccelerometerFullScale.pm_2G:
-                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.pm_4G;
+                        case AccelerometerFullScale.g_2:
+                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_4;
                             break;
-                        case AccelerometerFullScale.pm_4G:
-                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.pm_8G;
+                        case AccelerometerFullScale.g_4:
+                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_8;
                             break;
-                        case AccelerometerFullScale.pm_8G:
-                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.pm_16G;
+                        case AccelerometerFullScale.g_8:
+                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_16;
                             break;
-                        case AccelerometerFullScale.pm_16G:
-                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.pm_8G;
+                        case AccelerometerFullScale.g_16:
+                            sensorConfig.AccelerometerFullScale = AccelerometerFullScale.g_8;
                             break;
                     }
                     Device2.Sensor.Configure(sensorConfig, sensor - Device1.InstalledSensors);
@@ -2168,11 +2168,11 @@ namespace Solbevel.DaqSys
         {
             lock (_codeLocher)
             {
-                if ((_device1Enabled) && (Device1.Type == DeviceType.waveWRXMicro) ||
-                    (_device2Enabled) && (Device2.Type == DeviceType.waveWRXMicro))
+                if ((_device1Enabled) && (Device1.Type == DeviceType.SolbevelLight) ||
+                    (_device2Enabled) && (Device2.Type == DeviceType.SolbevelLight))
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading,
-                                                    DeviceError.callNotSupportedByWaveWirelessXMicroDevice);
+                                                    DeviceError.FeatureNotSupportedByTheDevice);
                 }
 
                 if (_device1Enabled)
@@ -2190,11 +2190,11 @@ namespace Solbevel.DaqSys
         {
             lock (_codeLocher)
             {
-                if ((_device1Enabled) && (Device1.Type == DeviceType.waveWRXMicro) ||
-                    (_device2Enabled) && (Device2.Type == DeviceType.waveWRXMicro))
+                if ((_device1Enabled) && (Device1.Type == DeviceType.SolbevelLight) ||
+                    (_device2Enabled) && (Device2.Type == DeviceType.SolbevelLight))
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorSelectiveMemoryReading,
-                                                    DeviceError.callNotSupportedByWaveWirelessXMicroDevice);
+                                                    DeviceError.FeatureNotSupportedByTheDevice);
                 }
                 if (_device1Enabled)
                 {
@@ -2212,11 +2212,11 @@ namespace Solbevel.DaqSys
         {
             lock (_codeLocher)
             {
-                if ((_device1Enabled) && (Device1.Type == DeviceType.waveWRXMicro) ||
-                    (_device2Enabled) && (Device2.Type == DeviceType.waveWRXMicro))
+                if ((_device1Enabled) && (Device1.Type == DeviceType.SolbevelLight) ||
+                    (_device2Enabled) && (Device2.Type == DeviceType.SolbevelLight))
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryReading,
-                                                    DeviceError.callNotSupportedByWaveWirelessXMicroDevice);
+                                                    DeviceError.FeatureNotSupportedByTheDevice);
                 }
 
                 if (_device1Enabled)
@@ -2234,11 +2234,11 @@ namespace Solbevel.DaqSys
         {
             lock (_codeLocher)
             {
-                if ((_device1Enabled) && (Device1.Type == DeviceType.waveWRXMicro) ||
-                        (_device2Enabled) && (Device2.Type == DeviceType.waveWRXMicro))
+                if ((_device1Enabled) && (Device1.Type == DeviceType.SolbevelLight) ||
+                        (_device2Enabled) && (Device2.Type == DeviceType.SolbevelLight))
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToReadSensorMemoryStatus,
-                                                    DeviceError.callNotSupportedByWaveWirelessXMicroDevice);
+                                                    DeviceError.FeatureNotSupportedByTheDevice);
                 }
 
                 if (_device1Enabled)
@@ -2260,11 +2260,11 @@ namespace Solbevel.DaqSys
         {
             lock (_codeLocher)
             {
-                if ((_device1Enabled) && (Device1.Type == DeviceType.waveWRXMicro) ||
-                        (_device2Enabled) && (Device2.Type == DeviceType.waveWRXMicro))
+                if ((_device1Enabled) && (Device1.Type == DeviceType.SolbevelLight) ||
+                        (_device2Enabled) && (Device2.Type == DeviceType.SolbevelLight))
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToReadSensorInfo,
-                                                    DeviceError.callNotSupportedByWaveWirelessXMicroDevice);
+                                                    DeviceError.FeatureNotSupportedByTheDevice);
                 }
 
                 ISensorInfoData[] d1SensorInfoData = null;
@@ -2323,11 +2323,11 @@ namespace Solbevel.DaqSys
         {
             lock (_codeLocher)
             {
-                if ((_device1Enabled) && (Device1.Type == DeviceType.waveWRXMicro) ||
-                        (_device2Enabled) && (Device2.Type == DeviceType.waveWRXMicro))
+                if ((_device1Enabled) && (Device1.Type == DeviceType.SolbevelLight) ||
+                        (_device2Enabled) && (Device2.Type == DeviceType.SolbevelLight))
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensorMemoryMode,
-                                                    DeviceError.callNotSupportedByWaveWirelessXMicroDevice);
+                                                    DeviceError.FeatureNotSupportedByTheDevice);
                 }
 
                 if (_device1Enabled)
@@ -2344,11 +2344,11 @@ namespace Solbevel.DaqSys
         {
             lock (_codeLocher)
             {
-                if ((_device1Enabled) && (Device1.Type == DeviceType.waveWRXMicro) ||
-                        (_device2Enabled) && (Device2.Type == DeviceType.waveWRXMicro))
+                if ((_device1Enabled) && (Device1.Type == DeviceType.SolbevelLight) ||
+                        (_device2Enabled) && (Device2.Type == DeviceType.SolbevelLight))
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensorMemoryMode,
-                                                    DeviceError.callNotSupportedByWaveWirelessXMicroDevice);
+                                                    DeviceError.FeatureNotSupportedByTheDevice);
                 }
                 if (_device1Enabled)
                 {
@@ -2698,7 +2698,7 @@ namespace Solbevel.DaqSys
             // propagates out of whichever data handler called this.
             if (_dataSyncBuffer1AvailableScan > 20000)
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSynchronizeData, DeviceError.unableToSynchronizeData1);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSynchronizeData, DeviceError.SyncBuffer1Overrun);
             }
 
             if (_dataSyncBuffer2WriteIndex >= _dataSyncBuffer2WritePrevIndex)
@@ -2713,7 +2713,7 @@ namespace Solbevel.DaqSys
             _dataSyncBuffer2AvailableScan += packetsNumber;
             if (_dataSyncBuffer2AvailableScan > 20000)
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSynchronizeData, DeviceError.unableToSynchronizeData2);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSynchronizeData, DeviceError.SyncBuffer2Overrun);
             }
 
             int samplesNumber;
@@ -3091,7 +3091,7 @@ namespace Solbevel.DaqSys
                 Device1.StateChanged -= StateChangedHandler1;
                 // Type lists enabled receivers only, so index 0 here is the first enabled
                 // receiver.
-                if ((_device1Enabled) && (Type[0] == DeviceType.waveWRXMicro))
+                if ((_device1Enabled) && (Type[0] == DeviceType.SolbevelLight))
                 {
                     Device1.Sensor.DisableAllDeviceSensors();
                 }
@@ -3101,7 +3101,7 @@ namespace Solbevel.DaqSys
                 Device2.Capture.DataAvailable -= DataAvailableHandler2;
                 Device2.Capture.SensorMemoryDataAvailable -= SensorMemoryDataAvailableHandler2;
                 Device2.StateChanged -= StateChangedHandler2;
-                if ((_device2Enabled) && (Type[1] == DeviceType.waveWRXMicro))
+                if ((_device2Enabled) && (Type[1] == DeviceType.SolbevelLight))
                 {
                     Device2.Sensor.DisableAllDeviceSensors();
                 }

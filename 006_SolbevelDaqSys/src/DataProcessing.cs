@@ -465,7 +465,7 @@ namespace Solbevel.DaqSys {
         /// </summary>
         private void FindFirstSignificantSample1() {
             for (int i = 0; i < DeviceSettings.MaxSensorsNumber; i++) {
-                if (_dataTransfer._sensorType[i] == SensorType.X6) {
+                if (_dataTransfer._sensorType[i] == SensorType.INERTIAL_SENSOR) {
                     bool sampleFound = false;
                     int j = 0;
                     for (int c = 0; c < DeviceSettings.AxisNumber; c++) {
@@ -568,7 +568,7 @@ namespace Solbevel.DaqSys {
         /// </summary>
         private void FindLastSignificantSample1() {
             for (int i = 0; i < DeviceSettings.MaxSensorsNumber; i++) {
-                if (_dataTransfer._sensorType[i] == SensorType.X6) {
+                if (_dataTransfer._sensorType[i] == SensorType.INERTIAL_SENSOR) {
                     bool sampleFound = false;
                     // With a scan number of zero, the loop does not run and the channel reports
                     // NotPresent.
@@ -668,7 +668,7 @@ namespace Solbevel.DaqSys {
         /// </summary>
         private void FindFirstSignificantSample2() {
             for (int i = 0; i < DeviceSettings.MaxSensorsNumber; i++) {
-                if (_dataTransfer._sensorType[i] == SensorType.X6) {
+                if (_dataTransfer._sensorType[i] == SensorType.INERTIAL_SENSOR) {
                     bool sampleFound = false;
                     int j = 0;
                     for (int c = 0; c < DeviceSettings.AxisNumber; c++) {
@@ -766,7 +766,7 @@ namespace Solbevel.DaqSys {
         /// </summary>
         private void FindLastSignificantSample2() {
             for (int i = 0; i < DeviceSettings.MaxSensorsNumber; i++) {
-                if (_dataTransfer._sensorType[i] == SensorType.X6) {
+                if (_dataTransfer._sensorType[i] == SensorType.INERTIAL_SENSOR) {
                     bool sampleFound = false;
                     int j = _procBuffScanNumber2 - 1;
                     for (int c = 0; c < DeviceSettings.AxisNumber; c++) {
@@ -865,7 +865,7 @@ namespace Solbevel.DaqSys {
         /// </summary>
         private void InterpolateLastSeq1AndFirstSeq2() {
             for (int i = 0; i < DeviceSettings.MaxSensorsNumber; i++) {
-                if (_dataTransfer._sensorType[i] == SensorType.X6) {
+                if (_dataTransfer._sensorType[i] == SensorType.INERTIAL_SENSOR) {
                     for (int j = 0; j < DeviceSettings.AxisNumber; j++) {
                         float difference;
                         if (_procLastSignificantAccSampleIndex1[i, j] != RemarkableValue.NotPresent &&
@@ -945,7 +945,7 @@ namespace Solbevel.DaqSys {
         /// </summary>
         private void InterpolateLastSeq2AndFirstSeq1() {
             for (int i = 0; i < DeviceSettings.MaxSensorsNumber; i++) {
-                if (_dataTransfer._sensorType[i] == SensorType.X6) {
+                if (_dataTransfer._sensorType[i] == SensorType.INERTIAL_SENSOR) {
                     for (int j = 0; j < DeviceSettings.AxisNumber; j++) {
                         float difference;
                         if (_procLastSignificantAccSampleIndex2[i, j] != RemarkableValue.NotPresent &&
@@ -1017,7 +1017,7 @@ namespace Solbevel.DaqSys {
         /// </summary>
         private void Interpolate1() {
             for (int i = 0; i < DeviceSettings.MaxSensorsNumber; i++) {
-                if (_dataTransfer._sensorType[i] == SensorType.X6) {
+                if (_dataTransfer._sensorType[i] == SensorType.INERTIAL_SENSOR) {
                     for (int j = 0; j < DeviceSettings.AxisNumber; j++) {
                         if (_procLastSignificantAccSampleIndex1[i, j] != RemarkableValue.NotPresent &&
                             _procFirstSignificantAccSampleIndex1[i, j] != RemarkableValue.NotPresent) {
@@ -1108,7 +1108,7 @@ namespace Solbevel.DaqSys {
         /// </summary>
         private void Interpolate2() {
             for (int i = 0; i < DeviceSettings.MaxSensorsNumber; i++) {
-                if (_dataTransfer._sensorType[i] == SensorType.X6) {
+                if (_dataTransfer._sensorType[i] == SensorType.INERTIAL_SENSOR) {
                     for (int j = 0; j < DeviceSettings.AxisNumber; j++) {
                         if (_procLastSignificantAccSampleIndex2[i, j] != RemarkableValue.NotPresent &&
                             _procFirstSignificantAccSampleIndex2[i, j] != RemarkableValue.NotPresent) {
@@ -1191,7 +1191,7 @@ namespace Solbevel.DaqSys {
         /// sensor 0 is an X6. Each sample is truncated to ushort before being passed to the finder.
         /// </summary>
         private void FindSeparatorSeq1() {
-            if (_dataTransfer._sensorType[0] == SensorType.X6) {
+            if (_dataTransfer._sensorType[0] == SensorType.INERTIAL_SENSOR) {
                 for (int i = 0; i < _procBuffScanNumber1; i++) {
                     // The skip and blank counters carry over from earlier blocks, so a run started
                     // in one block continues into the next. This includes calls made on the other
@@ -1286,7 +1286,7 @@ namespace Solbevel.DaqSys {
         /// the tail of set 1, which is the block about to be returned.
         /// </summary>
         private void FindSeparatorSeq2() {
-            if (_dataTransfer._sensorType[0] == SensorType.X6) {
+            if (_dataTransfer._sensorType[0] == SensorType.INERTIAL_SENSOR) {
                 for (int i = 0; i < _procBuffScanNumber2; i++) {
                     if (_nopScanCounter > 0) {
                         _nopScanCounter--;

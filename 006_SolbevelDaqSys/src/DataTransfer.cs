@@ -227,7 +227,7 @@ namespace Solbevel.DaqSys
 
 			_device = device;
 
-			_imuAcqType = ImuAcqType.Quaternion;
+			_imuAcqType = ImuAcqType.Fused6xData_142Hz;
 			_scanRatePeriod = 1.0;
 
 			_absoluteSyncValue = false;
@@ -267,7 +267,7 @@ namespace Solbevel.DaqSys
 
 				// Magnetometer interpolation for mixed IMU acquisition stays on only for the
 				// Normal and Long periods and is switched off for the two shortest ones.
-				if ((dataAvailableEventPeriod == DataAvailableEventPeriod.Short) || (dataAvailableEventPeriod == DataAvailableEventPeriod.VeryShort))
+				if ((dataAvailableEventPeriod == DataAvailableEventPeriod.ms_25) || (dataAvailableEventPeriod == DataAvailableEventPeriod.ms_10))
 				{
 					_magInterpolationInImuMixedAcq = false;
 				}
@@ -316,16 +316,16 @@ namespace Solbevel.DaqSys
 				DeviceError err;
 				// _dataTransferRate above uses integer arithmetic: for example, 178 × 2000 / 1000
 				// = 356. Any non-success result from callStart is returned unchanged.
-				if ((err = callStart(dataAvailableEventPeriod)) != DeviceError.success)
+				if ((err = callStart(dataAvailableEventPeriod)) != DeviceError.Success)
 				{
 					return err;
 				}
 			}
 			else
 			{
-				return DeviceError.errorOnStartRequest;
+				return DeviceError.ActionNotAllowedInTheCurrentDataTransferState;
 			}
-			return DeviceError.success;
+			return DeviceError.Success;
 		}
 
 		/// <summary>
@@ -344,22 +344,22 @@ namespace Solbevel.DaqSys
 
 			switch (dataAvailableEventPeriod)
 			{
-				case DataAvailableEventPeriod.Long:
+				case DataAvailableEventPeriod.ms_100:
 										_circularBufferLevelIndicator = 70;
 										_endPointBufferQueueLen = 100;
 										_executeSleep = true;
 					break;
-				case DataAvailableEventPeriod.Normal:
+				case DataAvailableEventPeriod.ms_50:
 										_circularBufferLevelIndicator = 35;
 										_endPointBufferQueueLen = 200;
 										_executeSleep = false;
 					break;
-				case DataAvailableEventPeriod.Short:
+				case DataAvailableEventPeriod.ms_25:
 										_circularBufferLevelIndicator = 18;
 										_endPointBufferQueueLen = 400;
 										_executeSleep = false;
 					break;
-				case DataAvailableEventPeriod.VeryShort:
+				case DataAvailableEventPeriod.ms_10:
 										_circularBufferLevelIndicator = 7;
 										_endPointBufferQueueLen = 1000;
 										_executeSleep = false;
@@ -552,11 +552,11 @@ namespace Solbevel.DaqSys
 			// On timeout, cannotStartListenThread is returned and State stays Idle.
 			if (count >= 200)
 			{
-			    return DeviceError.cannotStartListenThread;
+			    return DeviceError.DataTransferThreadStartingTimeout;
 			}
 
 			State = DataTransferState.Transfering;
-			return DeviceError.success;
+			return DeviceError.Success;
 
 		}
 

@@ -213,7 +213,7 @@ namespace Solbevel.DaqSys
             // in this state, so no command reaches the hardware until InitializeDevice sets
             // Connected.
             this.SetDeviceState(DeviceState.NotConnected, false);
-            this.SetDeviceError(DeviceError.NoError);
+            this.SetDeviceError(DeviceError.Success);
             // _deviceInfo must exist before ClearDeviceInfo fills it with defaults. The counts and
             // type reset below are the values kept whenever detection fails.
             _deviceInfo = new DeviceInfo();
@@ -294,7 +294,7 @@ namespace Solbevel.DaqSys
             {
                 // Connected must be set before any command, because SendCommand returns
                 // NotConnected while the state is NotConnected.
-                this.SetDeviceState(DeviceState.Connected, generateEvents);
+                this.SetDeviceState(DeviceState.Initializing, generateEvents);
                 DeviceError deviceError;
 
                 //
@@ -302,7 +302,7 @@ namespace Solbevel.DaqSys
                 //
 
                 // Communicate with the device
-                if ((deviceError = this.DeviceCommunicationTest()) != DeviceError.NoError)
+                if ((deviceError = this.DeviceCommunicationTest()) != DeviceError.Success)
                 {
                     // A failed echo is the only step reported as CommunicationError. Every later
                     // failure uses Error.
@@ -316,24 +316,24 @@ namespace Solbevel.DaqSys
                 // Device info is read only after the FPGA flag reads 1. If the FPGA is not
                 // configured, the device stops at Error with FPGANotConfigured. UpdateFPGAFirmware
                 // is the code in this class that loads the FPGA image.
-                if ((deviceError = this.GetFPGAConfiguredFlag(out isConfigured)) != DeviceError.NoError)
+                if ((deviceError = this.GetFPGAConfiguredFlag(out isConfigured)) != DeviceError.Success)
                 {
                     this.SetDeviceError(deviceError);
-                    this.SetDeviceState(DeviceState.Error, generateEvents);
+                    this.SetDeviceState(DeviceState.InitializingError, generateEvents);
                     return;
                 }
                 if (isConfigured == false)
                 {
-                    this.SetDeviceError(DeviceError.FPGANotConfigured);
-                    this.SetDeviceState(DeviceState.Error, generateEvents);
+                    this.SetDeviceError(DeviceError.FpgaConfiguredFlagNotAsserted);
+                    this.SetDeviceState(DeviceState.InitializingError, generateEvents);
                     return;
                 }
 
                 // Read device information (it is now possible, FPGA configured)
-                if ((deviceError = this.ReadDeviceInfo(_deviceInfo)) != DeviceError.NoError)
+                if ((deviceError = this.ReadDeviceInfo(_deviceInfo)) != DeviceError.Success)
                 {
                     this.SetDeviceError(deviceError);
-                    this.SetDeviceState(DeviceState.Error, generateEvents);
+                    this.SetDeviceState(DeviceState.InitializingError, generateEvents);
                     return;
                 }
 
@@ -342,64 +342,64 @@ namespace Solbevel.DaqSys
 
                 // The sync-signal command is sent as one byte and no answer is read. A failure
                 // here therefore means only that the out transfer failed.
-                if ((deviceError = this.SetSyncSignal()) != DeviceError.NoError)
+                if ((deviceError = this.SetSyncSignal()) != DeviceError.Success)
                 {
                     this.SetDeviceError(deviceError);
-                    this.SetDeviceState(DeviceState.Error, generateEvents);
+                    this.SetDeviceState(DeviceState.InitializingError, generateEvents);
                     return;
                 }
                 // SetInstalledSensors and SetDeviceType both switch on _deviceInfo.Type, so they
                 // rely on ReadDeviceInfo having succeeded above. Type codes other than 0, 1 and 10
                 // end the sequence here with DeviceTypeIsUnknown.
-                if ((deviceError = this.SetInstalledSensors()) != DeviceError.NoError)
+                if ((deviceError = this.SetInstalledSensors()) != DeviceError.Success)
                 {
                     this.SetDeviceError(deviceError);
-                    this.SetDeviceState(DeviceState.Error, generateEvents);
+                    this.SetDeviceState(DeviceState.InitializingError, generateEvents);
                     return;
                 }
-                if ((deviceError = this.SetDeviceType()) != DeviceError.NoError)
+                if ((deviceError = this.SetDeviceType()) != DeviceError.Success)
                 {
                     this.SetDeviceError(deviceError);
-                    this.SetDeviceState(DeviceState.Error, generateEvents);
+                    this.SetDeviceState(DeviceState.InitializingError, generateEvents);
                     return;
                 }
 
                 // Note: at this point we have installed sensors, so we are able to enable sensors
-                if ((deviceError = _sensor.EnableAllTheInstalledSensors(_installedSensors, _installedFootSwSensors)) != DeviceError.NoError)
+                if ((deviceError = _sensor.EnableAllTheInstalledSensors(_installedSensors, _installedFootSwSensors)) != DeviceError.Success)
                 {
                     this.SetDeviceError(deviceError);
-                    this.SetDeviceState(DeviceState.Error, generateEvents);
+                    this.SetDeviceState(DeviceState.InitializingError, generateEvents);
                     return;
                 }
 
                 // Configure the device with the last saved configuration parameters
-                if ((deviceError = _capture.SendCurrentConfiguration()) != DeviceError.NoError)
+                if ((deviceError = _capture.SendCurrentConfiguration()) != DeviceError.Success)
                 {
                     this.SetDeviceError(deviceError);
-                    this.SetDeviceState(DeviceState.Error, generateEvents);
+                    this.SetDeviceState(DeviceState.InitializingError, generateEvents);
                     return;
                 }
 
                 // Reset the FIFO after loading the FPGA
-                if ((deviceError = this.ResetFIFO()) != DeviceError.NoError)
+                if ((deviceError = this.ResetFIFO()) != DeviceError.Success)
                 {
                     this.SetDeviceError(deviceError);
-                    this.SetDeviceState(DeviceState.Error, generateEvents);
+                    this.SetDeviceState(DeviceState.InitializingError, generateEvents);
                     return;
                 }
 
                 // Reset the Internal Trigger
-                if ((deviceError = this.ResetInternalTrigger()) != DeviceError.NoError)
+                if ((deviceError = this.ResetInternalTrigger()) != DeviceError.Success)
                 {
                     this.SetDeviceError(deviceError);
-                    this.SetDeviceState(DeviceState.Error, generateEvents);
+                    this.SetDeviceState(DeviceState.InitializingError, generateEvents);
                     return;
                 }
 
                 //
                 // The device is ready to operate
                 //
-                this.SetDeviceState(DeviceState.Ready, generateEvents);
+                this.SetDeviceState(DeviceState.Idle, generateEvents);
             }
             catch
             {
@@ -422,18 +422,18 @@ namespace Solbevel.DaqSys
             // A null buffer makes SendCommand send only the command byte and skip reading an
             // answer. NoError therefore means the out transfer completed, not that the device
             // replied.
-            if ((deviceError = SendCommand(0xDC, ref commandBuffer)) != DeviceError.NoError)
+            if ((deviceError = SendCommand(0xDC, ref commandBuffer)) != DeviceError.Success)
             {
                 return deviceError;
             }
 
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
         /// Set installed sensors
         /// </summary>
-        /// <returns>DeviceError.NoError in case of success</returns>
+        /// <returns>DeviceError.Success in case of success</returns>
         private DeviceError SetInstalledSensors()
         {
             // Both counts are zeroed before the switch, so an unknown type leaves them at zero
@@ -458,9 +458,9 @@ namespace Solbevel.DaqSys
                     this.InstalledFootSwSensors = 0;
                     break;
                 default:
-                    return DeviceError.DeviceTypeIsUnknown;
+                    return DeviceError.WrongDeviceTypeFromDevice;
             }
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -475,12 +475,12 @@ namespace Solbevel.DaqSys
         /// <summary>
         /// Set device type
         /// </summary>
-        /// <returns>DeviceError.NoError in case of success</returns>
+        /// <returns>DeviceError.Success in case of success</returns>
         private DeviceError SetDeviceType()
         {
             // Uses the same type codes as SetInstalledSensors: 0 and 1 both map to Solbevel and 10
             // maps to Stplt. Any other code leaves Unknown and returns DeviceTypeIsUnknown.
-            this.Type = DaqSysInterface.DeviceType.Unknown;
+            this.Type = DaqSysInterface.DeviceType.Undefined;
             switch (_deviceInfo.Type)
             {
                 case 0:
@@ -490,12 +490,12 @@ namespace Solbevel.DaqSys
                     this.Type = DaqSysInterface.DeviceType.Solbevel;
                     break;
                 case 10:
-                    this.Type = DaqSysInterface.DeviceType.Stplt;
+                    this.Type = DaqSysInterface.DeviceType.SolbevelLight;
                     break;
                 default:
-                    return DeviceError.DeviceTypeIsUnknown;
+                    return DeviceError.WrongDeviceTypeFromDevice;
             }
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -503,7 +503,7 @@ namespace Solbevel.DaqSys
         /// </summary>
         private void ResetDeviceType()
         {
-            this.Type = DaqSysInterface.DeviceType.Unknown;
+            this.Type = DaqSysInterface.DeviceType.Undefined;
         }
         #endregion
 
@@ -524,7 +524,7 @@ namespace Solbevel.DaqSys
                     Version version = new Version(_deviceInfo.FwVersionMajor, _deviceInfo.FwVersionMinor);
                     return version;
                 }
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetFirmwareVersion, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetFirmwareVersion, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -542,7 +542,7 @@ namespace Solbevel.DaqSys
                     Version version = new Version(_deviceInfo.HwVersionMajor, _deviceInfo.HwVersionMinor);
                     return version;
                 }
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetHardwareVersion, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetHardwareVersion, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -561,7 +561,7 @@ namespace Solbevel.DaqSys
                     DaqSysInterface.DeviceType type = _type;
                     return type;
                 }
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceType, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceType, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
             private set
             {
@@ -581,7 +581,7 @@ namespace Solbevel.DaqSys
                     int installedSensors = _installedSensors;
                     return installedSensors;
                 }
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetInstalledSensors, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetInstalledSensors, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
             private set
             {
@@ -603,7 +603,7 @@ namespace Solbevel.DaqSys
                     int installedFootSwSensors = _installedFootSwSensors;
                     return installedFootSwSensors;
                 }
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetInstalledSensors, DeviceError.ActionNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetInstalledSensors, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
             private set
             {
@@ -950,7 +950,7 @@ namespace Solbevel.DaqSys
                 CmdOutEndPoint = null;
                 CmdInEndPoint = null;
                 DataEndpoint = null;
-                this.Mode = DaqSysInterface.DeviceMode.Unknown;
+                this.Mode = DaqSysInterface.DeviceMode.Undefined;
 
                 //
                 // Check if we haven't any device
@@ -1058,13 +1058,13 @@ namespace Solbevel.DaqSys
                                         switch (deviceMode)
                                         {
                                             case 0:
-                                                this.Mode = DaqSysInterface.DeviceMode.ClinicModeL20;
+                                                this.Mode = DaqSysInterface.DeviceMode.Master;
                                                 break;                                            
                                             case 2:
-                                                this.Mode = DaqSysInterface.DeviceMode.VisualFeedbackMode;
+                                                this.Mode = DaqSysInterface.DeviceMode.MasterSlave;
                                                 break;
                                             case 1:
-                                                this.Mode = DaqSysInterface.DeviceMode.ClinicModeL10;
+                                                this.Mode = DaqSysInterface.DeviceMode.Slave;
                                                 break;
                                         }
                                         // The first matching unit wins, and later devices in the
@@ -1201,7 +1201,7 @@ namespace Solbevel.DaqSys
         /// This command allows to determine if the device is configured/ready to operate
         /// </summary>
         /// <param name="isConfigured">True if the device is configured/ready to operate, false otherwise</param>
-        /// <returns>DeviceError.NoError in case of success</returns>
+        /// <returns>DeviceError.Success in case of success</returns>
         internal DeviceError GetFPGAConfiguredFlag(out bool isConfigured)
         {
             // A 38-byte buffer makes SendCommand exchange a full frame and copy the answer payload
@@ -1211,7 +1211,7 @@ namespace Solbevel.DaqSys
             DeviceError deviceError;
 
             // Get the FPGA configuration flag
-            if ((deviceError = SendCommand(0xDF, ref cmdBuffer)) != DeviceError.NoError)
+            if ((deviceError = SendCommand(0xDF, ref cmdBuffer)) != DeviceError.Success)
             {
                 return deviceError;
             }
@@ -1221,7 +1221,7 @@ namespace Solbevel.DaqSys
             {
                 isConfigured = true;
             }
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -1230,14 +1230,14 @@ namespace Solbevel.DaqSys
         /// </summary>
         /// <param name="cmd">Command</param>
         /// <param name="dataBuffer">In/Out, contains the parameter to send in input and the input parameter if output argument is requested</param>
-        /// <returns>DeviceError.NoError in case of success</returns>
+        /// <returns>DeviceError.Success in case of success</returns>
         internal DeviceError SendCommand(byte cmd, ref byte[] dataBuffer)
         {
             // The state check runs before the lock. Inside the lock, null endpoints left by a
             // failed probe also give NotConnected.
             if (this.State == DeviceState.NotConnected)
             {
-                return DeviceError.NotConnected;
+                return DeviceError.DeviceNotConnected;
             }
             // The lock serializes each request and its answer with probing, firmware transfer and
             // dispose, so two exchanges never interleave on the command endpoints.
@@ -1245,7 +1245,7 @@ namespace Solbevel.DaqSys
             {
                 if (CmdOutEndPoint == null || CmdInEndPoint == null)
                 {
-                    return DeviceError.NotConnected;
+                    return DeviceError.DeviceNotConnected;
                 }
                 byte[] appCmdBuffer = new byte[40];
                 int cmdBufferLen;
@@ -1262,9 +1262,9 @@ namespace Solbevel.DaqSys
                         // AnswerTransferError a failed receive.
                         CmdOutEndPoint.Abort();
                         CmdOutEndPoint.Reset();
-                        return DeviceError.CmdTransferError;
+                        return DeviceError.SendingCommand;
                     }
-                    return DeviceError.NoError;
+                    return DeviceError.Success;
                 }
                 
                 // The frame layout is the same in both directions: byte 0 is the command, byte 1
@@ -1283,7 +1283,7 @@ namespace Solbevel.DaqSys
                 {
                     CmdOutEndPoint.Abort();
                     CmdOutEndPoint.Reset();
-                    return DeviceError.CmdTransferError;
+                    return DeviceError.SendingCommand;
                 }
 
                 // Read the answer
@@ -1291,20 +1291,20 @@ namespace Solbevel.DaqSys
                 {
                     CmdInEndPoint.Abort();
                     CmdInEndPoint.Reset();
-                    return DeviceError.AnswerTransferError;
+                    return DeviceError.ReceivingCommandReply;
                 }
                 // The answer is accepted only if it echoes the command and a zero in byte 1. Its
                 // payload then overwrites dataBuffer, so callers read results from the array they
                 // sent. Example: the echo test sends payload 0 to 9 and expects 0 to 9 back.
                 if (appCmdBuffer[0] != cmd || appCmdBuffer[1] != 0x00)
                 {
-                    return DeviceError.AnswerError;
+                    return DeviceError.DeviceErrorExecutingCommand;
                 }
                 for (int i = 0; i < 38; i++)
                 {
                     dataBuffer[i] = appCmdBuffer[i + 2];
                 }
-                return DeviceError.NoError;
+                return DeviceError.Success;
             }
         }
 
@@ -1316,18 +1316,18 @@ namespace Solbevel.DaqSys
         /// <param name="fw_offset">Firmware offset</param>
         /// <param name="fw_len">Firmware length</param>
         /// <param name="fw_image">Firmware image</param>
-        /// <returns>DeviceError.NoError in case of success</returns>
+        /// <returns>DeviceError.Success in case of success</returns>
         internal DeviceError SendFirmwareCode(byte cmd, ushort fw_offset, ushort fw_len, ref byte[] fw_image)
         {
             if (this.State == DeviceState.NotConnected)
             {
-                return DeviceError.NotConnected;
+                return DeviceError.DeviceNotConnected;
             }
             lock (_endPointAccessCodeLocher)
             {
                 if (CmdOutEndPoint == null || CmdInEndPoint == null)
                 {
-                    return DeviceError.NotConnected;
+                    return DeviceError.DeviceNotConnected;
                 }
                 // The buffer is sized from CyUSB.Util.MaxFwSize plus a 6-byte header.
                 // ConfigureFPGA sets that size to 0xFFFF first, so any ushort fw_len fits in 65541
@@ -1360,7 +1360,7 @@ namespace Solbevel.DaqSys
                     {
                         CmdOutEndPoint.Abort();
                         CmdOutEndPoint.Reset();
-                        return DeviceError.FwCmdTransferError;
+                        return DeviceError.SendingFpgaConfigurationImage;
                     }
                     // Restore the original timeout
                     CmdOutEndPoint.TimeOut = 2000;
@@ -1370,16 +1370,16 @@ namespace Solbevel.DaqSys
                     {
                         CmdInEndPoint.Abort();
                         CmdInEndPoint.Reset();
-                        return DeviceError.FwAnswerTransferError;
+                        return DeviceError.ReceivingUpdateFpgaConfigurationCommandReply;
                     }
                 }
                 
                 // Check the answer
                 if (appCmdBuffer[0] != cmd || appCmdBuffer[1] != 0x00)
                 {
-                    return DeviceError.FwAnswerError;
+                    return DeviceError.DeviceErrorExecutingUpdateFpgaConfigurationCommand;
                 }
-                return DeviceError.NoError;
+                return DeviceError.Success;
             }
         }
         #endregion
@@ -1531,7 +1531,7 @@ namespace Solbevel.DaqSys
         /// </summary>
         internal void ClearDeviceError()
         {
-            this.Error = DeviceError.NoError;
+            this.Error = DeviceError.Success;
         }
 
         /// <summary>
@@ -1559,7 +1559,7 @@ namespace Solbevel.DaqSys
                 // InitializeDevice, or from its cleared form after DisableAllFunctionalities.
                 return _deviceConditionedFunctionalities.IsAvailable(conditionedFunctionality);
             }
-            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceDependentFunctAvailability, DeviceError.ActionNotAllowed);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceDependentFunctAvailability, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
         #endregion
 
@@ -1567,7 +1567,7 @@ namespace Solbevel.DaqSys
         /// <summary>
         /// FPGA firmware update
         /// </summary>
-        /// <returns>DeviceError.NoError in case of success</returns>
+        /// <returns>DeviceError.Success in case of success</returns>
         internal DeviceError UpdateFPGAFirmware()
         {
             // Unlike InitializeDevice, every state change here raises StateChanged: first
@@ -1575,7 +1575,7 @@ namespace Solbevel.DaqSys
             this.ClearDeviceError();
 
             // Update the device state
-            this.SetDeviceState(DeviceState.Configuring, true);
+            this.SetDeviceState(DeviceState.UpdatingFirmware, true);
 
             // Stop the data transfer
             this.DataTransfer.Stop();
@@ -1585,25 +1585,25 @@ namespace Solbevel.DaqSys
             // The data transfer is stopped before the firmware is sent. DataTransfer must exist at
             // this point, which holds after a unit was detected in the constructor or
             // DeviceRemoved, or after DeviceAttached ran.
-            if ((deviceError = this.ConfigureFPGA()) != DeviceError.NoError)
+            if ((deviceError = this.ConfigureFPGA()) != DeviceError.Success)
             {
                 this.SetDeviceError(deviceError);
-                this.SetDeviceState(DeviceState.Error, true);
+                this.SetDeviceState(DeviceState.InitializingError, true);
                 return deviceError;
             }
 
             // Configure the device with the last saved configuration parameters
-            if ((deviceError = _capture.SendCurrentConfiguration()) != DeviceError.NoError)
+            if ((deviceError = _capture.SendCurrentConfiguration()) != DeviceError.Success)
             {
                 this.SetDeviceError(deviceError);
-                this.SetDeviceState(DeviceState.Error, true);
+                this.SetDeviceState(DeviceState.InitializingError, true);
                 return deviceError;
             }
 
             // The device is ready to operate
-            this.SetDeviceState(DeviceState.Ready, true);
+            this.SetDeviceState(DeviceState.Idle, true);
             // FIFO and internal trigger are not reset on this path, unlike InitializeDevice.
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
         #endregion
 
@@ -1611,7 +1611,7 @@ namespace Solbevel.DaqSys
         /// <summary>
         /// Configure FPGA
         /// </summary>
-        /// <returns>DeviceError.NoError in case of success</returns>
+        /// <returns>DeviceError.Success in case of success</returns>
         private DeviceError ConfigureFPGA()
         {
             // MaxFwSize is a static of the CyUSB library, so this sets the limit for every user of
@@ -1640,7 +1640,7 @@ namespace Solbevel.DaqSys
             // A parse failure returns DataFormatNotValid before any command is sent.
             if (CyUSB.Util.ParseHexData(fileHexData, dataBuffer, ref entryLen, ref offset) == false)
             {
-                return DeviceError.DataFormatNotValid;
+                return DeviceError.ParsingFpgaConfigurationFile;
             }
             //
             // Send command
@@ -1649,28 +1649,28 @@ namespace Solbevel.DaqSys
             // The whole image goes out in one transfer. The FPGA flag is then read back, so a
             // transfer that succeeds without the FPGA coming up still fails with
             // FPGANotConfigured.
-            if ((deviceError = this.SendFirmwareCode(0xDE, offset, entryLen, ref dataBuffer)) != DeviceError.NoError)
+            if ((deviceError = this.SendFirmwareCode(0xDE, offset, entryLen, ref dataBuffer)) != DeviceError.Success)
             {
                 return deviceError;
             }
 
             // Check if the FPGA has been actually loaded
             bool isConfigured;
-            if ((deviceError = this.GetFPGAConfiguredFlag(out isConfigured)) != DeviceError.NoError)
+            if ((deviceError = this.GetFPGAConfiguredFlag(out isConfigured)) != DeviceError.Success)
             {
                 return deviceError;
             }
             if (isConfigured == false)
             {
-                return DeviceError.FPGANotConfigured;
+                return DeviceError.FpgaConfiguredFlagNotAsserted;
             }
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
         /// Communicate with the device
         /// </summary>
-        /// <returns>DeviceError.NoError in case of success</returns>
+        /// <returns>DeviceError.Success in case of success</returns>
         private DeviceError DeviceCommunicationTest()
         {
             byte[] cmdParams = new byte[38];
@@ -1683,7 +1683,7 @@ namespace Solbevel.DaqSys
                 cmdParams[i] = (byte)i;
             }
             DeviceError deviceError;
-            if ((deviceError = SendCommand(0xD9, ref cmdParams)) != DeviceError.NoError) // Echo command
+            if ((deviceError = SendCommand(0xD9, ref cmdParams)) != DeviceError.Success) // Echo command
             {
                 return deviceError;
             }
@@ -1691,16 +1691,16 @@ namespace Solbevel.DaqSys
             {
                 if (cmdParams[i] != i)
                 {
-                    return DeviceError.EchoFailed;
+                    return DeviceError.ReadingBackCommunicationTestData;
                 }
             }
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
         /// Reset the device FIFO
         /// </summary>
-        /// <returns>DeviceError.NoError in case of success</returns>
+        /// <returns>DeviceError.Success in case of success</returns>
         private DeviceError ResetFIFO()
         {
             byte[] commandBuffer = null;
@@ -1713,7 +1713,7 @@ namespace Solbevel.DaqSys
         /// <summary>
         /// Reset the device Internal Trigger
         /// </summary>
-        /// <returns>DeviceError.NoError in case of success</returns>
+        /// <returns>DeviceError.Success in case of success</returns>
         private DeviceError ResetInternalTrigger()
         {
             byte[] commandBuffer = null;
@@ -1727,7 +1727,7 @@ namespace Solbevel.DaqSys
         /// Read device information from the device and from the sensor board
         /// </summary>
         /// <param name="deviceInfo">Object that implements all the infos related to this device</param>
-        /// <returns>DeviceError.NoError in case of success</returns>
+        /// <returns>DeviceError.Success in case of success</returns>
         internal DeviceError ReadDeviceInfo(IDeviceInfo deviceInfo)
         {
             // Clear the object
@@ -1746,7 +1746,7 @@ namespace Solbevel.DaqSys
             // version and the stored mode come from either the EEPROM or the firmware, depending
             // on the branch below.
             DeviceError deviceError = this.ReadDeviceBoardEEPROMInfo(deviceBoardInfo);
-            if (deviceError != DeviceError.NoError)
+            if (deviceError != DeviceError.Success)
             {
                 return deviceError;
             }
@@ -1765,7 +1765,7 @@ namespace Solbevel.DaqSys
             // A major version of 0 from this query marks legacy firmware that lacks the command.
             // In that case, the firmware version and mode are taken from the EEPROM.
             deviceError = _sensor.FirmwareVersion(out firmwareVersion);
-            if (deviceError != DeviceError.NoError)
+            if (deviceError != DeviceError.Success)
             {
                 return deviceError;
             }
@@ -1800,7 +1800,7 @@ namespace Solbevel.DaqSys
                 // EEPROM 1 with query 2 passes and stores Mode 2. An EEPROM code above 2 is not
                 // checked, and the query value is stored.
                 deviceError = _sensor.GetModeCode(out deviceModeFromQueryCmd);
-                if (deviceError != DeviceError.NoError)
+                if (deviceError != DeviceError.Success)
                 {
                     return deviceError;
                 }
@@ -1811,15 +1811,15 @@ namespace Solbevel.DaqSys
                 //
                 if ((modeFromDeviceBoardEEPROM == 0) && (deviceModeFromQueryCmd != 0))
                 {
-                    return DeviceError.DeviceBoardMFCNotValid;
+                    return DeviceError.ConflictingDeviceModeFromEEPROMandFromMicro;
                 }
                 else if ((modeFromDeviceBoardEEPROM == 1) && (deviceModeFromQueryCmd != 2))
                 {
-                    return DeviceError.DeviceBoardMFCNotValid;
+                    return DeviceError.ConflictingDeviceModeFromEEPROMandFromMicro;
                 }
                 else if ((modeFromDeviceBoardEEPROM == 2) && (deviceModeFromQueryCmd != 1))
                 {
-                    return DeviceError.DeviceBoardMFCNotValid;
+                    return DeviceError.ConflictingDeviceModeFromEEPROMandFromMicro;
                 }
                 else
                 {
@@ -1827,14 +1827,14 @@ namespace Solbevel.DaqSys
                     deviceInfo.Mode = (byte)deviceModeFromQueryCmd;
                 }
             }
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
         /// Read device information from the read device board EEPROM (board with the Cypress FX2LP chip)
         /// </summary>
         /// <param name="eepromInfo">Object that implements all the infos related to the device board EEPROM</param>
-        /// <returns>DeviceError.NoError in case of success</returns>
+        /// <returns>DeviceError.Success in case of success</returns>
         internal DeviceError ReadDeviceBoardEEPROMInfo(IDeviceBoardEEpromInfo eepromInfo)
         {
             byte[] cmdBuffer = new byte[38];
@@ -1842,7 +1842,7 @@ namespace Solbevel.DaqSys
 
             // On failure every field is zeroed, Mode and Type included, unlike ClearDeviceInfo,
             // which uses 0xFF for those two.
-            if ((deviceError = SendCommand(0xD0, ref cmdBuffer)) != DeviceError.NoError)
+            if ((deviceError = SendCommand(0xD0, ref cmdBuffer)) != DeviceError.Success)
             {
                 eepromInfo.HwVersionMajor = 0;
                 eepromInfo.HwVersionMinor = 0;
@@ -1860,14 +1860,14 @@ namespace Solbevel.DaqSys
             eepromInfo.FwVersionMinor = cmdBuffer[3];
             eepromInfo.Mode = cmdBuffer[4];
             eepromInfo.Type = cmdBuffer[5];
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>
         /// Write device information into the device board EEPROM (board with the Cypress FX2LP chip)
         /// </summary>
         /// <param name="eepromInfo">Object that implements all the infos related to the device board EEPROM</param>
-        /// <returns>DeviceError.NoError in case of success</returns>
+        /// <returns>DeviceError.Success in case of success</returns>
         internal DeviceError WriteDeviceBoardEEPROMInfo(IDeviceBoardEEpromInfo eepromInfo)
         {
             byte[] cmdBuffer = new byte[38];
@@ -1883,11 +1883,11 @@ namespace Solbevel.DaqSys
             cmdBuffer[5] = eepromInfo.Type;
 
             DeviceError deviceError;
-            if ((deviceError = SendCommand(0xD1, ref cmdBuffer)) != DeviceError.NoError)
+            if ((deviceError = SendCommand(0xD1, ref cmdBuffer)) != DeviceError.Success)
             {
                 return deviceError;
             }
-            return DeviceError.NoError;
+            return DeviceError.Success;
         }
 
         /// <summary>

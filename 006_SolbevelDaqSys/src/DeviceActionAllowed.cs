@@ -30,273 +30,273 @@ namespace Solbevel.DaqSys
 
             
             //Initializing the cells with the correct valid actions and DeviceState
-            #region DeviceState.UpdateMode
+            #region DeviceState.UpdatingFirmware
 
-            //DeviceState.UpdateMode row initialization
+            //DeviceState.UpdatingFirmware row initialization
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.UpdateMode), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.UpDateDeviceFirmware)] = true;
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.UpdatingFirmware), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.UpDateDeviceFirmware)] = true;
 
             // Only the five actions in this row are accepted in UpdateMode. Capture, sensor and
             // memory actions all stay false here.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.UpdateMode), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceFirmwareVersion)] = true;
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.UpdatingFirmware), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceFirmwareVersion)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.UpdateMode), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceHardwareVersion)] = true;
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.UpdatingFirmware), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceHardwareVersion)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.UpdateMode), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.AccessDeviceEEPROM)] = true;
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.UpdatingFirmware), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.AccessDeviceEEPROM)] = true;
 
             // Reading the RF channel is listed in every state's row, so it is never rejected while
             // the state is one of these four.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.UpdateMode), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceRFChannel)] = true;
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.UpdatingFirmware), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceRFChannel)] = true;
 
             
             #endregion
 
 
-            #region DeviceState.NoSensorSessionStarted
+            #region DeviceState.Idle
 
 
-            //DeviceState.NoSensorSessionStarted row initialization -----------------------------------------------------
+            //DeviceState.Idle row initialization -----------------------------------------------------
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                           DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StartCapturing)] = true;
 
             // From here on, each entry adds one accepted action to the NoSensorSessionStarted row.
             // This is the widest row, and it is the only row that allows StartCapturing,
             // UpDateDeviceFirmware, the memory recording, clearing and formatting actions, and RF
             // channel changes.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                 DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ConfigureCapture)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StopCapturing)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetCaptureConfiguration)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                  DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ChangeSensorLedStatus)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                      DeviceActionHelper.ConvertEnumToUShort(DeviceAction.CheckSensorElectrodeImpedance)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.EnableDisableSensor)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                  DeviceActionHelper.ConvertEnumToUShort(DeviceAction.EnableDisableAccelerometerOffsetDetection)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                      DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ConfigureSensor)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetSensorConfiguration)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceFirmwareVersion)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                      DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceHardwareVersion)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.AccessDeviceEEPROM)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                  DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ConfigureDeviceAudio)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceAudioConfiguration)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceInstalledSensors)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceType)] = true;
 
             // This row allows starting a firmware update, which the UpdateMode row also accepts.
             // No other row lists it.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.UpDateDeviceFirmware)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StartSensorMemoryRecording)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StopSensorMemoryRecording)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ClearSensorMemory)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.FormatSensorMemory)] = true;
 
             // Starting and stopping memory reads are allowed here and in StoringEnvelope. They are
             // not allowed in SensorSessionStarted.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                      DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StartReadingSensorMemory)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                      DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StopReadingSensorMemory)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.EnableSensorMemory)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.DisableSensorMemory)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.CalibrateImuOffset)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WriteSyncData)] = true;
 
             // Changing the device or sensor RF channel appears only in this row. Every other state
             // can read the channel but not change it.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                           DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ChangeDeviceRFChannel)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ChangeSensorRFChannel)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceRFChannel)] = true;
 
             // Both IMU calibration step actions appear only in this row.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SetFirstImuCalibrationStep)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SetNextImuCalibrationStep)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SaveMPStatus)] = true;
 
             // GetDeviceDependentFunctAvailability is listed for all states except UpdateMode.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.NoSensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceDependentFunctAvailability)] = true;
 
-            //DeviceState.NoSensorSessionStarted row initialization ends here -----------------------------------------------------
+            //DeviceState.Idle row initialization ends here -----------------------------------------------------
 
             #endregion
 
 
-            #region DeviceState.SensorSessionStarted
+            #region DeviceState.Capturing
 
-            //DeviceState.SensorSessionStarted row initialization
+            //DeviceState.Capturing row initialization
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.SensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                     DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StopCapturing)] = true;
 
             // Rows that are not listed here are untouched, so the SensorSessionStarted row is
             // limited to these entries. StartCapturing is absent, so a second start is rejected
             // while a session runs.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.SensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetCaptureConfiguration)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.SensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetSensorConfiguration)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.SensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ChangeSensorLedStatus)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.SensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.EnableDisableAccelerometerOffsetDetection)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.SensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceFirmwareVersion)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.SensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceHardwareVersion)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.SensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ConfigureDeviceAudio)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.SensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceAudioConfiguration)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.SensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceInstalledSensors)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.SensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceType)] = true;
 
             // ChangeInternalTriggerStatus is set only in the SensorSessionStarted row, so it is
             // rejected in every other state.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.SensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ChangeInternalTriggerStatus)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.SensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                      DeviceActionHelper.ConvertEnumToUShort(DeviceAction.CalibrateImuOffset)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.SensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.WriteSyncData)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.SensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceRFChannel)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.SensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SaveMPStatus)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.SensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceDependentFunctAvailability)] = true;
 
             // ConfigureSensor is accepted here as well as in NoSensorSessionStarted.
             // ConfigureCapture is not, so the capture setup cannot be changed while this state
             // holds.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.SensorSessionStarted),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ConfigureSensor)] = true;
 
-            //DeviceState.SensorSessionStarted row initialization ends here -----------------------------------------------------
+            //DeviceState.Capturing row initialization ends here -----------------------------------------------------
             
             #endregion
 
 
-            #region DeviceState.StoringEnvelope
+            #region DeviceState.ReadingSensorMemory
 
 
-            //DeviceState.StoringEnvelope row initialization
+            //DeviceState.ReadingSensorMemory row initialization
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.StoringEnvelope),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ReadingSensorMemory),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetCaptureConfiguration)] = true;
 
             // The StoringEnvelope row holds only queries, audio configuration and the start/stop
             // memory read pair. No capture, sensor configuration or memory write action is set
             // true for this state.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.StoringEnvelope),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ReadingSensorMemory),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetSensorConfiguration)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.StoringEnvelope),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ReadingSensorMemory),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceFirmwareVersion)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.StoringEnvelope),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ReadingSensorMemory),
                                      DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceHardwareVersion)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.StoringEnvelope),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ReadingSensorMemory),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ConfigureDeviceAudio)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.StoringEnvelope),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ReadingSensorMemory),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceAudioConfiguration)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.StoringEnvelope),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ReadingSensorMemory),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceInstalledSensors)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.StoringEnvelope),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ReadingSensorMemory),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceType)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.StoringEnvelope),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ReadingSensorMemory),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StartReadingSensorMemory)] = true;
 
             // StopReadingSensorMemory must stay listed in this row, or a read started in this
             // state could not be stopped through this check.
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.StoringEnvelope),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ReadingSensorMemory),
                                           DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StopReadingSensorMemory)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.StoringEnvelope),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ReadingSensorMemory),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceRFChannel)] = true;
 
-            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.StoringEnvelope),
+            _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ReadingSensorMemory),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceDependentFunctAvailability)] = true;
 
-            //DeviceState.StoringEnvelope row initialization ends here -----------------------------------------------------
+            //DeviceState.ReadingSensorMemory row initialization ends here -----------------------------------------------------
 
             
             #endregion

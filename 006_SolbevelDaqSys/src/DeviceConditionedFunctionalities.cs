@@ -30,55 +30,55 @@ namespace Solbevel.DaqSys
 
         internal void DisableAllFunctionalities()
         {
-            _funcAvailableTable[(int)ConditionedFunctionalities.EepromAccess] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.AudioConfiguration] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.SetRecPeriod] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.GetRecMaxTime] = false;
-            _funcAvailableTable[(int)ConditionedFunctionalities.SetRTC] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.RF_FrequencySetting] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.SelectiveMemoryReading] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.GyroscopeOffsetCalibration] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.MPLStatusSaving] = false;
+            _funcAvailableTable[(int)ConditionedFunctionalities.FromSensorInfoReading] = false;
         }
 
         internal void Initialize(IVersion fwVersion)
         {
-            _funcAvailableTable[(int)ConditionedFunctionalities.EepromAccess] = true;
-            _funcAvailableTable[(int)ConditionedFunctionalities.AudioConfiguration] = true;
-			_funcAvailableTable[(int)ConditionedFunctionalities.SetRecPeriod] = true;
-            _funcAvailableTable[(int)ConditionedFunctionalities.GetRecMaxTime] = true;
-            _funcAvailableTable[(int)ConditionedFunctionalities.SetRTC] = true;
-            // Either version part above 200 turns off everything except SetRTC; the later checks
+            _funcAvailableTable[(int)ConditionedFunctionalities.RF_FrequencySetting] = true;
+            _funcAvailableTable[(int)ConditionedFunctionalities.SelectiveMemoryReading] = true;
+			_funcAvailableTable[(int)ConditionedFunctionalities.GyroscopeOffsetCalibration] = true;
+            _funcAvailableTable[(int)ConditionedFunctionalities.MPLStatusSaving] = true;
+            _funcAvailableTable[(int)ConditionedFunctionalities.FromSensorInfoReading] = true;
+            // Either version part above 200 turns off everything except FromSensorInfoReading; the later checks
             // can only clear more flags, never set one.
             if (fwVersion.Major > 200 || fwVersion.Minor > 200)
             {
-                _funcAvailableTable[(int)ConditionedFunctionalities.EepromAccess] = false;
-                _funcAvailableTable[(int)ConditionedFunctionalities.AudioConfiguration] = false;
-                _funcAvailableTable[(int)ConditionedFunctionalities.SetRecPeriod] = false;
-                _funcAvailableTable[(int)ConditionedFunctionalities.GetRecMaxTime] = false;
+                _funcAvailableTable[(int)ConditionedFunctionalities.RF_FrequencySetting] = false;
+                _funcAvailableTable[(int)ConditionedFunctionalities.SelectiveMemoryReading] = false;
+                _funcAvailableTable[(int)ConditionedFunctionalities.GyroscopeOffsetCalibration] = false;
+                _funcAvailableTable[(int)ConditionedFunctionalities.MPLStatusSaving] = false;
             }
             if (fwVersion.Major < 1)
             {
-				_funcAvailableTable[(int)ConditionedFunctionalities.EepromAccess] = false;
+				_funcAvailableTable[(int)ConditionedFunctionalities.RF_FrequencySetting] = false;
             }
-            // Worked example: version 1.1 keeps EepromAccess because its minor is not below 1. It
-            // loses AudioConfiguration and SetRTC because its minor is below 2, and loses the two
-            // recording items because its major is below 2. Any 2.x up to 200 keeps all five.
+            // Worked example: version 1.1 keeps RF_FrequencySetting because its minor is not below
+            // 1. It loses SelectiveMemoryReading and FromSensorInfoReading because its minor is
+            // below 2, and loses the two calibration items because its major is below 2. Any 2.x up to 200 keeps all five.
             if (fwVersion.Major == 1 && fwVersion.Minor < 1)
             {
-                _funcAvailableTable[(int)ConditionedFunctionalities.EepromAccess] = false;
+                _funcAvailableTable[(int)ConditionedFunctionalities.RF_FrequencySetting] = false;
             }
 
             if (fwVersion.Major < 1)
             {
-                _funcAvailableTable[(int)ConditionedFunctionalities.AudioConfiguration] = false;
-                _funcAvailableTable[(int)ConditionedFunctionalities.SetRTC] = false;
+                _funcAvailableTable[(int)ConditionedFunctionalities.SelectiveMemoryReading] = false;
+                _funcAvailableTable[(int)ConditionedFunctionalities.FromSensorInfoReading] = false;
             }
             if (fwVersion.Major == 1 && fwVersion.Minor < 2)
             {
-                _funcAvailableTable[(int)ConditionedFunctionalities.AudioConfiguration] = false;
-                _funcAvailableTable[(int)ConditionedFunctionalities.SetRTC] = false;
+                _funcAvailableTable[(int)ConditionedFunctionalities.SelectiveMemoryReading] = false;
+                _funcAvailableTable[(int)ConditionedFunctionalities.FromSensorInfoReading] = false;
             }
 			if (fwVersion.Major < 2)
 			{
-				_funcAvailableTable[(int)ConditionedFunctionalities.SetRecPeriod] = false;
-				_funcAvailableTable[(int)ConditionedFunctionalities.GetRecMaxTime] = false;
+				_funcAvailableTable[(int)ConditionedFunctionalities.GyroscopeOffsetCalibration] = false;
+				_funcAvailableTable[(int)ConditionedFunctionalities.MPLStatusSaving] = false;
 			}
 		}
 

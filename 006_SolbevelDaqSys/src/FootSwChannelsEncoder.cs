@@ -65,7 +65,7 @@ namespace Solbevel.DaqSys
             {
                 // PODO is a plain OR: any enabled sensor above its threshold sets the whole value.
                 // Repeated hits assign the same constant, so check order does not matter.
-                case FootSwProtocol.PODO:
+                case FootSwProtocol.FullFoot:
                     {
                         if(captureConfiguration.FootSwATransducerEnabled.T_A)
                         {
@@ -136,7 +136,7 @@ namespace Solbevel.DaqSys
                 // added, so it counts once however many are active. T_T then adds BAR. The T_T
                 // checks must stay after the others: moved earlier, a later PODO assignment would
                 // overwrite the BAR already added.
-                case FootSwProtocol.PODOBAR:
+                case FootSwProtocol.HalfFoot:
                     {
                         if(captureConfiguration.FootSwATransducerEnabled.T_A)
                         {
@@ -207,7 +207,7 @@ namespace Solbevel.DaqSys
                     }
                 // Every sensor adds a distinct weight, so each combination of active sensors gives
                 // its own sum. For example, T_A and T_T together give 11649 + 1458 = 13107.
-                case FootSwProtocol.TIPTOE_HEELS:
+                case FootSwProtocol.QuarterFoot:
                     {
                         if(captureConfiguration.FootSwATransducerEnabled.T_A)
                         {

@@ -163,9 +163,9 @@ namespace Solbevel.DaqSys
             for (int i = 0; i < MaxSensorsNumber; i++)
             {
                 _enabledSensors[i] = false;
-                _sensorType[i] = SensorType.unknown;
-                _accelerometerFullScale[i] = AccelerometerFullScale.Fs2G;
-                _gyroscopeFullScale[i] = GyroscopeFullScale.Fs1000DegreesPerSecond;
+                _sensorType[i] = SensorType.UNKNOWN_SENSOR;
+                _accelerometerFullScale[i] = AccelerometerFullScale.g_2;
+                _gyroscopeFullScale[i] = GyroscopeFullScale.dps_1000;
             }
 
             _readDataFromMemory = false;
@@ -176,7 +176,7 @@ namespace Solbevel.DaqSys
 
             _imuRawData = false;
             _imuMagnetometerDisabled = false;
-            _imuAcqType = ImuAcqType.RawDataSixDofMixedFilter;
+            _imuAcqType = ImuAcqType.RawData;
         }
         
         /// <summary>
@@ -189,7 +189,7 @@ namespace Solbevel.DaqSys
             {
             // During disposal nothing is sent and Ok is returned, so retry loops and reset paths
             // end quietly instead of throwing.
-            if (IsDisposing) return DeviceError.Ok;
+            if (IsDisposing) return DeviceError.Success;
 
             DeviceError error;
 
@@ -206,7 +206,7 @@ namespace Solbevel.DaqSys
             if ((error = _device.SendCommand(
                 DeviceSensorConfigurationSetCommand,
                 ref buf))
-                != DeviceError.Ok)
+                != DeviceError.Success)
             {
                 return error;
             }
@@ -229,7 +229,7 @@ namespace Solbevel.DaqSys
         DeviceError ResetSensorCommand() 
         {
             if (IsDisposing) 
-                return DeviceError.Ok;
+                return DeviceError.Success;
 
             byte[] buf = new byte[DataBufferSize];
 
@@ -248,12 +248,12 @@ namespace Solbevel.DaqSys
 
             // Build buffer for sending to device            
             DeviceError err;
-            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Success)
             {
                        return err;
                    }
 
-            return DeviceError.Ok;
+            return DeviceError.Success;
 
 
         }
@@ -313,11 +313,11 @@ namespace Solbevel.DaqSys
             {
                 if (sensorCommandBuffer1[index] != sensorCommandBuffer2[index])
                 {
-                    return DeviceError.SensorCommandGetErrorDataValue;
+                    return DeviceError.ReadingBackSensorCommandBuffer;
                 }
             }
 
-            return DeviceError.Ok;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -365,27 +365,27 @@ namespace Solbevel.DaqSys
         {
             switch (_imuAcqType)
             {
-                case ImuAcqType.RawDataSixDofMixedFilter:
+                case ImuAcqType.RawData:
                     sensorCommandBuffer[19] = (byte)(sensorCommandBuffer[19] | (byte)0x30);
                     break;
 
-                case ImuAcqType.ComplementaryFilter:
+                case ImuAcqType.Fused9xData_142Hz:
                     sensorCommandBuffer[19] = (byte)(sensorCommandBuffer[19] | (byte)0x40);
                     break;
 
-                case ImuAcqType.SixAxisFusion:
+                case ImuAcqType.Fused6xData_284Hz:
                     sensorCommandBuffer[19] = (byte)(sensorCommandBuffer[19] | (byte)0x50);
                     break;
 
-                case ImuAcqType.NineAxisFusion:
+                case ImuAcqType.Fused9xData_71Hz:
                     sensorCommandBuffer[19] = (byte)(sensorCommandBuffer[19] | (byte)0x60);
                     break;
 
-                case ImuAcqType.AndroidNineAxisFusion:
+                case ImuAcqType.Fused6xData_142Hz:
                     sensorCommandBuffer[19] = (byte)(sensorCommandBuffer[19] | (byte)0x70);
                     break;
 
-                case ImuAcqType.RawDataNineDofMixedFilter:
+                case ImuAcqType.Mixed6xData_142Hz:
                     sensorCommandBuffer[19] = (byte)(sensorCommandBuffer[19] | (byte)0x80);
                     break;
             }
@@ -479,16 +479,16 @@ namespace Solbevel.DaqSys
                 sensorFullScaleBits = 0;
                 switch (_accelerometerFullScale[sensor])
                 {
-                    case AccelerometerFullScale.Fs2G:
+                    case AccelerometerFullScale.g_2:
                         sensorFullScaleBits = 0x00;
                         break;
-                    case AccelerometerFullScale.Fs4G:
+                    case AccelerometerFullScale.g_4:
                         sensorFullScaleBits = 0x01;
                         break;
-                    case AccelerometerFullScale.Fs8G:
+                    case AccelerometerFullScale.g_8:
                         sensorFullScaleBits = 0x02;
                         break;
-                    case AccelerometerFullScale.Fs16G:
+                    case AccelerometerFullScale.g_16:
                         sensorFullScaleBits = 0x03;
                         break;
                 }
@@ -508,16 +508,16 @@ namespace Solbevel.DaqSys
                 sensorFullScaleBits = 0;
                 switch (_accelerometerFullScale[sensor])
                 {
-                    case AccelerometerFullScale.Fs2G:
+                    case AccelerometerFullScale.g_2:
                         sensorFullScaleBits = 0x00;
                         break;
-                    case AccelerometerFullScale.Fs4G:
+                    case AccelerometerFullScale.g_4:
                         sensorFullScaleBits = 0x01;
                         break;
-                    case AccelerometerFullScale.Fs8G:
+                    case AccelerometerFullScale.g_8:
                         sensorFullScaleBits = 0x02;
                         break;
-                    case AccelerometerFullScale.Fs16G:
+                    case AccelerometerFullScale.g_16:
                         sensorFullScaleBits = 0x03;
                         break;
                 }
@@ -535,16 +535,16 @@ namespace Solbevel.DaqSys
                 sensorFullScaleBits = 0;
                 switch (_accelerometerFullScale[sensor])
                 {
-                    case AccelerometerFullScale.Fs2G:
+                    case AccelerometerFullScale.g_2:
                         sensorFullScaleBits = 0x00;
                         break;
-                    case AccelerometerFullScale.Fs4G:
+                    case AccelerometerFullScale.g_4:
                         sensorFullScaleBits = 0x01;
                         break;
-                    case AccelerometerFullScale.Fs8G:
+                    case AccelerometerFullScale.g_8:
                         sensorFullScaleBits = 0x02;
                         break;
-                    case AccelerometerFullScale.Fs16G:
+                    case AccelerometerFullScale.g_16:
                         sensorFullScaleBits = 0x03;
                         break;
                 }
@@ -562,16 +562,16 @@ namespace Solbevel.DaqSys
                 sensorFullScaleBits = 0;
                 switch (_accelerometerFullScale[sensor])
                 {
-                    case AccelerometerFullScale.Fs2G:
+                    case AccelerometerFullScale.g_2:
                         sensorFullScaleBits = 0x00;
                         break;
-                    case AccelerometerFullScale.Fs4G:
+                    case AccelerometerFullScale.g_4:
                         sensorFullScaleBits = 0x01;
                         break;
-                    case AccelerometerFullScale.Fs8G:
+                    case AccelerometerFullScale.g_8:
                         sensorFullScaleBits = 0x02;
                         break;
-                    case AccelerometerFullScale.Fs16G:
+                    case AccelerometerFullScale.g_16:
                         sensorFullScaleBits = 0x03;
                         break;
                 }
@@ -600,16 +600,16 @@ namespace Solbevel.DaqSys
                 sensorFullScaleBits = 0;
                 switch (_gyroscopeFullScale[sensor])
                 {
-                    case GyroscopeFullScale.Fs250DegreesPerSecond:
+                    case GyroscopeFullScale.dps_250:
                         sensorFullScaleBits = 0x00;
                         break;
-                    case GyroscopeFullScale.Fs500DegreesPerSecond:
+                    case GyroscopeFullScale.dps_500:
                         sensorFullScaleBits = 0x01;
                         break;
-                    case GyroscopeFullScale.Fs1000DegreesPerSecond:
+                    case GyroscopeFullScale.dps_1000:
                         sensorFullScaleBits = 0x02;
                         break;
-                    case GyroscopeFullScale.Fs2000DegreesPerSecond:
+                    case GyroscopeFullScale.dps_2000:
                         sensorFullScaleBits = 0x03;
                         break;
                 }
@@ -627,16 +627,16 @@ namespace Solbevel.DaqSys
                 sensorFullScaleBits = 0;
                 switch (_gyroscopeFullScale[sensor])
                 {
-                    case GyroscopeFullScale.Fs250DegreesPerSecond:
+                    case GyroscopeFullScale.dps_250:
                         sensorFullScaleBits = 0x00;
                         break;
-                    case GyroscopeFullScale.Fs500DegreesPerSecond:
+                    case GyroscopeFullScale.dps_500:
                         sensorFullScaleBits = 0x01;
                         break;
-                    case GyroscopeFullScale.Fs1000DegreesPerSecond:
+                    case GyroscopeFullScale.dps_1000:
                         sensorFullScaleBits = 0x02;
                         break;
-                    case GyroscopeFullScale.Fs2000DegreesPerSecond:
+                    case GyroscopeFullScale.dps_2000:
                         sensorFullScaleBits = 0x03;
                         break;
                 }
@@ -654,16 +654,16 @@ namespace Solbevel.DaqSys
                 sensorFullScaleBits = 0;
                 switch (_gyroscopeFullScale[sensor])
                 {
-                    case GyroscopeFullScale.Fs250DegreesPerSecond:
+                    case GyroscopeFullScale.dps_250:
                         sensorFullScaleBits = 0x00;
                         break;
-                    case GyroscopeFullScale.Fs500DegreesPerSecond:
+                    case GyroscopeFullScale.dps_500:
                         sensorFullScaleBits = 0x01;
                         break;
-                    case GyroscopeFullScale.Fs1000DegreesPerSecond:
+                    case GyroscopeFullScale.dps_1000:
                         sensorFullScaleBits = 0x02;
                         break;
-                    case GyroscopeFullScale.Fs2000DegreesPerSecond:
+                    case GyroscopeFullScale.dps_2000:
                         sensorFullScaleBits = 0x03;
                         break;
                 }
@@ -681,16 +681,16 @@ namespace Solbevel.DaqSys
                 sensorFullScaleBits = 0;
                 switch (_gyroscopeFullScale[sensor])
                 {
-                    case GyroscopeFullScale.Fs250DegreesPerSecond:
+                    case GyroscopeFullScale.dps_250:
                         sensorFullScaleBits = 0x00;
                         break;
-                    case GyroscopeFullScale.Fs500DegreesPerSecond:
+                    case GyroscopeFullScale.dps_500:
                         sensorFullScaleBits = 0x01;
                         break;
-                    case GyroscopeFullScale.Fs1000DegreesPerSecond:
+                    case GyroscopeFullScale.dps_1000:
                         sensorFullScaleBits = 0x02;
                         break;
-                    case GyroscopeFullScale.Fs2000DegreesPerSecond:
+                    case GyroscopeFullScale.dps_2000:
                         sensorFullScaleBits = 0x03;
                         break;
                 }
@@ -747,12 +747,12 @@ namespace Solbevel.DaqSys
             EncodeImuMagnetometerDisabledBit(buf);
 
             DeviceError err;
-            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Success)
             {
                 return err;
             }
 
-            return DeviceError.Ok;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -767,7 +767,7 @@ namespace Solbevel.DaqSys
                 {
                     throw new DaqDeviceException(
                         DaqDeviceExceptionType.unableToGetDeviceRFChannel,
-                        DeviceError.WrongDeviceFirmwareVersion);
+                        DeviceError.FunctionNotAvailable);
                 }
                 return GetDeviceRFChannel();
             }
@@ -782,7 +782,7 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.EnableDisableSensor))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensor, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             int sensorsInstalled = _device.InstalledSensors;
@@ -822,7 +822,7 @@ namespace Solbevel.DaqSys
 
 
             DeviceError err;
-            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensor, err);
             }
@@ -836,7 +836,7 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.EnableDisableSensor))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensor, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             int sensorsInstalled = _device.InstalledSensors;
@@ -875,7 +875,7 @@ namespace Solbevel.DaqSys
             EncodeImuMagnetometerDisabledBit(buf);
 
             DeviceError err;
-            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensor, err);
             }
@@ -909,7 +909,7 @@ namespace Solbevel.DaqSys
             EncodeImuMagnetometerDisabledBit(buf);
 
             DeviceError err;
-            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensor, err);
             }
@@ -923,7 +923,7 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.EnableDisableSensor))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableFootSwSensor, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableFootSwSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             int footSwSensorsInstalled = _device.InstalledFootSwSensors;
@@ -953,7 +953,7 @@ namespace Solbevel.DaqSys
             EncodeImuMagnetometerDisabledBit(buf);
 
             DeviceError err;
-            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableFootSwSensor, err);
             }
@@ -966,7 +966,7 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.EnableDisableSensor))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableFootSwSensor, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableFootSwSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             _enabledFootSwSensors = false;
@@ -986,7 +986,7 @@ namespace Solbevel.DaqSys
             EncodeImuMagnetometerDisabledBit(buf);
 
             DeviceError err;
-            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableFootSwSensor, err);
             }
@@ -1003,7 +1003,7 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.ConfigureSensor))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             // Build buffer for sending to device
@@ -1013,38 +1013,38 @@ namespace Solbevel.DaqSys
             // default unknown.
             switch (sensorConfiguration.SensorType)
             {
-                    case    SensorType.wleft:
-                    case    SensorType.wright:
-                    case    SensorType.wild:
-                    case    SensorType.xsens:
+                    case    SensorType.EMG_SENSOR:
+                    case    SensorType.INERTIAL_SENSOR:
+                    case    SensorType.ANALOG_GP_SENSOR:
+                    case    SensorType.FSW_SENSOR:
                         break;
 
                     default:
-                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.WrongSensorType);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.WrongSensorConfigurationSensorType);
             }
 
             switch (sensorConfiguration.AccelerometerFullScale)
             {
-                case    AccelerometerFullScale.Fs2G:
-                case    AccelerometerFullScale.Fs4G:
-                case    AccelerometerFullScale.Fs8G:
-                case    AccelerometerFullScale.Fs16G:
+                case    AccelerometerFullScale.g_2:
+                case    AccelerometerFullScale.g_4:
+                case    AccelerometerFullScale.g_8:
+                case    AccelerometerFullScale.g_16:
                     break;
 
                 default:
-                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.WrongSensorAccelerometerFullScale);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.WrongSensorConfigurationAccelerometerFullScale);
             }
 
             switch (sensorConfiguration.GyroscopeFullScale)
             {
-                case    GyroscopeFullScale.Fs250DegreesPerSecond:
-                case    GyroscopeFullScale.Fs500DegreesPerSecond:
-                case    GyroscopeFullScale.Fs1000DegreesPerSecond:
-                case    GyroscopeFullScale.Fs2000DegreesPerSecond:
+                case    GyroscopeFullScale.dps_250:
+                case    GyroscopeFullScale.dps_500:
+                case    GyroscopeFullScale.dps_1000:
+                case    GyroscopeFullScale.dps_2000:
                     break;
 
                 default:
-                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.WrongSensorGyroscopeFullScale);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, DeviceError.WrongSensorConfigurationGyroscopeFullScale);
             }
 
             int sensorsInstalled = _device.InstalledSensors;
@@ -1085,7 +1085,7 @@ namespace Solbevel.DaqSys
             EncodeImuMagnetometerDisabledBit(buf);
 
             DeviceError err;
-            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToConfigureSensor, err);
             }
@@ -1099,7 +1099,7 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.GetSensorConfiguration))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorConfiguration, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetSensorConfiguration, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             int sensorsInstalled = _device.InstalledSensors;
@@ -1127,7 +1127,7 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.EnableDisableAccelerometerOffsetDetection))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDetectAccelerometerOffset, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDetectAccelerometerOffset, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             // Build buffer for sending to device
@@ -1166,7 +1166,7 @@ namespace Solbevel.DaqSys
             }
 
             DeviceError err;
-            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToDetectAccelerometerOffset, err);
             }
@@ -1182,7 +1182,7 @@ namespace Solbevel.DaqSys
         {            
             if (!_device.IsActionAllowed(DeviceAction.EnableDisableAccelerometerOffsetDetection))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDetectAccelerometerOffset, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDetectAccelerometerOffset, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             var sensorCommandReports = new SensorCheckReport[MaxSensorsNumber];
@@ -1191,13 +1191,13 @@ namespace Solbevel.DaqSys
             // Initializes sensors command reports
             for (int index = 0; index < MaxSensorsNumber; index++)
             {
-                sensorCommandReports[index] = SensorCheckReport.NotEnabled;
+                sensorCommandReports[index] = SensorCheckReport.NotExecuted;
             }
 
             DeviceError err;
             if ((err =  _device.SendCommand(
                 DeviceSensorConfigurationGetCommand,
-                ref sensorCommandBuffer)) != DeviceError.Ok)
+                ref sensorCommandBuffer)) != DeviceError.Success)
             {
                 // The reset's own result is ignored, so the exception reports the original read
                 // error.
@@ -1213,11 +1213,11 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.EnableDisableAccelerometerOffsetDetection))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDetectAccelerometerOffset, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDetectAccelerometerOffset, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             DeviceError err;
-            if ((err = ResetSensorCommand()) != DeviceError.Ok)
+            if ((err = ResetSensorCommand()) != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToDetectAccelerometerOffset, err);
             }
@@ -1231,7 +1231,7 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.CheckSensorElectrodeImpedance))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             // Build buffer for sending to device
@@ -1270,7 +1270,7 @@ namespace Solbevel.DaqSys
             }
 
             DeviceError err;
-            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, err);
             }
@@ -1286,7 +1286,7 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.CheckSensorElectrodeImpedance))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             var sensorCommandReports = new SensorCheckReport[MaxSensorsNumber];
@@ -1295,13 +1295,13 @@ namespace Solbevel.DaqSys
             // Initializes sensors command reports
             for (int index = 0; index < MaxSensorsNumber; index++)
             {
-                sensorCommandReports[index] = SensorCheckReport.NotEnabled;
+                sensorCommandReports[index] = SensorCheckReport.NotExecuted;
             }
 
             DeviceError err;
             if ((err = _device.SendCommand(
                 DeviceSensorConfigurationGetCommand,
-                ref sensorCommandBuffer)) != DeviceError.Ok)
+                ref sensorCommandBuffer)) != DeviceError.Success)
             {
                 ResetSensorCommand();
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, err);
@@ -1317,11 +1317,11 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.CheckSensorElectrodeImpedance))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             DeviceError err;
-            if ((err = ResetSensorCommand()) != DeviceError.Ok)
+            if ((err = ResetSensorCommand()) != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToCheckElectrodeImpedance, err);
             }
@@ -1343,7 +1343,7 @@ namespace Solbevel.DaqSys
             // Initializes sensors command reports
             for (int index = 0; index < MaxSensorsNumber; index++)
             {
-                sensorCommandReports[index] = SensorCheckReport.NotEnabled;
+                sensorCommandReports[index] = SensorCheckReport.NotExecuted;
             }
 
             do
@@ -1351,7 +1351,7 @@ namespace Solbevel.DaqSys
                 DeviceError err;
                 if ((err = _device.SendCommand(
                     DeviceSensorConfigurationGetCommand,
-                    ref sensorCommandBuffer)) != DeviceError.Ok)
+                    ref sensorCommandBuffer)) != DeviceError.Success)
                 {
                     return err;
                 }
@@ -1369,7 +1369,7 @@ namespace Solbevel.DaqSys
             }
             while (loop);
 
-            return DeviceError.Ok;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -1414,11 +1414,11 @@ namespace Solbevel.DaqSys
                     if ((sensorCommandBuffer[30] & bitMask) == 0)
                     {
                         valueOk = false;
-                        sensorCommandReports[sensorIndex] = SensorCheckReport.BadValue;
+                        sensorCommandReports[sensorIndex] = SensorCheckReport.Failed;
                     }
                     else
                     {
-                        sensorCommandReports[sensorIndex] = SensorCheckReport.GoodValue;
+                        sensorCommandReports[sensorIndex] = SensorCheckReport.Passed;
                     }
                 }
 
@@ -1437,11 +1437,11 @@ namespace Solbevel.DaqSys
                     if ((sensorCommandBuffer[31] & bitMask) == 0)
                     {
                         valueOk = false;
-                        sensorCommandReports[sensorIndex] = SensorCheckReport.BadValue;
+                        sensorCommandReports[sensorIndex] = SensorCheckReport.Failed;
                     }
                     else
                     {
-                        sensorCommandReports[sensorIndex] = SensorCheckReport.GoodValue;
+                        sensorCommandReports[sensorIndex] = SensorCheckReport.Passed;
                     }
                 }
 
@@ -1463,7 +1463,7 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.ChangeSensorLedStatus))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnSensorLedOn, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnSensorLedOn, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             // Build buffer for sending to device
@@ -1500,7 +1500,7 @@ namespace Solbevel.DaqSys
             }
 
             DeviceError err;
-            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnSensorLedOn, err);
             }
@@ -1515,7 +1515,7 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.ChangeSensorLedStatus))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnFootSwSensorLedOn, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnFootSwSensorLedOn, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             // Build buffer for sending to device
@@ -1554,7 +1554,7 @@ namespace Solbevel.DaqSys
             }
 
             DeviceError err;
-            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnFootSwSensorLedOn, err);
             }
@@ -1568,11 +1568,11 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.ChangeSensorLedStatus))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnAllSensorLedsOff, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnAllSensorLedsOff, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             DeviceError err;
-            if ((err = ResetSensorCommand()) != DeviceError.Ok)
+            if ((err = ResetSensorCommand()) != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToTurnAllSensorLedsOff, err);
             }
@@ -1587,7 +1587,7 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.StartSensorMemoryRecording))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryRecording, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryRecording, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             // Build buffer for sending to device
@@ -1616,12 +1616,12 @@ namespace Solbevel.DaqSys
             {
                 err = ExecuteStartMemoryRecordingCmd(buf);
                 errCounter++;
-                if ((errCounter < RetriesNumberForStartingMemoryRecording) && (err != DeviceError.Ok))
+                if ((errCounter < RetriesNumberForStartingMemoryRecording) && (err != DeviceError.Success))
                 {
                     Thread.Sleep(200);
                 }
-            } while ((errCounter < RetriesNumberForStartingMemoryRecording) && (err != DeviceError.Ok));
-            if (err != DeviceError.Ok)
+            } while ((errCounter < RetriesNumberForStartingMemoryRecording) && (err != DeviceError.Success));
+            if (err != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryRecording, err);
             }
@@ -1637,7 +1637,7 @@ namespace Solbevel.DaqSys
         {
             DeviceError err;
 
-            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
             {
                 return err;
             }
@@ -1650,7 +1650,7 @@ namespace Solbevel.DaqSys
             {
                 if ((err = _device.SendCommand(
                     DeviceSensorConfigurationGetCommand,
-                    ref buf)) != DeviceError.Ok)
+                    ref buf)) != DeviceError.Success)
                 {
                     return err;
                 }
@@ -1678,14 +1678,14 @@ namespace Solbevel.DaqSys
             if (error)
             {
                 ResetSensorCommand();
-                return DeviceError.SensorMemoryRecordingNotStarted;
+                return DeviceError.TimeoutExecutingSensorCommand;
             }
 
-            if ((err = ResetSensorCommand()) != DeviceError.Ok)
+            if ((err = ResetSensorCommand()) != DeviceError.Success)
             {
                 return err;
             }
-            return DeviceError.Ok;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -1696,7 +1696,7 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.StopSensorMemoryRecording))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryRecording, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryRecording, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             // Build buffer for sending to device
@@ -1723,12 +1723,12 @@ namespace Solbevel.DaqSys
             {
                 err = ExecuteStopMemoryRecordingCmd(buf);
                 errCounter++;
-                if ((errCounter < RetriesNumberForStoppingMemoryRecording) && (err != DeviceError.Ok))
+                if ((errCounter < RetriesNumberForStoppingMemoryRecording) && (err != DeviceError.Success))
                 {
                     Thread.Sleep(200);
                 }
-            } while ((errCounter < RetriesNumberForStoppingMemoryRecording) && (err != DeviceError.Ok));
-            if (err != DeviceError.Ok)
+            } while ((errCounter < RetriesNumberForStoppingMemoryRecording) && (err != DeviceError.Success));
+            if (err != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryRecording, err);
             }
@@ -1742,7 +1742,7 @@ namespace Solbevel.DaqSys
         {
             DeviceError err;
 
-            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
             {
                 return err;
             }
@@ -1755,7 +1755,7 @@ namespace Solbevel.DaqSys
             {
                 if ((err = _device.SendCommand(
                     DeviceSensorConfigurationGetCommand,
-                    ref buf)) != DeviceError.Ok)
+                    ref buf)) != DeviceError.Success)
                 {
                     return err;
                 }
@@ -1781,14 +1781,14 @@ namespace Solbevel.DaqSys
             if (error)
             {
                 ResetSensorCommand();
-                return DeviceError.SensorMemoryRecordingNotStarted;
+                return DeviceError.TimeoutExecutingSensorCommand;
             }
 
-            if ((err = ResetSensorCommand()) != DeviceError.Ok)
+            if ((err = ResetSensorCommand()) != DeviceError.Success)
             {
                 return err;
             }
-            return DeviceError.Ok;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -1840,7 +1840,7 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.ClearSensorMemory))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToClearSensorMemory, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToClearSensorMemory, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             // Build buffer for sending to device
@@ -1884,12 +1884,12 @@ namespace Solbevel.DaqSys
             {
                 err = ExecuteClearMemoryCmd(buf, sensor);
                 errCounter++;
-                if ((errCounter < RetriesNumberForClearingMemory) && (err != DeviceError.Ok))
+                if ((errCounter < RetriesNumberForClearingMemory) && (err != DeviceError.Success))
                 {
                     Thread.Sleep(200);
                 }
-            } while ((errCounter < RetriesNumberForClearingMemory) && (err != DeviceError.Ok));
-            if (err != DeviceError.Ok)
+            } while ((errCounter < RetriesNumberForClearingMemory) && (err != DeviceError.Success));
+            if (err != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToClearSensorMemory, err);
             }
@@ -1905,24 +1905,24 @@ namespace Solbevel.DaqSys
         {
             DeviceError err;
 
-            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
             {
                 return err;
             }
 
             var sensorCommandReports = new SensorCheckReport[MaxSensorsNumber];
-            if ((err = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.Ok)
+            if ((err = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.Success)
             {
                 ResetSensorCommand();
-                if(err != DeviceError.SensorMemoryRecordingNotStarted)
+                if(err != DeviceError.TimeoutExecutingSensorCommand)
                     return err;
             }
 
-            if ((err = ResetSensorCommand()) != DeviceError.Ok)
+            if ((err = ResetSensorCommand()) != DeviceError.Success)
             {
                 return err;
             }
-            return DeviceError.Ok;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -1933,7 +1933,7 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.FormatSensorMemory))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToFormatSensorMemory, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToFormatSensorMemory, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             // Build buffer for sending to device
@@ -1977,12 +1977,12 @@ namespace Solbevel.DaqSys
             {
                     err = ExecuteFormatMemoryCmd(buf, sensor);
                 errCounter++;
-                if ((errCounter < RetriesNumberForFormattingMemory) && (err != DeviceError.Ok))
+                if ((errCounter < RetriesNumberForFormattingMemory) && (err != DeviceError.Success))
                 {
                     Thread.Sleep(200);
                 }
-            } while ((errCounter < RetriesNumberForFormattingMemory) && (err != DeviceError.Ok));
-            if (err != DeviceError.Ok)
+            } while ((errCounter < RetriesNumberForFormattingMemory) && (err != DeviceError.Success));
+            if (err != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToFormatSensorMemory, err);
             }
@@ -1995,24 +1995,24 @@ namespace Solbevel.DaqSys
         {
             DeviceError err;
 
-            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
             {
                 return err;
             }
 
             var sensorCommandReports = new SensorCheckReport[MaxSensorsNumber];
-            if ((err = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.Ok)
+            if ((err = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.Success)
             {
                 ResetSensorCommand();
-                if (err != DeviceError.SensorMemoryRecordingNotStarted)
+                if (err != DeviceError.TimeoutExecutingSensorCommand)
                     return err;
             }
 
-            if ((err = ResetSensorCommand()) != DeviceError.Ok)
+            if ((err = ResetSensorCommand()) != DeviceError.Success)
             {
                 return err;
             }
-            return DeviceError.Ok;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -2026,7 +2026,7 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.StartReadingSensorMemory))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             // Build buffer for sending to device
@@ -2052,7 +2052,7 @@ namespace Solbevel.DaqSys
             EncodeImuMagnetometerDisabledBit(buf);
 
             DeviceError err;
-            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, err);
             }
@@ -2077,7 +2077,7 @@ namespace Solbevel.DaqSys
             EncodeImuDataTypeBit(buf);
             EncodeImuMagnetometerDisabledBit(buf);
 
-            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorMemoryReading, err);
             }
@@ -2092,12 +2092,12 @@ namespace Solbevel.DaqSys
         {
             if (!_device._deviceConditionedFunctionalities.IsAvailable(ConditionedFunctionalities.SelectiveMemoryReading))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorSelectiveMemoryReading, DeviceError.WrongDeviceFirmwareVersion);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorSelectiveMemoryReading, DeviceError.FunctionNotAvailable);
             }
 
             if (!_device.IsActionAllowed(DeviceAction.StartReadingSensorMemory))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorSelectiveMemoryReading, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorSelectiveMemoryReading, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             // Build buffer for sending to device
@@ -2124,7 +2124,7 @@ namespace Solbevel.DaqSys
             EncodeImuMagnetometerDisabledBit(buf);
 
             DeviceError err;
-            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorSelectiveMemoryReading, err);
             }
@@ -2148,7 +2148,7 @@ namespace Solbevel.DaqSys
             EncodeImuDataTypeBit(buf);
             EncodeImuMagnetometerDisabledBit(buf);
 
-            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToStartSensorSelectiveMemoryReading, err);
             }
@@ -2162,7 +2162,7 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.StopReadingSensorMemory))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryReading, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryReading, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             // Build buffer for sending to device
@@ -2183,7 +2183,7 @@ namespace Solbevel.DaqSys
             EncodeImuMagnetometerDisabledBit(buf);
 
             DeviceError err;
-            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(buf)) != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToStopSensorMemoryReading, err);
             }
@@ -2199,7 +2199,7 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.EnableSensorMemory))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensorMemoryMode, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToEnableSensorMemoryMode, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             // Build buffer for sending to device
@@ -2226,12 +2226,12 @@ namespace Solbevel.DaqSys
             {
                 err = ExecuteEnableSensorMemoryModeCmd(buf);
                 errCounter++;
-                if ((errCounter < RetriesNumberForEnablingMemoryMode) && (err != DeviceError.Ok))
+                if ((errCounter < RetriesNumberForEnablingMemoryMode) && (err != DeviceError.Success))
                 {
                     Thread.Sleep(200);
                 }
-            } while ((errCounter < RetriesNumberForEnablingMemoryMode) && (err != DeviceError.Ok));
-            if (err != DeviceError.Ok)
+            } while ((errCounter < RetriesNumberForEnablingMemoryMode) && (err != DeviceError.Success));
+            if (err != DeviceError.Success)
             {
                 _enableMemory = false;
                 ResetSensorCommand();
@@ -2248,7 +2248,7 @@ namespace Solbevel.DaqSys
         {
             DeviceError err;
 
-            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
             {
                 return err;
             }
@@ -2261,7 +2261,7 @@ namespace Solbevel.DaqSys
             {
                 if ((err = _device.SendCommand(
                     DeviceSensorConfigurationGetCommand,
-                    ref buf)) != DeviceError.Ok)
+                    ref buf)) != DeviceError.Success)
                 {
                     return err;
                 }
@@ -2283,14 +2283,14 @@ namespace Solbevel.DaqSys
             if (error)
             {
                 ResetSensorCommand();
-                return DeviceError.SensorMemoryRecordingNotStarted;
+                return DeviceError.TimeoutExecutingSensorCommand;
             }
 
-            if ((err = ResetSensorCommand()) != DeviceError.Ok)
+            if ((err = ResetSensorCommand()) != DeviceError.Success)
             {
                 return err;
             }
-            return DeviceError.Ok;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -2302,7 +2302,7 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.DisableSensorMemory))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensorMemoryMode, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensorMemoryMode, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             // Build buffer for sending to device
@@ -2327,12 +2327,12 @@ namespace Solbevel.DaqSys
             {
                 err = ExecuteDisableSensorMemoryModeCmd(buf);
                 errCounter++;
-                if ((errCounter < RetriesNumberForDisablingMemoryMode) && (err != DeviceError.Ok))
+                if ((errCounter < RetriesNumberForDisablingMemoryMode) && (err != DeviceError.Success))
                 {
                     Thread.Sleep(200);
                 }
-            } while ((errCounter < RetriesNumberForDisablingMemoryMode) && (err != DeviceError.Ok));
-            if (err != DeviceError.Ok)
+            } while ((errCounter < RetriesNumberForDisablingMemoryMode) && (err != DeviceError.Success));
+            if (err != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToDisableSensorMemoryMode, err);
             }
@@ -2345,7 +2345,7 @@ namespace Solbevel.DaqSys
         {
             DeviceError err;
 
-            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
             {
                 return err;
             }
@@ -2358,7 +2358,7 @@ namespace Solbevel.DaqSys
             {
                 if ((err = _device.SendCommand(
                     DeviceSensorConfigurationGetCommand,
-                    ref buf)) != DeviceError.Ok)
+                    ref buf)) != DeviceError.Success)
                 {
                     return err;
                 }
@@ -2380,14 +2380,14 @@ namespace Solbevel.DaqSys
             if (error)
             {
                 ResetSensorCommand();
-                return DeviceError.SensorMemoryRecordingNotStarted;
+                return DeviceError.TimeoutExecutingSensorCommand;
             }
 
-            if ((err = ResetSensorCommand()) != DeviceError.Ok)
+            if ((err = ResetSensorCommand()) != DeviceError.Success)
             {
                 return err;
             }
-            return DeviceError.Ok;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -2399,17 +2399,17 @@ namespace Solbevel.DaqSys
         {
             if (!_device.IsActionAllowed(DeviceAction.CalibrateImuOffset))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorImu, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorImu, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
-            if (( _imuAcqType != ImuAcqType.SixAxisFusion) &&
-                ( _imuAcqType != ImuAcqType.NineAxisFusion) &&
-                ( _imuAcqType != ImuAcqType.AndroidNineAxisFusion) &&
-                ( _imuAcqType != ImuAcqType.ComplementaryFilter) &&
-                ( _imuAcqType != ImuAcqType.RawDataSixDofMixedFilter) &&
-                ( _imuAcqType != ImuAcqType.RawDataNineDofMixedFilter) )
+            if (( _imuAcqType != ImuAcqType.Fused6xData_284Hz) &&
+                ( _imuAcqType != ImuAcqType.Fused9xData_71Hz) &&
+                ( _imuAcqType != ImuAcqType.Fused6xData_142Hz) &&
+                ( _imuAcqType != ImuAcqType.Fused9xData_142Hz) &&
+                ( _imuAcqType != ImuAcqType.RawData) &&
+                ( _imuAcqType != ImuAcqType.Mixed6xData_142Hz) )
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorImu, DeviceError.ImuDataTypeNotProcessed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorImu, DeviceError.ImuCalibrationNotAvailable);
             }
 
             // Build buffer for sending to device
@@ -2455,12 +2455,12 @@ namespace Solbevel.DaqSys
             {
                 err = ExecuteCalibrateImuCmd(buf, sensor);
                 errCounter++;
-                if ((errCounter < RetriesNumberForOffsetCalibration) && (err != DeviceError.Ok))
+                if ((errCounter < RetriesNumberForOffsetCalibration) && (err != DeviceError.Success))
                 {
                     Thread.Sleep(200);
                 }
-            } while ((errCounter < RetriesNumberForOffsetCalibration) && (err != DeviceError.Ok));
-            if (err != DeviceError.Ok)
+            } while ((errCounter < RetriesNumberForOffsetCalibration) && (err != DeviceError.Success));
+            if (err != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorImu, err);
             }
@@ -2473,24 +2473,24 @@ namespace Solbevel.DaqSys
         {
             DeviceError err;
 
-            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
             {
                 return err;
             }
 
             var sensorCommandReports = new SensorCheckReport[MaxSensorsNumber];
-            if ((err = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.Ok)
+            if ((err = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.Success)
             {
                 ResetSensorCommand();
-                if (err != DeviceError.SensorMemoryRecordingNotStarted)
+                if (err != DeviceError.TimeoutExecutingSensorCommand)
                     return err;
             }
 
-            if ((err = ResetSensorCommand()) != DeviceError.Ok)
+            if ((err = ResetSensorCommand()) != DeviceError.Success)
             {
                 return err;
             }
-            return DeviceError.Ok;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -2504,22 +2504,22 @@ namespace Solbevel.DaqSys
             {
                 throw new DaqDeviceException(
                     DaqDeviceExceptionType.unableToCalibrateSensorGyroscope,
-                    DeviceError.WrongDeviceFirmwareVersion);
+                    DeviceError.FunctionNotAvailable);
             }
 
             if (!_device.IsActionAllowed(DeviceAction.CalibrateImuOffset))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
-            if ((_imuAcqType != ImuAcqType.SixAxisFusion) &&
-                (_imuAcqType != ImuAcqType.NineAxisFusion) &&
-                (_imuAcqType != ImuAcqType.AndroidNineAxisFusion) &&
-                (_imuAcqType != ImuAcqType.ComplementaryFilter) &&
-                (_imuAcqType != ImuAcqType.RawDataSixDofMixedFilter) &&
-                (_imuAcqType != ImuAcqType.RawDataNineDofMixedFilter))
+            if ((_imuAcqType != ImuAcqType.Fused6xData_284Hz) &&
+                (_imuAcqType != ImuAcqType.Fused9xData_71Hz) &&
+                (_imuAcqType != ImuAcqType.Fused6xData_142Hz) &&
+                (_imuAcqType != ImuAcqType.Fused9xData_142Hz) &&
+                (_imuAcqType != ImuAcqType.RawData) &&
+                (_imuAcqType != ImuAcqType.Mixed6xData_142Hz))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, DeviceError.ImuDataTypeNotProcessed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, DeviceError.ImuCalibrationNotAvailable);
             }
 
             // Build buffer for sending to device
@@ -2563,12 +2563,12 @@ namespace Solbevel.DaqSys
             {
                 err = ExecuteCalibrateGyroCmd(buf, sensor);
                 errCounter++;
-                if ((errCounter < RetriesNumberForOffsetCalibration) && (err != DeviceError.Ok))
+                if ((errCounter < RetriesNumberForOffsetCalibration) && (err != DeviceError.Success))
                 {
                     Thread.Sleep(200);
                 }
-            } while ((errCounter < RetriesNumberForOffsetCalibration) && (err != DeviceError.Ok));
-            if (err != DeviceError.Ok)
+            } while ((errCounter < RetriesNumberForOffsetCalibration) && (err != DeviceError.Success));
+            if (err != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToCalibrateSensorGyroscope, err);
             }
@@ -2581,24 +2581,24 @@ namespace Solbevel.DaqSys
         {
             DeviceError err;
 
-            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
             {
                 return err;
             }
 
             var sensorCommandReports = new SensorCheckReport[MaxSensorsNumber];
-            if ((err = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.Ok)
+            if ((err = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.Success)
             {
                 ResetSensorCommand();
-                if (err != DeviceError.SensorMemoryRecordingNotStarted)
+                if (err != DeviceError.TimeoutExecutingSensorCommand)
                     return err;
             }
 
-            if ((err = ResetSensorCommand()) != DeviceError.Ok)
+            if ((err = ResetSensorCommand()) != DeviceError.Success)
             {
                 return err;
             }
-            return DeviceError.Ok;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -2612,21 +2612,21 @@ namespace Solbevel.DaqSys
             {
                 throw new DaqDeviceException(
                     DaqDeviceExceptionType.unableToSaveMPStatus,
-                    DeviceError.WrongDeviceFirmwareVersion);
+                    DeviceError.FunctionNotAvailable);
             }
 
             if (!_device.IsActionAllowed(DeviceAction.SaveMPStatus))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, DeviceError.OperationNotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
-            if ((_imuAcqType != ImuAcqType.SixAxisFusion) &&
-                (_imuAcqType != ImuAcqType.NineAxisFusion) &&
-                (_imuAcqType != ImuAcqType.AndroidNineAxisFusion) &&
-                (_imuAcqType != ImuAcqType.ComplementaryFilter) &&
-                (_imuAcqType != ImuAcqType.RawDataNineDofMixedFilter))
+            if ((_imuAcqType != ImuAcqType.Fused6xData_284Hz) &&
+                (_imuAcqType != ImuAcqType.Fused9xData_71Hz) &&
+                (_imuAcqType != ImuAcqType.Fused6xData_142Hz) &&
+                (_imuAcqType != ImuAcqType.Fused9xData_142Hz) &&
+                (_imuAcqType != ImuAcqType.Mixed6xData_142Hz))
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, DeviceError.ImuDataTypeNotSupported);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, DeviceError.SaveMPStatusNotAvailable);
             }
 
             // Build buffer for sending to device
@@ -2670,12 +2670,12 @@ namespace Solbevel.DaqSys
             {
                 err = ExecuteSaveMPStatusCmd(buf, sensor);
                 errCounter++;
-                if ((errCounter < RetriesNumberForOffsetCalibration) && (err != DeviceError.Ok))
+                if ((errCounter < RetriesNumberForOffsetCalibration) && (err != DeviceError.Success))
                 {
                     Thread.Sleep(200);
                 }
-            } while ((errCounter < RetriesNumberForOffsetCalibration) && (err != DeviceError.Ok));
-            if (err != DeviceError.Ok)
+            } while ((errCounter < RetriesNumberForOffsetCalibration) && (err != DeviceError.Success));
+            if (err != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToSaveMPStatus, err);
             }
@@ -2688,24 +2688,24 @@ namespace Solbevel.DaqSys
         {
             DeviceError err;
 
-            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
             {
                 return err;
             }
 
             var sensorCommandReports = new SensorCheckReport[MaxSensorsNumber];
-            if ((err = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.Ok)
+            if ((err = CheckSensorsCommandReports(sensor, sensorCommandReports)) != DeviceError.Success)
             {
                 ResetSensorCommand();
-                if (err != DeviceError.SensorMemoryRecordingNotStarted)
+                if (err != DeviceError.TimeoutExecutingSensorCommand)
                     return err;
             }
 
-            if ((err = ResetSensorCommand()) != DeviceError.Ok)
+            if ((err = ResetSensorCommand()) != DeviceError.Success)
             {
                 return err;
             }
-            return DeviceError.Ok;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -2719,7 +2719,7 @@ namespace Solbevel.DaqSys
             {
                 throw new DaqDeviceException(
                     DaqDeviceExceptionType.unableToGetDeviceRFChannel,
-                    DeviceError.OperationNotAllowed);
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             // Build buffer for sending to device
@@ -2751,12 +2751,12 @@ namespace Solbevel.DaqSys
                 // with the device error attached.
                 if ((err = _device.SendCommand(
                     DeviceSensorConfigurationSetCommand,
-                    ref buf2)) != DeviceError.Ok)
+                    ref buf2)) != DeviceError.Success)
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceRFChannel, err);
                 }
 
-                if ((err = CompareSensorCommandBufferValues(buf, buf2)) != DeviceError.Ok)
+                if ((err = CompareSensorCommandBufferValues(buf, buf2)) != DeviceError.Success)
                 {
                     throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceRFChannel, err);
                 }
@@ -2768,26 +2768,26 @@ namespace Solbevel.DaqSys
                 switch (rfChannel)
                 {
                     case (byte)0x07:
-                        return RFChannel.RFChannel1;
+                        return RFChannel.RFChannel_0;
                     case (byte)0x06:
-                        return RFChannel.RFChannel2;
+                        return RFChannel.RFChannel_1;
                     case (byte)0x05:
-                        return RFChannel.RFChannel3;
+                        return RFChannel.RFChannel_2;
                     case (byte)0x04:
-                        return RFChannel.RFChannel4;
+                        return RFChannel.RFChannel_3;
                     case (byte)0x03:
-                        return RFChannel.RFChannel5;
+                        return RFChannel.RFChannel_4;
                     case (byte)0x02:
-                        return RFChannel.RFChannel6;
+                        return RFChannel.RFChannel_5;
                     case (byte)0x01:
-                        return RFChannel.RFChannel7;
+                        return RFChannel.RFChannel_6;
                     case (byte)0x00:
-                        return RFChannel.RFChannel8;
+                        return RFChannel.RFChannel_7;
                     default:
-                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceRFChannel, DeviceError.WrongDeviceRFChannel);
+                        throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceRFChannel, DeviceError.WrongDeviceRFChannelFromDevice);
                 }
             }
-            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceRFChannel, DeviceError.OperationNotAllowed);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceRFChannel, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -2825,13 +2825,13 @@ namespace Solbevel.DaqSys
 
                 if ((err = _device.SendCommand(
                     DeviceSensorConfigurationSetCommand,
-                    ref buf2)) != DeviceError.Ok)
+                    ref buf2)) != DeviceError.Success)
                 {
                     return err;
                 }
 
                 // The version is built from reply byte 27, with 0 as its second part.
-                if ((err = CompareSensorCommandBufferValues(buf, buf2)) != DeviceError.Ok)
+                if ((err = CompareSensorCommandBufferValues(buf, buf2)) != DeviceError.Success)
                 {
                     return err;
                 }
@@ -2840,7 +2840,7 @@ namespace Solbevel.DaqSys
                 version = new Version(buf2[27], 0);
             }
 
-            return DeviceError.Ok;
+            return DeviceError.Success;
         
         }
 
@@ -2879,12 +2879,12 @@ namespace Solbevel.DaqSys
 
                 if ((err = _device.SendCommand(
                     DeviceSensorConfigurationSetCommand,
-                    ref buf2)) != DeviceError.Ok)
+                    ref buf2)) != DeviceError.Success)
                 {
                     return err;
                 }
 
-                if ((err = CompareSensorCommandBufferValues(buf, buf2)) != DeviceError.Ok)
+                if ((err = CompareSensorCommandBufferValues(buf, buf2)) != DeviceError.Success)
                 {
                     return err;
                 }
@@ -2893,7 +2893,7 @@ namespace Solbevel.DaqSys
                 modeCode = hardwareVersion;
             }
 
-            return DeviceError.Ok;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -2908,14 +2908,14 @@ namespace Solbevel.DaqSys
             {
                 throw new DaqDeviceException(
                     DaqDeviceExceptionType.unableToChangeDeviceRFChannel,
-                    DeviceError.WrongDeviceFirmwareVersion);
+                    DeviceError.FunctionNotAvailable);
             }
 
             if (!_device.IsActionAllowed(DeviceAction.ChangeDeviceRFChannel))
             {
                 throw new DaqDeviceException(
                     DaqDeviceExceptionType.unableToChangeDeviceRFChannel,
-                    DeviceError.OperationNotAllowed);
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             // Build buffer for sending to device
@@ -2926,35 +2926,35 @@ namespace Solbevel.DaqSys
             // A value outside the eight cases adds no bits, which encodes the same as channel 8.
             switch (rfChannel)
             {
-                case RFChannel.RFChannel1:
+                case RFChannel.RFChannel_0:
                     buf[19] = (byte)(buf[19] | (byte)0x07);
                     break;
 
-                case RFChannel.RFChannel2:
+                case RFChannel.RFChannel_1:
                     buf[19] = (byte)(buf[19] | (byte)0x06);
                     break;
 
-                case RFChannel.RFChannel3:
+                case RFChannel.RFChannel_2:
                     buf[19] = (byte)(buf[19] | (byte)0x05);
                     break;
 
-                case RFChannel.RFChannel4:
+                case RFChannel.RFChannel_3:
                     buf[19] = (byte)(buf[19] | (byte)0x04);
                     break;
 
-                case RFChannel.RFChannel5:
+                case RFChannel.RFChannel_4:
                     buf[19] = (byte)(buf[19] | (byte)0x03);
                     break;
 
-                case RFChannel.RFChannel6:
+                case RFChannel.RFChannel_5:
                     buf[19] = (byte)(buf[19] | (byte)0x02);
                     break;
 
-                case RFChannel.RFChannel7:
+                case RFChannel.RFChannel_6:
                     buf[19] = (byte)(buf[19] | (byte)0x01);
                     break;
 
-                case RFChannel.RFChannel8:
+                case RFChannel.RFChannel_7:
                     buf[19] = (byte)(buf[19] | (byte)0x00);
                     break;
             }
@@ -2975,7 +2975,7 @@ namespace Solbevel.DaqSys
             EncodeImuMagnetometerDisabledBit(buf);
 
             err = ExecuteChangeDeviceRFChannelCmd(buf);
-            if (err != DeviceError.Ok)
+            if (err != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeDeviceRFChannel, err);
             }
@@ -2989,16 +2989,16 @@ namespace Solbevel.DaqSys
         {
             DeviceError err;
 
-            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
             {
                 return err;
             }
 
-            if ((err = ResetSensorCommand()) != DeviceError.Ok)
+            if ((err = ResetSensorCommand()) != DeviceError.Success)
             {
                 return err;
             }
-            return DeviceError.Ok;
+            return DeviceError.Success;
         }
 
         /// <summary>
@@ -3012,14 +3012,14 @@ namespace Solbevel.DaqSys
             {
                 throw new DaqDeviceException(
                     DaqDeviceExceptionType.unableToChangeSensorRFChannel,
-                    DeviceError.WrongDeviceFirmwareVersion);
+                    DeviceError.FunctionNotAvailable);
             }
 
             if (!_device.IsActionAllowed(DeviceAction.ChangeSensorRFChannel))
             {
                 throw new DaqDeviceException(
                     DaqDeviceExceptionType.unableToChangeSensorRFChannel,
-                    DeviceError.OperationNotAllowed);
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
 
             // Build buffer for sending to device
@@ -3029,35 +3029,35 @@ namespace Solbevel.DaqSys
 
             switch (rfChannel)
             {
-                case RFChannel.RFChannel1:
+                case RFChannel.RFChannel_0:
                     buf[19] = (byte)(buf[19] | (byte)0x07);
                     break;
 
-                case RFChannel.RFChannel2:
+                case RFChannel.RFChannel_1:
                     buf[19] = (byte)(buf[19] | (byte)0x06);
                     break;
 
-                case RFChannel.RFChannel3:
+                case RFChannel.RFChannel_2:
                     buf[19] = (byte)(buf[19] | (byte)0x05);
                     break;
 
-                case RFChannel.RFChannel4:
+                case RFChannel.RFChannel_3:
                     buf[19] = (byte)(buf[19] | (byte)0x04);
                     break;
 
-                case RFChannel.RFChannel5:
+                case RFChannel.RFChannel_4:
                     buf[19] = (byte)(buf[19] | (byte)0x03);
                     break;
 
-                case RFChannel.RFChannel6:
+                case RFChannel.RFChannel_5:
                     buf[19] = (byte)(buf[19] | (byte)0x02);
                     break;
 
-                case RFChannel.RFChannel7:
+                case RFChannel.RFChannel_6:
                     buf[19] = (byte)(buf[19] | (byte)0x01);
                     break;
 
-                case RFChannel.RFChannel8:
+                case RFChannel.RFChannel_7:
                     buf[19] = (byte)(buf[19] | (byte)0x00);
                     break;
             }
@@ -3085,13 +3085,13 @@ namespace Solbevel.DaqSys
             {
                 err = ExecuteChangeSensorsRFChannelCmd(buf);
                 errCounter++;
-                if ((errCounter < RetriesNumberForSensorsRFChannelChange) && (err != DeviceError.Ok))
+                if ((errCounter < RetriesNumberForSensorsRFChannelChange) && (err != DeviceError.Success))
                 {
                     Thread.Sleep(200);
                 }
-            } while ((errCounter <RetriesNumberForSensorsRFChannelChange) && (err != DeviceError.Ok));
+            } while ((errCounter <RetriesNumberForSensorsRFChannelChange) && (err != DeviceError.Success));
 
-            if (err != DeviceError.Ok)
+            if (err != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToChangeSensorRFChannel, err);
             }
@@ -3105,24 +3105,24 @@ namespace Solbevel.DaqSys
         {
             DeviceError err;
 
-            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Ok)
+            if ((err = SendSensorCommandBuffer(sensorCommandBuffer)) != DeviceError.Success)
             {
                 return err;
             }
 
             var sensorCommandReports = new SensorCheckReport[MaxSensorsNumber];
-            if ((err = CheckSensorsCommandReports(0, sensorCommandReports)) != DeviceError.Ok)
+            if ((err = CheckSensorsCommandReports(0, sensorCommandReports)) != DeviceError.Success)
             {
                 ResetSensorCommand();
-                if (err != DeviceError.SensorMemoryRecordingNotStarted)
+                if (err != DeviceError.TimeoutExecutingSensorCommand)
                     return err;
             }
 
-            if ((err = ResetSensorCommand()) != DeviceError.Ok)
+            if ((err = ResetSensorCommand()) != DeviceError.Success)
             {
                 return err;
             }
-            return DeviceError.Ok;
+            return DeviceError.Success;
 
         }
 
@@ -3163,34 +3163,34 @@ namespace Solbevel.DaqSys
 
             switch (_imuAcqType)
             {
-                case 	ImuAcqType.RawDataSixDofMixedFilter:
+                case 	ImuAcqType.RawData:
                     _imuRawData = true;
                     _imuMagnetometerDisabled = false;
                     break;
-                case ImuAcqType.ComplementaryFilter:
+                case ImuAcqType.Fused9xData_142Hz:
                     _imuRawData = false;
                     _imuMagnetometerDisabled = false;
                     break;
-                case ImuAcqType.SixAxisFusion:
+                case ImuAcqType.Fused6xData_284Hz:
                     _imuRawData = false;
                     _imuMagnetometerDisabled = true;
                     break;
-                case ImuAcqType.NineAxisFusion:
+                case ImuAcqType.Fused9xData_71Hz:
                     _imuRawData = false;
                     _imuMagnetometerDisabled = false;
                     break;
-                case ImuAcqType.AndroidNineAxisFusion:
+                case ImuAcqType.Fused6xData_142Hz:
                     _imuRawData = false;
                     _imuMagnetometerDisabled = true;
                     break;
-                case ImuAcqType.RawDataNineDofMixedFilter:
+                case ImuAcqType.Mixed6xData_142Hz:
                     _imuRawData = true;
                     _imuMagnetometerDisabled = true;
                     break;
             }
 
             DeviceError err;
-            if ((err = ResetSensorCommand()) != DeviceError.Ok)
+            if ((err = ResetSensorCommand()) != DeviceError.Success)
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToSetIMUAcqType, err);
             }

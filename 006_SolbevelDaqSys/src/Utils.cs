@@ -42,7 +42,7 @@ namespace Solbevel.DaqSys
         {
             // The permission check comes before any device access, so a refused action never
             // reaches the board. The refusal is reported with the same exception type as a failed
-            // write, distinguished by DeviceError.NotAllowed.
+            // write, distinguished by DeviceError.ActionNotAllowedInTheCurrentDeviceState.
             if (_device.IsActionAllowed(DeviceAction.AccessDeviceEEPROM))
             {
                 var ret = _device.WriteDeviceBoardEEPROMInfo(eepromInfo);
@@ -54,7 +54,7 @@ namespace Solbevel.DaqSys
             else
             {
                 throw new DaqDeviceException(DaqDeviceExceptionType.unableToUpdateDeviceBoardEEPROMInfo,
-                    DeviceError.NotAllowed);
+                    DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 
@@ -75,7 +75,7 @@ namespace Solbevel.DaqSys
             
             // Reached only when the action is not allowed. A successful read has already returned
             // above.
-            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceBoardEEPROMInfo, DeviceError.NotAllowed);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToGetDeviceBoardEEPROMInfo, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace Solbevel.DaqSys
             }
             else
             {
-                throw new DaqDeviceException(DaqDeviceExceptionType.unableToUpdateFirmware, DeviceError.NotAllowed);
+                throw new DaqDeviceException(DaqDeviceExceptionType.unableToUpdateFirmware, DeviceError.ActionNotAllowedInTheCurrentDeviceState);
             }
         }
 

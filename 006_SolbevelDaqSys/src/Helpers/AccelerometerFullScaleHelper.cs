@@ -14,13 +14,13 @@ namespace Solbevel.DaqSys.Helpers
 		{
 			switch (value)
 			{
-				case 2: return AccelerometerFullScale.fullScale2g;
-				case 4: return AccelerometerFullScale.fullScale4g;
-				case 8: return AccelerometerFullScale.fullScale8g;
-				case 16: return AccelerometerFullScale.fullScale16g;
+				case 2: return AccelerometerFullScale.g_2;
+				case 4: return AccelerometerFullScale.g_4;
+				case 8: return AccelerometerFullScale.g_8;
+				case 16: return AccelerometerFullScale.g_16;
 				// Any other number, such as 3 or 0, throws DaqDeviceException with
 				// accelerometerFsNotFound instead of picking the nearest range.
-				default: throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.accelerometerFsNotFound);
+				default: throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongSensorConfigurationAccelerometerFullScale);
 			}
 		}
 
@@ -28,11 +28,11 @@ namespace Solbevel.DaqSys.Helpers
 		{
 			switch (value)
 			{
-				case AccelerometerFullScale.fullScale2g: return 2;
-				case AccelerometerFullScale.fullScale4g: return 4;
-				case AccelerometerFullScale.fullScale8g: return 8;
-				case AccelerometerFullScale.fullScale16g: return 16;
-				default: throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.accelerometerFsNotFound);
+				case AccelerometerFullScale.g_2: return 2;
+				case AccelerometerFullScale.g_4: return 4;
+				case AccelerometerFullScale.g_8: return 8;
+				case AccelerometerFullScale.g_16: return 16;
+				default: throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongSensorConfigurationAccelerometerFullScale);
 			}
 		}
 	}

@@ -14,15 +14,15 @@ namespace Solbevel.DaqSys.Helpers
             switch (period)
             {
                 case 100:
-                    return DataAvailableEventPeriod.Close100ms;
+                    return DataAvailableEventPeriod.ms_100;
                 case 50:
-                    return DataAvailableEventPeriod.Close50ms;
+                    return DataAvailableEventPeriod.ms_50;
                 case 25:
-                    return DataAvailableEventPeriod.Close25ms;
+                    return DataAvailableEventPeriod.ms_25;
                 case 10:
-                    return DataAvailableEventPeriod.Close10ms;
+                    return DataAvailableEventPeriod.ms_10;
                 default:
-                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.ErrorParameterOutOfRange);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationDataAvailableEventPeriod);
             }
             
         }
@@ -35,16 +35,16 @@ namespace Solbevel.DaqSys.Helpers
         {
             switch (period)
             {
-                case DataAvailableEventPeriod.Close100ms:
+                case DataAvailableEventPeriod.ms_100:
                     return 100;
-                case DataAvailableEventPeriod.Close50ms:
+                case DataAvailableEventPeriod.ms_50:
                     return 50;
-                case DataAvailableEventPeriod.Close25ms:
+                case DataAvailableEventPeriod.ms_25:
                     return 25;
-                case DataAvailableEventPeriod.Close10ms:
+                case DataAvailableEventPeriod.ms_10:
                     return 10;
                 default:
-                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.ErrorParameterOutOfRange);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationDataAvailableEventPeriod);
             }
         }
     }

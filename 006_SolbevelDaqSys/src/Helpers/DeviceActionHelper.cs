@@ -65,7 +65,7 @@ namespace Solbevel.DaqSys.Helpers
 				// Any action without a case, including an undefined integer cast to DeviceAction,
 				// raises DaqDeviceException typed unableToConvertParameter with internalError
 				// rather than returning a default code.
-				default: throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.internalError);
+				default: throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.UnspecifiedError);
 			}
 		}
 	}

@@ -13,25 +13,25 @@ namespace Solbevel.DaqSys.Helpers
         {
             switch (value)
             {
-                case DeviceState.Closing:
+                case DeviceState.CommunicationError:
                     return 0;
-                case DeviceState.Opened:
+                case DeviceState.Initializing:
                     return 1;
-                case DeviceState.Closed:
+                case DeviceState.NotConnected:
                     return 2;
-                case DeviceState.Starting:
+                case DeviceState.ReadingSensorMemory:
                     return 3;
-                case DeviceState.Stopping:
+                case DeviceState.InitializingError:
                     return 4;
-                case DeviceState.Started:
+                case DeviceState.Capturing:
                     return 5;
 
-                case DeviceState.HardwareConfigured:
+                case DeviceState.UpdatingFirmware:
                     return 6;
-                case DeviceState.AssociationConfigured:
+                case DeviceState.Idle:
                     return 7;
                 default:
-                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.ErrorBadState);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongDeviceState);
             }
         }
     }

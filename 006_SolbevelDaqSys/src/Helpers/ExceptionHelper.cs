@@ -40,10 +40,10 @@ namespace Solbevel.DaqSys.Helpers
 
             // set string value for each field
             _exeptionStringTable[(int)DaqDeviceExceptionType.deviceNotConnected] = "Device not connected";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToStartCaptureDataProcess] = "Unable to start capture data-transfer process";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToStartImpedanceDataProcess] = "Unable to start impedance data-transfer process";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToStartStreaming] = "Unable to start capturing";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToStopStreaming] = "Unable to stop capturing";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToStartCaptureDataTransfer] = "Unable to start capture data-transfer process";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToStartImpedanceDataTransfer] = "Unable to start impedance data-transfer process";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToStartCapturing] = "Unable to start capturing";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToStopCapturing] = "Unable to stop capturing";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToReadSensorMemoryStatus] = "Unable to read sensor memory status";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToGetCaptureConfiguration] = "Unable to get capture configuration";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToSetCaptureConfiguration] = "Unable to set capture configuration";
@@ -51,52 +51,52 @@ namespace Solbevel.DaqSys.Helpers
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToGetDeviceType] = "Unable to get device type";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToConfigureSensor] = "Unable to configure sensor";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToGetSensorConfiguration] = "Unable to get sensor configuration";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToSetInternalTriggerOff] = "Unable to turn internal trigger OFF";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToSetInternalTriggerOn] = "Unable to turn internal trigger ON";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToTurnInternalTrigger_OFF] = "Unable to turn internal trigger OFF";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToTurnInternalTrigger_ON] = "Unable to turn internal trigger ON";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToEnableSensor] = "Unable to enable sensor";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToDisableSensor] = "Unable to disable sensor";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToEnableFootSwitchSensors] = "Unable to enable foot-switch sensors";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToDisableFootSwitchSensors] = "Unable to disable foot-switch sensors";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToEnableFootSwSensor] = "Unable to enable foot-switch sensors";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToDisableFootSwSensor] = "Unable to disable foot-switch sensors";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToDetectAccelerometerOffset] = "Unable to detect accelerometer offset";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToCheckElectrodeImpedance] = "Unable to check electrode impedance";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToGetElectrodeImpedanceReport] = "Unable to get electrode impedance report";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToTurnSensorIndicatorOn] = "Unable to turn sensor LED ON";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToTurnFootSwitchIndicatorOn] = "Unable to turn foot-switch LED ON";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToTurnAllSensorIndicatorsOn] = "Unable to turn all sensors LED ON";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToTurnAllSensorIndicatorsOff] = "Unable to turn all sensors LED OFF";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToTurnSensorLedOn] = "Unable to turn sensor LED ON";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToTurnFootSwSensorLedOn] = "Unable to turn foot-switch LED ON";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToTurnAllSensorLedsOn] = "Unable to turn all sensors LED ON";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToTurnAllSensorLedsOff] = "Unable to turn all sensors LED OFF";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToStartSensorMemoryRecording] = "Unable to start sensor memory recording";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToStopSensorMemoryRecording] = "Unable to stop sensor memory recording";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToClearSensorMemory] = "Unable to clear sensor memory";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToFormatSensorMemory] = "Unable to format sensor memory";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToStartSensorMemoryReading] = "Unable to start sensor memory reading";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToStartSensorMemorySelectiveReading] = "Unable to start sensor memory selective reading";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToStartSensorSelectiveMemoryReading] = "Unable to start sensor memory selective reading";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToStopSensorMemoryReading] = "Unable to stop sensor memory reading";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToenableSensorMemoryMode] = "Unable to enable sensor memory mode";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToEnableSensorMemoryMode] = "Unable to enable sensor memory mode";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToDisableSensorMemoryMode] = "Unable to disable sensor memory mode";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToCalibrateIMU] = "Unable to calibrate sensor IMU";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToCalibrateGyroscope] = "Unable to calibrate sensor gyroscope";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToSaveMotionProcessStatus] = "Unable to save motion-process status";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToCalibrateSensorImu] = "Unable to calibrate sensor IMU";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToCalibrateSensorGyroscope] = "Unable to calibrate sensor gyroscope";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToSaveMPStatus] = "Unable to save motion-process status";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToGetFirmwareVersion] = "Unable to get firmware version";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToGetHardwareVersion] = "Unable to get hardware version";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToSetAudioAmplifierConfiguration] = "Unable to set audio-amplifier configuration";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToGetAudioAmplifierConfiguration] = "Unable to get audio-amplifier configuration";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToSetAudioConfiguration] = "Unable to set audio-amplifier configuration";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToGetAudioConfiguration] = "Unable to get audio-amplifier configuration";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToConvertParameter] = "Unable to convert parameter";
-            // The unableToUpdateFirmware and unableToGetFirmwareStatus messages refer to FPGA
+            // The unableToUpdateFirmware and unableToGetFPGAConfigFlag messages refer to FPGA
             // configuration, not general firmware. Keep the wording in line with
             // UpdateFPGAFirmware in Utils.
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToUpdateFirmware] = "Unable to update FPGA configuration";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToGetFirmwareStatus] = "Unable to get FPGA configured flag";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToGetFPGAConfigFlag] = "Unable to get FPGA configured flag";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToUpdateDeviceBoardEEPROMInfo] = "Unable to update EEPROM data";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToGetDeviceBoardEEPROMInfo] = "Unable to read EEPROM data";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToSyncData] = "Unable to synchronize the data";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToSetDeviceRFChannel] = "Unable to change device RF channel";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToSetSensorRFChannel] = "Unable to change sensor RF channel";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToSynchronizeData] = "Unable to synchronize the data";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToChangeDeviceRFChannel] = "Unable to change device RF channel";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToChangeSensorRFChannel] = "Unable to change sensor RF channel";
             _exeptionStringTable[(int)DaqDeviceExceptionType.unableToGetDeviceRFChannel] = "Unable to get device RF channel";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToSetIMUCalibrationFirstStep] = "Unable to set first IMU calibration step";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToSetNextIMUCalibrationStep] = "Unable to set next IMU calibration step";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToSetIMUAcquisitionType] = "Unable to set IMU acquisition type";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToGetDeviceFunctionalitiesAvailability] = "Unable to get device-dependent-functionalities availability";
-            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToGetInfoData] = "Unable to get info-data from the sensor";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToSetFirstImuCalibrationStep] = "Unable to set first IMU calibration step";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToSetNextImuCalibrationStep] = "Unable to set next IMU calibration step";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToSetIMUAcqType] = "Unable to set IMU acquisition type";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToGetDeviceDependentFunctAvailability] = "Unable to get device-dependent-functionalities availability";
+            _exeptionStringTable[(int)DaqDeviceExceptionType.unableToReadSensorInfo] = "Unable to get info-data from the sensor";
         }
 
         #endregion

@@ -14,28 +14,28 @@ namespace Solbevel.DaqSys.Helpers
             switch (value)
             {
                 case 0:
-                    return FootSwProtocol.PODO;
+                    return FootSwProtocol.FullFoot;
                 case 1:
-                    return FootSwProtocol.PODOBAR;
+                    return FootSwProtocol.HalfFoot;
                 case 2:
-                    return FootSwProtocol.TIPTOE_HEELS;
+                    return FootSwProtocol.QuarterFoot;
             }
             // Any other code throws instead of falling back to a default protocol.
-            throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.CmdParameterWrongFootSwProtocol);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongFootSwProtocol);
         }
 
         public static ushort ConvertEnumToUShort(FootSwProtocol value)
         {
             switch (value)
             {
-                case FootSwProtocol.PODO:
+                case FootSwProtocol.FullFoot:
                     return 0;
-                case FootSwProtocol.PODOBAR:
+                case FootSwProtocol.HalfFoot:
                     return 1;
-                case FootSwProtocol.TIPTOE_HEELS:
+                case FootSwProtocol.QuarterFoot:
                     return 2;
             }
-            throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.CmdParameterWrongFootSwProtocol);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongFootSwProtocol);
         }
     }
 }

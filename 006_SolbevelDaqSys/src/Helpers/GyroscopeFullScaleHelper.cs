@@ -23,21 +23,21 @@ namespace Solbevel.DaqSys.Helpers
             switch (value)
             {
                 case 250:
-                    return Solbevel.DaqSysInterface.GyroscopeFullScale.Full_Scale_250_DPS;
+                    return Solbevel.DaqSysInterface.GyroscopeFullScale.dps_250;
 
                 case 500:
-                    return Solbevel.DaqSysInterface.GyroscopeFullScale.Full_Scale_500_DPS;
+                    return Solbevel.DaqSysInterface.GyroscopeFullScale.dps_500;
 
                 case 1000:
-                    return Solbevel.DaqSysInterface.GyroscopeFullScale.Full_Scale_1000_DPS;
+                    return Solbevel.DaqSysInterface.GyroscopeFullScale.dps_1000;
 
                 case 2000:
-                    return Solbevel.DaqSysInterface.GyroscopeFullScale.Full_Scale_2000_DPS;
+                    return Solbevel.DaqSysInterface.GyroscopeFullScale.dps_2000;
 
                 // Any other value, including 0, throws rather than falling back to a default
                 // range.
                 default:
-                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.internal_unknown_enum);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongSensorConfigurationGyroscopeFullScale);
             }
         }
 
@@ -50,22 +50,22 @@ namespace Solbevel.DaqSys.Helpers
         {
             switch (value)
             {
-                case GyroscopeFullScale.Full_Scale_250_DPS:
+                case GyroscopeFullScale.dps_250:
                     return 250;
 
-                case GyroscopeFullScale.Full_Scale_500_DPS:
+                case GyroscopeFullScale.dps_500:
                     return 500;
 
-                case GyroscopeFullScale.Full_Scale_1000_DPS:
+                case GyroscopeFullScale.dps_1000:
                     return 1000;
 
-                case GyroscopeFullScale.Full_Scale_2000_DPS:
+                case GyroscopeFullScale.dps_2000:
                     return 2000;
 
                 // Reached by enum values outside the four named ranges, for example an integer
                 // cast to GyroscopeFullScale.
                 default:
-                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.internal_unknown_enum);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongSensorConfigurationGyroscopeFullScale);
             }
         }
 

@@ -17,22 +17,22 @@ namespace Solbevel.DaqSys.Helpers
         {
             switch (value)
             {
-                case (ushort)ImuAcqType.None:
-                    return ImuAcqType.None;
-                case (ushort)ImuAcqType.Acc:
-                    return ImuAcqType.Acc;
-                case (ushort)ImuAcqType.Gyro:
-                    return ImuAcqType.Gyro;
-                case (ushort)ImuAcqType.Mag:
-                    return ImuAcqType.Mag;
-                case (ushort)ImuAcqType.Quaternion:
-                    return ImuAcqType.Quaternion;
-                case (ushort)ImuAcqType.Euler3:
-                    return ImuAcqType.Euler3;
+                case (ushort)ImuAcqType.RawData:
+                    return ImuAcqType.RawData;
+                case (ushort)ImuAcqType.Fused9xData_142Hz:
+                    return ImuAcqType.Fused9xData_142Hz;
+                case (ushort)ImuAcqType.Fused6xData_284Hz:
+                    return ImuAcqType.Fused6xData_284Hz;
+                case (ushort)ImuAcqType.Fused9xData_71Hz:
+                    return ImuAcqType.Fused9xData_71Hz;
+                case (ushort)ImuAcqType.Fused6xData_142Hz:
+                    return ImuAcqType.Fused6xData_142Hz;
+                case (ushort)ImuAcqType.Mixed6xData_142Hz:
+                    return ImuAcqType.Mixed6xData_142Hz;
 
                 // Adding a member to ImuAcqType needs a case here and below, or it throws.
                 default:
-                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.UnableToConvertData);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongImuAcqType);
             }
         }
 
@@ -44,21 +44,21 @@ namespace Solbevel.DaqSys.Helpers
         {
             switch (value)
             {
-                case ImuAcqType.None:
-                    return (ushort)ImuAcqType.None;
-                case ImuAcqType.Acc:
-                    return (ushort)ImuAcqType.Acc;
-                case ImuAcqType.Gyro:
-                    return (ushort)ImuAcqType.Gyro;
-                case ImuAcqType.Mag:
-                    return (ushort)ImuAcqType.Mag;
-                case ImuAcqType.Quaternion:
-                    return (ushort)ImuAcqType.Quaternion;
-                case ImuAcqType.Euler3:
-                    return (ushort)ImuAcqType.Euler3;
+                case ImuAcqType.RawData:
+                    return (ushort)ImuAcqType.RawData;
+                case ImuAcqType.Fused9xData_142Hz:
+                    return (ushort)ImuAcqType.Fused9xData_142Hz;
+                case ImuAcqType.Fused6xData_284Hz:
+                    return (ushort)ImuAcqType.Fused6xData_284Hz;
+                case ImuAcqType.Fused9xData_71Hz:
+                    return (ushort)ImuAcqType.Fused9xData_71Hz;
+                case ImuAcqType.Fused6xData_142Hz:
+                    return (ushort)ImuAcqType.Fused6xData_142Hz;
+                case ImuAcqType.Mixed6xData_142Hz:
+                    return (ushort)ImuAcqType.Mixed6xData_142Hz;
 
                 default:
-                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.UnableToConvertData);
+                    throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongImuAcqType);
             }
         }
 

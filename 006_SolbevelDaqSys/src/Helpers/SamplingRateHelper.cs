@@ -17,19 +17,19 @@ namespace Solbevel.DaqSys.Helpers
             switch (value)
             {
                 case 2000:
-                    return SamplingRate.Sampling2000;
+                    return SamplingRate.Hz_2000;
             }
-            throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.CmdParameterValueOutOfRange);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationSamplingRate);
         }
 
         public static ushort ConvertEnumToUShort(SamplingRate value)
         {
             switch (value)
             {
-                case SamplingRate.Sampling2000:
+                case SamplingRate.Hz_2000:
                     return 2000;
             }
-            throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.CmdParameterValueOutOfRange);
+            throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongCaptureConfigurationSamplingRate);
         }
     }
 }

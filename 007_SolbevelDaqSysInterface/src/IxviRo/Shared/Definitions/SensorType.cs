@@ -8,6 +8,7 @@ namespace IxviRo.Shared.Definitions
 		EMG_SENSOR = 0,                       // 0
 		INERTIAL_SENSOR,     	    		  // 1
 		ANALOG_GP_SENSOR,                     // 2
-		FSW_SENSOR                            // 3
+		FSW_SENSOR,                           // 3
+		UNKNOWN_SENSOR                        // 4
 	};
 }
