@@ -11,16 +11,17 @@ namespace Accord.Math
 	{
 		static Matrix<double> M(double[,] a) => Matrix<double>.Build.DenseOfArray(a);
 
-		// LU factors of a square matrix; a zero pivot means the matrix is singular.
+		// LU factors of a square matrix; a pivot at rounding level of the largest one means the
+		// matrix is singular.
 		static LU<double> NonSingularLU(Matrix<double> a)
 		{
 			if (a.RowCount != a.ColumnCount)
 				throw new ArgumentException("Matrix must be square.");
 			LU<double> lu = a.LU();
-			Matrix<double> u = lu.U;
-			for (int i = 0; i < u.RowCount; i++)
-				if (u[i, i] == 0 || double.IsNaN(u[i, i]))
-					throw new InvalidOperationException("Matrix is singular.");
+			Vector<double> pivots = lu.U.Diagonal().PointwiseAbs();
+			double tolerance = pivots.Maximum() * pivots.Count * MathNet.Numerics.Precision.DoublePrecision;
+			if (pivots.Exists(p => !(p > tolerance)))
+				throw new InvalidOperationException("Matrix is singular.");
 			return lu;
 		}
 

@@ -90,6 +90,25 @@ namespace EmbeddedHardwareRobotics.Tests.MFusion
 		}
 
 		[Fact]
+		public void MagnetometerCalibrationTurnedInOnePlaneThrowsAndWritesNoFile()
+		{
+			MadgwickFusion fusion = new MadgwickFusion();
+			fusion.Initialize(m_folder);
+			fusion.StartOfAlignmentAcquisition(MadgwickFusion.CalibrationType.MagnetometerCalibration);
+			MadgwickFusion.SingleSensorFrameData frame = new MadgwickFusion.SingleSensorFrameData(0);
+			for (int k = 0; k < 300; k++)
+			{
+				frame.mag[0] = 40 + 45 * Math.Cos(k * 0.021);
+				frame.mag[1] = -22 + 38 * Math.Sin(k * 0.021);
+				frame.mag[2] = 15;
+				fusion.SetAlignmentAcquisitionFrame(1, ref frame);
+			}
+
+			Assert.Throws<InvalidOperationException>(() => CloseMessageBoxDuring(() => fusion.EndOfAlignmentAcquisition()));
+			Assert.False(File.Exists(Path.Combine(m_folder, "MFusionCalib.bin")));
+		}
+
+		[Fact]
 		public void InitializeWritesDefaultParameterFilesAndReadsThemBack()
 		{
 			MadgwickFusion fusion = new MadgwickFusion();
