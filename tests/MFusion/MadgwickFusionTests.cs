@@ -32,19 +32,20 @@ namespace EmbeddedHardwareRobotics.Tests.MFusion
 			fusion.PrepareForNewAcquisition(100);
 			MadgwickFusion.SingleSensorFrameData frame = new MadgwickFusion.SingleSensorFrameData(0);
 
-			// 45 deg/s about x for 2 s, with gravity seen in the turning sensor frame.
-			for (int k = 0; k <= 200; k++)
+			// 8 s held at 10 deg about x (the align time), then 45 deg/s about x for 2 s, with
+			// gravity seen in the turning sensor frame.
+			for (int k = 0; k <= 1000; k++)
 			{
-				double angle = 45.0 * k / 100 * Math.PI / 180;
-				frame.gyro[0] = 45.0;
+				double angle = (10 + Math.Max(0, k - 800) * 45.0 / 100) * Math.PI / 180;
+				frame.gyro[0] = k > 800 ? 45.0 : 0;
 				frame.acc[1] = Math.Sin(angle);
 				frame.acc[2] = Math.Cos(angle);
 				fusion.madgwickFusionStep(0, ref frame);
 			}
 
-			// 90 deg about x is (cos 45, sin 45, 0, 0); the output axes give (q0, q2, -q1, q3).
-			double h = Math.Sqrt(0.5);
-			double[] expected = { h, 0, -h, 0 };
+			// 100 deg about x is (cos 50, sin 50, 0, 0); the output axes give (q0, q2, -q1, q3).
+			double c = Math.Cos(50 * Math.PI / 180), s = Math.Sin(50 * Math.PI / 180);
+			double[] expected = { c, 0, -s, 0 };
 			for (int i = 0; i < 4; i++)
 				Assert.InRange(frame.q_raw[i], expected[i] - 0.02, expected[i] + 0.02);
 		}
