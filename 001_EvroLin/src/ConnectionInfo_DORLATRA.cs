@@ -43,7 +43,7 @@ namespace EvroLin
             m_sensorModelType = Sensor.SensorModel.DORLATRA;
             m_channel = -1;
             m_friendlyName = "";
-            m_dorlatraSensorType = IxviRo.Shared.Definitions.SensorType.IMU;
+            m_dorlatraSensorType = IxviRo.Shared.Definitions.SensorType.INERTIAL_SENSOR;
         }
 
         public ConnectionInfo_DORLATRA(int channel, string friendlyName, IxviRo.Shared.Definitions.SensorType dorlatraSensorType)
@@ -68,13 +68,13 @@ namespace EvroLin
             switch (sensor_type)
             {
                 case SensorType.IMU:
-                    return m_dorlatraSensorType == IxviRo.Shared.Definitions.SensorType.IMU;
+                    return m_dorlatraSensorType == IxviRo.Shared.Definitions.SensorType.INERTIAL_SENSOR;
 
                 case SensorType.EMG:
-                    return m_dorlatraSensorType == IxviRo.Shared.Definitions.SensorType.EMG;
+                    return m_dorlatraSensorType == IxviRo.Shared.Definitions.SensorType.EMG_SENSOR;
 
                 case SensorType.FSW:
-                    return m_dorlatraSensorType == IxviRo.Shared.Definitions.SensorType.FootSwitch;
+                    return m_dorlatraSensorType == IxviRo.Shared.Definitions.SensorType.FSW_SENSOR;
 
                 default:
                     return false;

@@ -47,7 +47,7 @@ namespace EvroLin
             }
         }
 
-        public static void WriteError(string message, string detail, OBRILOR_MessageCode code = OBRILOR_MessageCode.Generic)
+        public static void WriteError(string message, string detail = "", OBRILOR_MessageCode code = OBRILOR_MessageCode.Generic)
         {
             ConsoleDisplay.PushMessage(new OBRILOR_MessageData(OBRILOR_MessageLevel.Error, code, message, detail));
             if (ConsoleDisplay.ShowMessages)

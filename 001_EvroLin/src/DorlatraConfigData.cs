@@ -139,11 +139,11 @@ namespace EvroLin
             }
 
             if (m_dorlatraFootSwitchConnectionData_A.available && m_dorlatraFootSwitchConnectionData_A.channel == channel)
-                return IxviRo.Shared.Definitions.SensorType.FootsWitch;
+                return IxviRo.Shared.Definitions.SensorType.FSW_SENSOR;
             if (m_dorlatraFootSwitchConnectionData_B.available && m_dorlatraFootSwitchConnectionData_B.channel == channel)
-                return IxviRo.Shared.Definitions.SensorType.FootsWitch;
+                return IxviRo.Shared.Definitions.SensorType.FSW_SENSOR;
 
-            return IxviRo.Shared.Definitions.SensorType.IMU;
+            return IxviRo.Shared.Definitions.SensorType.INERTIAL_SENSOR;
         }
 
         /// <summary>
@@ -419,16 +419,16 @@ namespace EvroLin
                                 DorlatraSensorConnectionData sensorData = new DorlatraSensorConnectionData();
 
                                 if (childReader.Name == "IMUUnit")
-                                    sensorData.dorlatraSensorType = IxviRo.Shared.Definitions.SensorType.IMU;
+                                    sensorData.dorlatraSensorType = IxviRo.Shared.Definitions.SensorType.INERTIAL_SENSOR;
                                 else
-                                    sensorData.dorlatraSensorType = IxviRo.Shared.Definitions.SensorType.EMG;
+                                    sensorData.dorlatraSensorType = IxviRo.Shared.Definitions.SensorType.EMG_SENSOR;
 
                                 // An empty name is replaced by the type's prefix plus a two-digit
                                 // channel, e.g. EMG on channel 3 gives "EMG 03".
                                 if (friendlyName == null || friendlyName.Length == 0)
                                 {
                                     sensorData.channel = channel;
-                                    if (sensorData.dorlatraSensorType == IxviRo.Shared.Definitions.SensorType.IMU)
+                                    if (sensorData.dorlatraSensorType == IxviRo.Shared.Definitions.SensorType.INERTIAL_SENSOR)
                                         sensorData.friendlyName = m_imuFriendlyName + " " + channel.ToString("D2");
                                     else 
                                         sensorData.friendlyName = m_emgFriendlyName + " " + channel.ToString("D2");
@@ -540,7 +540,7 @@ namespace EvroLin
                         {
                             if (footSReader.NodeType == XmlNodeType.Element)
                             {
-                                if (childReader.Name == "Transducer" && childReader.HasAttributes)
+                                if (footSReader.Name == "Transducer" && footSReader.HasAttributes)
                                 {
                                     string name = footSReader.GetAttribute("name");
                                     string enabled = footSReader.GetAttribute("enabled");

@@ -21,8 +21,8 @@ namespace EvroLin
         }
 
         /// <summary>
-        /// Returns false without doing anything if the type is neither gyro offset nor global
-        /// alignment. Otherwise it runs a blocking capture from every registered IMU sensor and
+        /// Returns false without doing anything if the type is neither gyro offset nor magnetometer
+        /// calibration. Otherwise it runs a blocking capture from every registered IMU sensor and
         /// returns the filter's verdict.
         /// </summary>
         public bool FeedMFusionWithCalibRawDataForRegisterredSensors(Sensor.CalibrationType type) 
@@ -31,7 +31,7 @@ namespace EvroLin
                 return false;
 
             bool gyroOffsetData = type == Sensor.CalibrationType.GyroOffsetCompensation;
-            bool alignmentData = type == Sensor.CalibrationType.GlobalAlignment;
+            bool alignmentData = type == Sensor.CalibrationType.MagnetometerCalibration;
             if (!alignmentData && !gyroOffsetData)
                 return false;
             
@@ -87,9 +87,9 @@ namespace EvroLin
                 sensorsDorlatra_filterd[i].StartAcquisition(dsForDorlatraSensors[i]);
 
             if (gyroOffsetData)
-                GetMadgwickFusion().StartOfAlignmentAcquisition(MadgwickFusion.CalibrationType.GyroComputing);
+                GetMadgwickFusion().StartOfAlignmentAcquisition(MadgwickFusion.CalibrationType.GyroOffset);
             else
-                GetMadgwickFusion().StartOfAlignmentAcquisition(MadgwickFusion.CalibrationType.GlobalAlignment);
+                GetMadgwickFusion().StartOfAlignmentAcquisition(MadgwickFusion.CalibrationType.MagnetometerCalibration);
 
             MadgwickFusion.SingleSensorFrameData frameData = new MadgwickFusion.SingleSensorFrameData(0);
             LocalAccelerometerData l_acc = new LocalAccelerometerData();
@@ -170,14 +170,14 @@ namespace EvroLin
 
             m_connectedSensors = new List<Sensor_DORLATRA>();
 
-            m_currentImuAcqType = ImuAcqType.MODE_FUSION_NINE;
+            m_currentImuAcqType = ImuAcqType.Fused9xData_142Hz;
         }
 
         public bool IsConnected()
         {
             if (m_daqSystem == null)
                 return false;
-            if (m_daqSystem.State == DeviceState.Unplugged)
+            if (m_daqSystem.State == DeviceState.NotConnected)
                 return false;
             return true;
         }
@@ -303,7 +303,7 @@ namespace EvroLin
                 {
                     SamplingRate = m_sampligRate,
                     ExternalTriggerEnabled = false,
-                    ExternalTriggerActiveLevel = LOGICLEVEL.HIGH,
+                    ExternalTriggerActiveLevel = (int)ExternalTriggerActiveLevel.TriggerUp,
 
                     FootSwATransducerEnabled =
                     {
@@ -351,34 +351,34 @@ namespace EvroLin
                 // ((1+3) * 7)), Channel bytes, Samples per chanel...
                 switch (m_currentImuAcqType)
                 {
-                    case ImuAcqType.MODE_RAW_ALL:
+                    case ImuAcqType.Fused9xData_71Hz:
                         {
                             // For example, 7*(1+3) is 28. Modes that return only one extra set use
                             // 14, and modes with no extras use 7.
                             m_acquisitionVars.m_sampleStep = 7 * (1 + 3);
                             break;
                         }
-                    case ImuAcqType.MODE_RAW_COMB:
+                    case ImuAcqType.Mixed6xData_142Hz:
                         {
                             m_acquisitionVars.m_sampleStep = 7 * (1 + 1);
                             break;
                         }
-                    case ImuAcqType.MODE_FUSION_NINE:
+                    case ImuAcqType.Fused9xData_142Hz:
                         {
                             m_acquisitionVars.m_sampleStep = 7 * (1 + 1);
                             break;
                         }
-                    case ImuAcqType.MODE_RAW_NONE:
+                    case ImuAcqType.Fused6xData_284Hz:
                         {
                             m_acquisitionVars.m_sampleStep = 7 * 1;
                             break;
                         }
-                    case ImuAcqType.MODE_FUSION_QUAT:
+                    case ImuAcqType.Fused6xData_142Hz:
                         {
                             m_acquisitionVars.m_sampleStep = 7 * (1 + 1);
                             break;
                         }
-                    case ImuAcqType.MODE_FUSION_POSE:
+                    case ImuAcqType.RawData:
                         {
                             m_acquisitionVars.m_sampleStep = 7 * 1;
                             break;
@@ -388,7 +388,7 @@ namespace EvroLin
 
                 // The sample period is set only for 2000 Hz. Any other rate keeps whatever period
                 // AcquisitionVars already holds.
-                if (m_sampligRate == SamplingRate.FREQ_2000HZ)
+                if (m_sampligRate == SamplingRate.Hz_2000)
                     m_acquisitionVars.m_samplePeriod = 1.0/2000.0;
 
             }
@@ -469,7 +469,7 @@ namespace EvroLin
 
                     // The fusion filter is only re-initialised and started when pose mode begins
                     // its first channel. Later channels join the run that is already going.
-                    if (m_currentImuAcqType == ImuAcqType.MODE_FUSION_POSE)
+                    if (m_currentImuAcqType == ImuAcqType.RawData)
                     {
                         InitializeMFusion();
                         // 1/0.0035 gives about 285.7 Hz. This is the rate the fusion filter is
@@ -488,7 +488,7 @@ namespace EvroLin
                         // Pass the messages to the 'new sample data' handler
                         try
                         {
-                            m_daqSystem.StartCapturing(DataAvailableEventPeriod.Period_16ms);
+                            m_daqSystem.StartCapturing(DataAvailableEventPeriod.ms_10);
                             m_daqSystem.GenerateInternalStartTrigger();
                         }
                         catch (Exception e)
@@ -560,7 +560,7 @@ namespace EvroLin
                     }
                     m_currentlyAcquiring = false;
 
-                    if (m_currentImuAcqType == ImuAcqType.MODE_FUSION_POSE)
+                    if (m_currentImuAcqType == ImuAcqType.RawData)
                     {
                         GetMadgwickFusion().EndOfAquisition();
                     }
@@ -580,12 +580,12 @@ namespace EvroLin
             Sensor.SensorEventArgs eventArgs = null;
             switch (state)
             {
-                case DeviceState.ReadyToAcquire:
+                case DeviceState.Idle:
                     {
                         // The capture is reconfigured only when the device returns from Unplugged,
                         // because unplugging loses the configuration the device had. Other
                         // transitions into ReadyToAcquire fire no event.
-                        if (m_lastDeviceState == DeviceState.Unplugged)
+                        if (m_lastDeviceState == DeviceState.NotConnected)
                         {
                             ConfigureAcquisition(m_currentImuAcqType);
                             eventArgs = new Sensor.SensorEventArgs();
@@ -593,13 +593,13 @@ namespace EvroLin
                         }
                     }
                     break;
-                case DeviceState.Unplugged:
+                case DeviceState.NotConnected:
                     {
                         eventArgs = new Sensor.SensorEventArgs();
                         eventArgs.EventID = Sensor.EventID.EVent_SensorDisconnected;
                     }
                     break;
-                case DeviceState.Error:
+                case DeviceState.CommunicationError:
                     // Handle device error
                     break;
             }
@@ -834,7 +834,7 @@ namespace EvroLin
 
         private int m_skipFirstDataCountdown = 0; // Written during first data is available
 
-        private SamplingRate m_sampligRate = SamplingRate.FREQ_2000HZ; // Fixed at the moment. Should be moved libConfigFile
+        private SamplingRate m_sampligRate = SamplingRate.Hz_2000; // Fixed at the moment. Should be moved libConfigFile
 
         public double m_currentlyAcquiredTimeInSeconds = 0;
 
@@ -843,7 +843,7 @@ namespace EvroLin
         private bool m_hasAcquisitionAutoStopped = false; // This flag is turned to true upon SensorMemoryDataAvailable.TrialEnd (end of a new trial)
         private int m_trialToDownload = -1; // 0 based
         private int m_currentTrial = 0; // 0 based
-        private ImuAcqType m_currentImuAcqType = ImuAcqType.MODE_RAW_NONE;
+        private ImuAcqType m_currentImuAcqType = ImuAcqType.Fused6xData_284Hz;
         private bool m_isSelectiveDownloadAvailable;
 
         private List<Sensor_DORLATRA> m_connectedSensors;

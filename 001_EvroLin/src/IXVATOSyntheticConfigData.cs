@@ -112,7 +112,11 @@ namespace EvroLin
 															// unrecognized name leaves the previous producer
 															// unchanged.
 															string dataProducerStr = childReader.GetAttribute( "name" ).ToLower( );
-															if ( dataProducerStr == "smooth" )
+															if ( dataProducerStr == "constant" )
+															{
+																s_data_producer = DataProducer.Constant;
+															}
+															else if ( dataProducerStr == "smooth" )
 															{
 																s_data_producer = DataProducer.Smooth;
 															}
@@ -159,6 +163,8 @@ namespace EvroLin
 			// Clearing first means a re-read replaces the channel list instead of adding to it.
 			s_sensorConnectionData.Clear( );
 			XmlReader xmlReader = XmlReader.Create( xmlSettingsPath );
+			try
+			{
 			while( xmlReader.Read( ) )
 			{
 				switch ( xmlReader.NodeType )
@@ -174,6 +180,12 @@ namespace EvroLin
 						}
 					default: { break; }
 				}
+			}
+			}
+			catch ( Exception )
+			{
+				xmlReader.Close( );
+				throw;
 			}
 
 			xmlReader.Close( );
@@ -256,6 +268,7 @@ namespace EvroLin
 				IXVATOSyntheticConnectionData data = new IXVATOSyntheticConnectionData( );
 				data.channel = i + 1;
 				data.friendlyName = String.Format( "{0} {1:D2}", s_imuFriendlyName, data.channel );
+				data.is_imu = true;
 
 				s_sensorConnectionData.Add( data );
 			}

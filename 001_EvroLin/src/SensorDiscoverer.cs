@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using IxviRo.Delsys;
 using IxviRo.Shared.Definitions;
 using static EvroLin.Sensor;
 
@@ -122,11 +121,11 @@ namespace EvroLin
             // type is forced to FootSwitch.
             if (DorlatraConfigData.m_dorlatraFootSwitchConnectionData_A.available)
             {
-                m_discoveredDevices.Add(new ConnectionInfo_DORLATRA(DorlatraConfigData.m_dorlatraFootSwitchConnectionData_A.channel, DorlatraConfigData.m_dorlatraFootSwitchConnectionData_A.friendlyName, IxviRo.Shared.Definitions.SensorType.FootSwitch));
+                m_discoveredDevices.Add(new ConnectionInfo_DORLATRA(DorlatraConfigData.m_dorlatraFootSwitchConnectionData_A.channel, DorlatraConfigData.m_dorlatraFootSwitchConnectionData_A.friendlyName, IxviRo.Shared.Definitions.SensorType.FSW_SENSOR));
             }
             if (DorlatraConfigData.m_dorlatraFootSwitchConnectionData_B.available)
             {
-                m_discoveredDevices.Add(new ConnectionInfo_DORLATRA(DorlatraConfigData.m_dorlatraFootSwitchConnectionData_B.channel, DorlatraConfigData.m_dorlatraFootSwitchConnectionData_B.friendlyName, IxviRo.Shared.Definitions.SensorType.FootSwitch));
+                m_discoveredDevices.Add(new ConnectionInfo_DORLATRA(DorlatraConfigData.m_dorlatraFootSwitchConnectionData_B.channel, DorlatraConfigData.m_dorlatraFootSwitchConnectionData_B.friendlyName, IxviRo.Shared.Definitions.SensorType.FSW_SENSOR));
             }
 
             return m_discoveredDevices.Count();
@@ -139,9 +138,9 @@ namespace EvroLin
         {
             CommsType listeningCommsType;
             if (communicationSystem == ConnectionInfo.CommunicationSystem.Bluetooth)
-                listeningCommsType = CommsType.BluetoothSPP;
+                listeningCommsType = CommsType.IThirtyTwoFeet;
             else if (communicationSystem == ConnectionInfo.CommunicationSystem.ISenHub)
-                listeningCommsType = CommsType.ISense_HUB;
+                listeningCommsType = CommsType.IiSenHub;
             else
             {
                 return 0;

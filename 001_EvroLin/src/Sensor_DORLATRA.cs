@@ -1,6 +1,4 @@
 using System;
-using Sensor;
-using factor;
 
 // Custom Naming Convention:
 // Private member variable : m_VariableName, s_PrivateStaticMemberName
@@ -554,7 +552,7 @@ namespace EvroLin
 
             // The fused-output mode needs the conversion collector. All other modes take the
             // quaternions as delivered.
-            if (s_dorlatraManager.GetAcquisitionType() == Solbevel.DaqSysInterface.ImuAcqType.ConvertFusionAlgoOutput_30Hz) // MFusion Output converted
+            if (s_dorlatraManager.GetAcquisitionType() == Solbevel.DaqSysInterface.ImuAcqType.RawData) // MFusion Output converted
             {//if
                 m_actionQuat = m_collectDataDelegate.Collect_Quaternions_FromRawFusion;
                 m_actionQuatMemory = m_collectDataDelegate.CollectMemory_Quaternions_FromRawFusion;
@@ -750,19 +748,19 @@ namespace EvroLin
 				Solbevel.DaqSysInterface.ImuAcqType imuAcqType = s_dorlatraManager.GetAcquisitionType();
 		        switch(imuAcqType)
                 {
-			        case Solbevel.DaqSysInterface.ImuAcqType.Mfusion3InertialAcqSetAt71hz:
+			        case Solbevel.DaqSysInterface.ImuAcqType.Fused9xData_71Hz:
 				        // Same mode-to-rate table as GetAcquisitionFreq, and the two must be kept
 				        // in step.
 				        return 71;//7/100 with 71 Hz
-			        case Solbevel.DaqSysInterface.ImuAcqType.Mfusion3InertialAcqSetAt142hz:
+			        case Solbevel.DaqSysInterface.ImuAcqType.Fused9xData_142Hz:
 				        return 142;// 142 Hz with 10^7/142
-			        case Solbevel.DaqSysInterface.ImuAcqType.Quaternions_25hz:
+			        case Solbevel.DaqSysInterface.ImuAcqType.Fused6xData_142Hz:
 				        return 142;
-			        case Solbevel.DaqSysInterface.ImuAcqType.Quaternions_30hz:
+			        case Solbevel.DaqSysInterface.ImuAcqType.Fused6xData_284Hz:
 				        return 284;
-			        case Solbevel.DaqSysInterface.ImuAcqType.Quaternions_32hz:
+			        case Solbevel.DaqSysInterface.ImuAcqType.Mixed6xData_142Hz:
 				        return 142;
-			        case Solbevel.DaqSysInterface.ImuAcqType.ConvertFusionAlgoOutput_30Hz:
+			        case Solbevel.DaqSysInterface.ImuAcqType.RawData:
 				        return 284;
 			        default:
 				        break;
@@ -781,9 +779,9 @@ namespace EvroLin
                 // mode returns 0, so no buffer or collector is set up for them.
                 switch(imuAcqType)
                 { // switch on imu Acq type
-                    case Solbevel.DaqSysInterface.ImuAcqType.ConvertFusionAlgoOutput_30Hz:
+                    case Solbevel.DaqSysInterface.ImuAcqType.RawData:
                         return (284);
-                    case Solbevel.DaqSysInterface.ImuAcqType.Quaternions_32hz:
+                    case Solbevel.DaqSysInterface.ImuAcqType.Mixed6xData_142Hz:
                         return(142);
                     default:
                         return(0);
@@ -832,17 +830,17 @@ namespace EvroLin
 				Solbevel.DaqSysInterface.ImuAcqType imuAcqType = s_dorlatraManager.GetAcquisitionType();
 		        switch(imuAcqType)
                 {
-			        case Solbevel.DaqSysInterface.ImuAcqType.Mfusion3InertialAcqSetAt71hz:
+			        case Solbevel.DaqSysInterface.ImuAcqType.Fused9xData_71Hz:
 				        return 71;//7/100 with 71 Hz
-			        case Solbevel.DaqSysInterface.ImuAcqType.Mfusion3InertialAcqSetAt142hz:
+			        case Solbevel.DaqSysInterface.ImuAcqType.Fused9xData_142Hz:
 				        return 142;// 142 Hz with 10^7/142
-			        case Solbevel.DaqSysInterface.ImuAcqType.Quaternions_25hz:
+			        case Solbevel.DaqSysInterface.ImuAcqType.Fused6xData_142Hz:
 				        return 142;
-			        case Solbevel.DaqSysInterface.ImuAcqType.Quaternions_30hz:
+			        case Solbevel.DaqSysInterface.ImuAcqType.Fused6xData_284Hz:
 				        return 284;
-			        case Solbevel.DaqSysInterface.ImuAcqType.Quaternions_32hz:
+			        case Solbevel.DaqSysInterface.ImuAcqType.Mixed6xData_142Hz:
 				        return 142;
-			        case Solbevel.DaqSysInterface.ImuAcqType.ConvertFusionAlgoOutput_30Hz:
+			        case Solbevel.DaqSysInterface.ImuAcqType.RawData:
 				        return 284;
 			        default:
 				        break;
@@ -855,9 +853,9 @@ namespace EvroLin
                 Solbevel.DaqSysInterface.ImuAcqType imuAcqType = s_dorlatraManager.GetAcquisitionType();
 		        switch(imuAcqType)
                 { // switch on imu Acq type
-			        case Solbevel.DaqSysInterface.ImuAcqType.ConvertFusionAlgoOutput_30Hz:
+			        case Solbevel.DaqSysInterface.ImuAcqType.RawData:
 				        return (284);
-			        case Solbevel.DaqSysInterface.ImuAcqType.Quaternions_32hz:
+			        case Solbevel.DaqSysInterface.ImuAcqType.Mixed6xData_142Hz:
 				        return(142);
 			        default:
 				        return(0);
@@ -903,21 +901,21 @@ namespace EvroLin
 
             // The handler set is chosen from the sensor type. For any type other than IMU, EMG or
             // FSW the hooks keep their earlier values.
-            if (connectionInfoDORLATRA.GetDorlatraSensorType() == IxviRo.Shared.Definitions.SensorType.IMU)
+            if (connectionInfoDORLATRA.GetDorlatraSensorType() == IxviRo.Shared.Definitions.SensorType.INERTIAL_SENSOR)
             { //if
                 m_hookFunction =
                     new EventHandler<DorlatraTimedDataArrivedEventArgs>(NewDorlatraDataEventHandler_IMU);
                 m_hookSensorMemoryFunction =
                     new EventHandler<DorlatraTimedDataArrivedSensorMemoryEventArgs>(NewDorlatraSensorMemoryDataEventHandler_IMU);
             }//if
-            else if (connectionInfoDORLATRA.GetDorlatraSensorType() == IxviRo.Shared.Definitions.SensorType.EMG)
+            else if (connectionInfoDORLATRA.GetDorlatraSensorType() == IxviRo.Shared.Definitions.SensorType.EMG_SENSOR)
             { //if
                 m_hookFunction =
                     new EventHandler<DorlatraTimedDataArrivedEventArgs>(NewDorlatraDataEventHandler_EMG);
                 m_hookSensorMemoryFunction =
                     new EventHandler<DorlatraTimedDataArrivedSensorMemoryEventArgs>(NewDorlatraSensorMemoryDataEventHandler_EMG);
             }//if
-            else if (connectionInfoDORLATRA.GetDorlatraSensorType() == IxviRo.Shared.Definitions.SensorType.FSW)
+            else if (connectionInfoDORLATRA.GetDorlatraSensorType() == IxviRo.Shared.Definitions.SensorType.FSW_SENSOR)
             { //if
                 m_hookFunction =
                     new EventHandler<DorlatraTimedDataArrivedEventArgs>(NewDorlatraDataEventHandler_FSW);
@@ -1190,27 +1188,27 @@ namespace EvroLin
 	            // This maps the acquisition type to the index that SetProperty(Mode) accepts. It
 	            // runs 0 to 5 in the same order, and -1 for any other type.
 	            case SensorProperties.Mode:
-		            if (s_dorlatraManager.GetAcquisitionType() == Solbevel.DaqSysInterface.ImuAcqType.Mfusion3InertialAcqSetAt71hz)
+		            if (s_dorlatraManager.GetAcquisitionType() == Solbevel.DaqSysInterface.ImuAcqType.Fused9xData_71Hz)
 		            { //if
 			            propertyValue = 0;
 		            }//if
-		            else if (s_dorlatraManager.GetAcquisitionType() == Solbevel.DaqSysInterface.ImuAcqType.Mfusion3InertialAcqSetAt142hz)
+		            else if (s_dorlatraManager.GetAcquisitionType() == Solbevel.DaqSysInterface.ImuAcqType.Fused9xData_142Hz)
 		            { //if
 			            propertyValue = 1;
 		            }//if
-		            else if (s_dorlatraManager.GetAcquisitionType() == Solbevel.DaqSysInterface.ImuAcqType.Quaternions_25hz)
+		            else if (s_dorlatraManager.GetAcquisitionType() == Solbevel.DaqSysInterface.ImuAcqType.Fused6xData_142Hz)
 		            { //if
 			            propertyValue = 2;
 		            }//if
-		            else if (s_dorlatraManager.GetAcquisitionType() == Solbevel.DaqSysInterface.ImuAcqType.Quaternions_30hz)
+		            else if (s_dorlatraManager.GetAcquisitionType() == Solbevel.DaqSysInterface.ImuAcqType.Fused6xData_284Hz)
 		            { //if
 			            propertyValue = 3;
 		            }//if
-		            else if (s_dorlatraManager.GetAcquisitionType() == Solbevel.DaqSysInterface.ImuAcqType.Quaternions_32hz)
+		            else if (s_dorlatraManager.GetAcquisitionType() == Solbevel.DaqSysInterface.ImuAcqType.Mixed6xData_142Hz)
 		            { //if
 			            propertyValue = 4;
 		            }//if
-		            else if (s_dorlatraManager.GetAcquisitionType() == Solbevel.DaqSysInterface.ImuAcqType.ConvertFusionAlgoOutput_30Hz)
+		            else if (s_dorlatraManager.GetAcquisitionType() == Solbevel.DaqSysInterface.ImuAcqType.RawData)
 		            { //if
 			            propertyValue = 5;
 		            }//if
@@ -1347,27 +1345,27 @@ namespace EvroLin
                         // 71 Hz fusion up to 5 for the converted fusion output.
                         if (propertyValue == 0)
                         {
-                            s_dorlatraManager.ChangeAcquisitionType(Solbevel.DaqSysInterface.ImuAcqType.Mfusion3InertialAcqSetAt71hz);
+                            s_dorlatraManager.ChangeAcquisitionType(Solbevel.DaqSysInterface.ImuAcqType.Fused9xData_71Hz);
                         }
                         else if (propertyValue == 1)
                         {
-                            s_dorlatraManager.ChangeAcquisitionType(Solbevel.DaqSysInterface.ImuAcqType.Mfusion3InertialAcqSetAt142hz);
+                            s_dorlatraManager.ChangeAcquisitionType(Solbevel.DaqSysInterface.ImuAcqType.Fused9xData_142Hz);
                         }
                         else if (propertyValue == 2)
                         {
-                            s_dorlatraManager.ChangeAcquisitionType(Solbevel.DaqSysInterface.ImuAcqType.Quaternions_25hz);
+                            s_dorlatraManager.ChangeAcquisitionType(Solbevel.DaqSysInterface.ImuAcqType.Fused6xData_142Hz);
                         }
                         else if (propertyValue == 3)
                         {
-                            s_dorlatraManager.ChangeAcquisitionType(Solbevel.DaqSysInterface.ImuAcqType.Quaternions_30hz);
+                            s_dorlatraManager.ChangeAcquisitionType(Solbevel.DaqSysInterface.ImuAcqType.Fused6xData_284Hz);
                         }
                         else if (propertyValue == 4)
                         {
-                            s_dorlatraManager.ChangeAcquisitionType(Solbevel.DaqSysInterface.ImuAcqType.Quaternions_32hz);
+                            s_dorlatraManager.ChangeAcquisitionType(Solbevel.DaqSysInterface.ImuAcqType.Mixed6xData_142Hz);
                         }
                         else if (propertyValue == 5)
                         {
-                            s_dorlatraManager.ChangeAcquisitionType(Solbevel.DaqSysInterface.ImuAcqType.ConvertFusionAlgoOutput_30Hz);
+                            s_dorlatraManager.ChangeAcquisitionType(Solbevel.DaqSysInterface.ImuAcqType.RawData);
                         }
                         else
                         {// new type which is not available

@@ -686,14 +686,14 @@ namespace EvroLin
         }
 
         /// <summary>
-        /// Only Full calibration is handled, and it runs the magnetometer calibration command.
+        /// Only magnetometer calibration is handled, and it runs the device's calibration command.
         /// Other types return false without changing m_is_calibrated.
         /// </summary>
         public override bool Calibrate(Sensor.CalibrationType type)
         {
             if (!IsConnected()) return false;
 
-            if (type == Sensor.CalibrationType.Full)
+            if (type == Sensor.CalibrationType.MagnetometerCalibration)
             {
                 m_is_calibrated = SendCommand(NgimuApi.Command.CalibrateMagnetometer);
 
@@ -1145,7 +1145,7 @@ namespace EvroLin
             {
                 case Sensor.SensorProperties.FriendlyName:
                     m_imuConnection.Settings.DeviceInformation.DeviceName.Value = propertyValue;
-                    bool ans = CheckImuAnswerToSettingsChange(m_imuConnection.Settings.DeviceName.Write(100, 3));
+                    bool ans = CheckImuAnswerToSettingsChange(m_imuConnection.Settings.DeviceInformation.DeviceName.Write(100, 3));
                     Mute();
                     return ans;
                 case Sensor.SensorProperties.WiFi_SSID:

@@ -29,7 +29,7 @@ namespace EvroLin {
             if (!IsConnected()) {
                 return false;
             }
-            if (type == Sensor.CalibrationType.CALIBRATION_ORIENTATION && m_ignored_magnetometer) {
+            if (type == Sensor.CalibrationType.AlignmentCalibration && m_ignored_magnetometer) {
                 // Orientation calibration is only attempted while the magnetometer is ignored; the
                 // result becomes the calibrated flag that HasBeenCalibrated reports.
                 m_is_calibrated = Sensor_IWS2Native.callSetPropertyNative(Sensor_IWS2Native.iws2_singleton_ptr, Sensor.SensorProperties.LAST_SensorProperty, true);
@@ -380,5 +380,18 @@ namespace EvroLin {
         public override bool CheckConnection() {
             return m_connected;
         }
+    };
+
+    /// <summary>
+    /// Data type numbers of the native driver; the order is the one the manager's worker switch
+    /// reads (0..5).
+    /// </summary>
+    enum IWS2Type {
+        IWS2_TYPE_quaternion,
+        IWS2_TYPE_local_freeacceleration,
+        IWS2_TYPE_local_magneticfield,
+        IWS2_TYPE_temperature,
+        IWS2_TYPE_batterylevel,
+        IWS2_TYPE_signalstrength_rssi
     };
 }
