@@ -7,11 +7,12 @@
  *   <name> <quat|acc|mag|temp|batt|rssi> <timestamp in us> <w x y z | x y z | value>
  * Frames of one sensor and type come in rising timestamp order. The device clock starts from 0 at
  * each callStartStreaming and stops at callStopStreaming; a frame is served, with its timestamp,
- * once the clock has reached it. callSetFrequencies sets a type's rate to 50, 100, 200 or 400 Hz
- * (0..3 is taken as a position in that list, other values go to the nearest rate) and serves the
- * first frame of each 1/rate slot only. callSetProperty takes IgnoreMagnetometer, and the property
- * after it (orientation calibration, refused while the magnetometer is used): each connected
- * sensor's current quaternion becomes the reference later quaternions are given relative to.
+ * once the clock has reached it. A type streams once callSetFrequencies has set its rate to 50,
+ * 100, 200 or 400 Hz (0..3 is taken as a position in that list, other values go to the nearest
+ * rate), and then serves the first frame of each 1/rate slot only. callSetProperty takes
+ * IgnoreMagnetometer, and the property after it (orientation calibration, refused while the
+ * magnetometer is used): each connected sensor's current quaternion becomes the reference that
+ * later quaternions are given relative to.
  */
 #include <pthread.h>
 #include <stdint.h>
@@ -41,7 +42,7 @@ static struct {
 	int nsensors;
 	int connected[MAXSENSORS];	/* indices into sensors, in connection order */
 	int nconnected;
-	int rate[NTYPES];		/* 0: every frame */
+	int rate[NTYPES];		/* 0: off */
 	int ignore_magnetometer;
 	int streaming;
 	struct timespec start;
@@ -122,13 +123,13 @@ static series_t *series(int sensor, int type)
 	return &g.sensors[g.connected[sensor]].s[type];
 }
 
-/* Frame i is served when the clock has reached it and it opens its 1/rate slot. */
+/* Frame i is served when its type is on, the clock has reached it and it opens its 1/rate slot. */
 static int served(const series_t *se, int type, int i, uint64_t now)
 {
 	uint64_t r = g.rate[type];
-	if (se->f[i].ts > now)
+	if (r == 0 || se->f[i].ts > now)
 		return 0;
-	return r == 0 || i == 0 || se->f[i - 1].ts * r / 1000000 < se->f[i].ts * r / 1000000;
+	return i == 0 || se->f[i - 1].ts * r / 1000000 < se->f[i].ts * r / 1000000;
 }
 
 static int latest_quaternion(sensor_t *s, float q[4])
