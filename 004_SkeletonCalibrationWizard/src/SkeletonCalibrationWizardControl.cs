@@ -60,6 +60,7 @@ namespace SkeletonCalibrationWizard
 
             m_suppressImage = m_timerControl.Image;
             m_imageList = new System.Collections.ArrayList();
+            m_currentImageIndex = -1;
 
 
             // Parenting the overlay label to the picture lets its transparent background show the
@@ -74,6 +75,7 @@ namespace SkeletonCalibrationWizard
         {
             m_modelId = iModelId;
             m_totalNumberOfSteps = SkeletonCalibrationWizardGetNumberOfSteps(iModelId);
+            m_currentStep = 1;
             updateStaticTexts();
             // Only the pointed-to int* is kept. The caller must keep that int alive and at a fixed
             // address for as long as this form can be clicked.
@@ -88,6 +90,10 @@ namespace SkeletonCalibrationWizard
         unsafe private void m_previousButton_Click(object A_0, EventArgs A_1)
         {
             *m_pLastButtonClicked = 2;
+            if (m_currentStep > 1)
+            {
+                m_currentStep--;
+            }
             Visible = false;
         }
 
@@ -108,6 +114,10 @@ namespace SkeletonCalibrationWizard
                 {
                     *m_pLastButtonClicked = 1;
                 }
+            if (m_currentStep < m_totalNumberOfSteps)
+            {
+                m_currentStep++;
+            }
 
             // Both timers are stopped before the form hides, so no further ticks change the
             // picture or countdown after the result has been reported.
@@ -145,6 +155,26 @@ namespace SkeletonCalibrationWizard
             }
         }
 
+        private void m_countDown_Tick(object A_0, EventArgs A_1)
+        {
+            // Counts the seconds of the step. The call from ActiveCountDown (null sender) starts the
+            // count again. The timer button shows the seconds left while it has no image. At the
+            // limit the step ends as if next had been clicked.
+            if (A_0 == null)
+            {
+                m_elapsedTime = 0;
+            }
+            else
+            {
+                m_elapsedTime++;
+            }
+            m_timerControl.Text = (m_timeLimit - m_elapsedTime).ToString();
+            if (A_0 != null && m_elapsedTime >= m_timeLimit)
+            {
+                m_nextButton_Click(A_0, A_1);
+            }
+        }
+
         [return: MarshalAs(UnmanagedType.U1)]
         public bool IsActiveCountDown()
         {
@@ -154,6 +184,52 @@ namespace SkeletonCalibrationWizard
         public void SetTimeLimit(int timeLimit)
         {
             m_timeLimit = timeLimit;
+        }
+
+        /// Number of steps of a model: the steps whose first image is in the image resources.
+        /// An unknown model has none.
+        private int SkeletonCalibrationWizardGetNumberOfSteps(int modelId)
+        {
+            int steps = 0;
+            while (stepImage(modelId, steps + 1, 1) != null)
+            {
+                steps++;
+            }
+            return steps;
+        }
+
+        // Image number index (from 1) of a step of a model, null if the step has no such image.
+        private Image stepImage(int modelId, int step, int index)
+        {
+            return (Image)m_imageResources.GetObject(string.Format("Model{0}_Step{1}_{2}", modelId, step, index));
+        }
+
+        private void updateStaticTexts()
+        {
+            m_previousButton.Text = "Previous";
+            m_nextButton.Text = "Next";
+            m_cancelButton.Text = "Cancel";
+            m_errorText.Text = "";
+        }
+
+        // Each time the form is shown it loads the images of the current step, shows the first one
+        // and starts the slideshow when there is more than one.
+        protected override void OnVisibleChanged(EventArgs e)
+        {
+            base.OnVisibleChanged(e);
+            if (Visible)
+            {
+                m_imageList.Clear();
+                for (Image image; (image = stepImage(m_modelId, m_currentStep, m_imageList.Count + 1)) != null; )
+                {
+                    m_imageList.Add(image);
+                }
+                m_picture.Image = null;
+                // From the last image, next wraps to the first one and shows it with its count.
+                m_currentImageIndex = m_imageList.Count - 1;
+                m_nextImageButton_Click(null, null);
+                m_imageSlideTimer.Enabled = (m_imageList.Count > 1);
+            }
         }
 
         private void mainLayout_Paint(object A_0, PaintEventArgs A_1)
