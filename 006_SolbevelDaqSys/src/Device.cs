@@ -1617,10 +1617,10 @@ namespace Solbevel.DaqSys
             // MaxFwSize is a static of the CyUSB library, so this sets the limit for every user of
             // it in the process. It also sizes the buffer below and the one in SendFirmwareCode.
             CyUSB.Util.MaxFwSize = 0xFFFF;
-            // The hex image is read from a fixed path under the Windows system directory. A
-            // missing or unreadable file makes the StreamReader throw, and nothing in this class
-            // catches that exception.
-            string appPath = Environment.SystemDirectory + "\\Cyvemex\\Solbevel\\SolbevelFpga.hex";
+            // The hex image is read from a fixed path under the Windows system directory, or under
+            // the application directory where there is none (Mono). A missing or unreadable file
+            // makes the StreamReader throw, and nothing in this class catches that exception.
+            string appPath = (Environment.SystemDirectory != "" ? Environment.SystemDirectory : AppDomain.CurrentDomain.BaseDirectory) + "\\Cyvemex\\Solbevel\\SolbevelFpga.hex";
             byte[] dataBuffer = new byte[(int)(CyUSB.Util.MaxFwSize)];
             ushort offset = 0;
             ushort entryLen = 0;

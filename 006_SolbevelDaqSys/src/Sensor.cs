@@ -293,16 +293,16 @@ namespace Solbevel.DaqSys
 
             // Timestamp direct RW request bits
             sensorCommandBuffer1[14] = (byte)(sensorCommandBuffer1[14] & (byte)0xFD);
-            sensorCommandBuffer2[14] = (byte)(sensorCommandBuffer1[14] & (byte)0xFD);
+            sensorCommandBuffer2[14] = (byte)(sensorCommandBuffer2[14] & (byte)0xFD);
 
             // Reset request bit
             sensorCommandBuffer1[14] = (byte)(sensorCommandBuffer1[14] & (byte)0xFB);
-            sensorCommandBuffer2[14] = (byte)(sensorCommandBuffer1[14] & (byte)0xFB);
+            sensorCommandBuffer2[14] = (byte)(sensorCommandBuffer2[14] & (byte)0xFB);
 
 
             // Device Mode Selection bit
             sensorCommandBuffer1[14] = (byte)(sensorCommandBuffer1[14] & (byte)0xF7);
-            sensorCommandBuffer2[14] = (byte)(sensorCommandBuffer1[14] & (byte)0xF7);
+            sensorCommandBuffer2[14] = (byte)(sensorCommandBuffer2[14] & (byte)0xF7);
 
 
             // Only bytes 0 to 19 are compared, and the first differing byte ends the check. Bytes

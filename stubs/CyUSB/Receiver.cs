@@ -14,15 +14,20 @@
  *   rf = 0                 receiver RF channel 0..7
  *   sensors = 1 2 3        the sensor numbers (1..16) that are switched on and answer
  *   footswitches = 1 2     the foot switches (1..2) that answer
+ *   badelectrodes = 3      sensors whose electrode contact fails the impedance check
  * While the variable is set, the receiver is plugged when the first device list is made.
  * Plug()/Unplug() attach and remove it and raise DeviceAttached/DeviceRemoved on every open list.
  *
- * State it exposes (for the data side, Receiver.Data.cs): Config (above); CaptureSetup (the last
- * 38-byte D3 payload, rate code in the low bits of byte 2); ExternalTrigger (DA/DB);
- * InternalTriggerOn (D7 on / D8 off); SyncOutPulses (DC count); FifoResets (D5 count, also the
- * stop of a capture); SensorFrame (the last 38-byte D2 frame as the sensors hold it: enable bits
- * bytes 1-2, foot switches bit 0 of byte 3, full scales bytes 4-7/15-18, acquisition type in the
- * high nibble of byte 19); Answers(sensor) whether a sensor is present; State lock: Sync.
+ * State it exposes (for the data side, Receiver.Data.cs), all read under the lock Sync: Config
+ * (above; Config.RfChannel follows the D2 channel change); CaptureSetup (the last 38-byte D3
+ * payload, rate code in the low bits of byte 2); ExternalTrigger (DA/DB); InternalTriggerOn (D7
+ * on / D8 off); SyncOutPulses (DC count); FifoResets (D5 count, also the stop of a capture);
+ * SensorFrame (the last 38-byte D2 frame as the sensors hold it: enable bits bytes 1-2, foot
+ * switches bit 0 of byte 3, accelerometer/gyroscope full scales 2 bits a sensor in bytes 4-7 and
+ * 15-18, acquisition type in the high nibble of byte 19, memory read-back bit 0x80 of byte 3 with
+ * the trial address in bytes 8-10); EnabledSensor(n) (present, switched on in the frame and on
+ * the receiver's RF channel); Answers(n) (present and on the receiver's RF channel); Recording,
+ * MemoryMode, MemoryTrials (durations in seconds of the trials each sensor holds); LedsOn.
  */
 using System;
 using System.Collections.Generic;
@@ -56,13 +61,23 @@ namespace CyUSB
 		public int FifoResets { get; private set; }
 		public byte[] SensorFrame { get; private set; }
 		public bool FpgaConfigured { get; private set; }
+		public byte[] FpgaImage { get; private set; }
+		public int SensorsRfChannel { get; private set; }
+		public bool Recording { get; private set; }
+		public bool MemoryMode { get; private set; }
+		public readonly List<double> MemoryTrials = new List<double>();
+		public readonly List<int> LedsOn = new List<int>();
 
 		private readonly Queue<byte[]> _replies = new Queue<byte[]>();
+		private DateTime _recordingSince;
+		// Done bits of the last sensor request, bytes 30/31 of a status answer.
+		private int _doneBits;
 
 		public Receiver(ReceiverConfig config)
 		{
 			Config = config;
 			FpgaConfigured = config.FpgaConfigured;
+			SensorsRfChannel = config.RfChannel;
 			CaptureSetup = new byte[38];
 			SensorFrame = new byte[38];
 			UsbDevice = new CyUSBDevice(VendorId, ProductId,
@@ -80,7 +95,17 @@ namespace CyUSB
 			get { lock (s_lock) { return s_plugged; } }
 		}
 
-		public bool Answers(int sensor) { return Config.Sensors.Contains(sensor); }
+		/// <summary>A sensor (1..16) that is present and on the receiver's RF channel.</summary>
+		public bool Answers(int sensor)
+		{
+			return Config.Sensors.Contains(sensor) && SensorsRfChannel == Config.RfChannel;
+		}
+
+		/// <summary>A sensor that answers and is switched on in the sensors' frame.</summary>
+		public bool EnabledSensor(int sensor)
+		{
+			return Answers(sensor) && (SensorFrame[1 + (sensor - 1) / 8] & (1 << ((sensor - 1) % 8))) != 0;
+		}
 
 		/// <summary>Puts the receiver on the bus and raises DeviceAttached on every open list.</summary>
 		public static void Plug(Receiver receiver)
@@ -179,10 +204,161 @@ namespace CyUSB
 				}
 				return null;
 			}
-			byte[] reply = new byte[frame.Length];
-			Array.Copy(frame, reply, frame.Length);
-			reply[1] = 0;
+			if (cmd == 0xDE)
+				return LoadFpga(frame);
+			if (frame.Length != 40)
+				return new byte[] { cmd, 0xFF };
+
+			byte[] payload = new byte[38];
+			Array.Copy(frame, 2, payload, 0, 38);
+			byte[] answer = new byte[38];
+			switch (cmd)
+			{
+				case 0xD0:
+					answer[0] = Config.HwMajor;
+					answer[1] = Config.HwMinor;
+					answer[2] = Config.FwMajor;
+					answer[3] = Config.FwMinor;
+					answer[4] = Config.Mode;
+					answer[5] = Config.Type;
+					break;
+				case 0xD1:
+					Config.HwMajor = payload[0];
+					Config.HwMinor = payload[1];
+					Config.FwMajor = payload[2];
+					Config.FwMinor = payload[3];
+					Config.Mode = payload[4];
+					Config.Type = payload[5];
+					Array.Copy(payload, answer, 38);
+					break;
+				case 0xD9:
+					Array.Copy(payload, answer, 38);
+					break;
+				case 0xDF:
+					answer[0] = (byte)(FpgaConfigured ? 1 : 0);
+					break;
+				case 0xD3:
+					CaptureSetup = payload;
+					Array.Copy(payload, answer, 38);
+					break;
+				case 0xD2:
+					SensorCommand(payload);
+					answer = Status();
+					break;
+				case 0xE0:
+					answer = Status();
+					break;
+				default:
+					return new byte[] { cmd, 0xFF };
+			}
+			byte[] reply = new byte[40];
+			reply[0] = cmd;
+			Array.Copy(answer, 0, reply, 2, 38);
 			return reply;
+		}
+
+		/// <summary>DE: [cmd, 0, offset lo/hi, length lo/hi, image]; the FPGA comes up with a whole image.</summary>
+		private byte[] LoadFpga(byte[] frame)
+		{
+			int length = frame.Length < 6 ? -1 : frame[4] | (frame[5] << 8);
+			if (length <= 0 || frame.Length != length + 6)
+				return new byte[] { 0xDE, 0xFF };
+			FpgaImage = new byte[length];
+			Array.Copy(frame, 6, FpgaImage, 0, length);
+			FpgaConfigured = true;
+			return new byte[] { 0xDE, 0, frame[2], frame[3], frame[4], frame[5] };
+		}
+
+		/// <summary>
+		/// D2: the frame the sensors take. Byte 0 addresses them (0 all, 1..16 one, 17/18 a foot
+		/// switch) and carries the LED (0x80), start recording (0x40) and impedance (0x20)
+		/// requests; byte 3 offset detection (0x04), stop recording (0x20), clear (0x40) and memory
+		/// mode (0x10); byte 14 format (0x01), IMU calibration (0x40) and receiver channel (0x80);
+		/// byte 19 sensors' channel (0x08, code 7 - channel in the low bits); byte 20 gyroscope
+		/// calibration (0x01) and motion-process save (0x02).
+		/// </summary>
+		private void SensorCommand(byte[] f)
+		{
+			SensorFrame = f;
+			int address = f[0] & 0x1F;
+			bool led = (f[0] & 0x80) != 0;
+			bool startRecording = (f[0] & 0x40) != 0;
+			bool impedance = (f[0] & 0x20) != 0;
+			bool offset = (f[3] & 0x04) != 0;
+			bool stopRecording = (f[3] & 0x20) != 0;
+			bool clear = (f[3] & 0x40) != 0;
+			bool format = (f[14] & 0x01) != 0;
+			bool imuCalibration = (f[14] & 0x40) != 0;
+			bool receiverChannel = (f[14] & 0x80) != 0;
+			bool sensorsChannel = (f[19] & 0x08) != 0;
+			bool gyroCalibration = (f[20] & 0x01) != 0;
+			bool mpSave = (f[20] & 0x02) != 0;
+
+			if (receiverChannel)
+				Config.RfChannel = (byte)(7 - (f[19] & 0x07));
+			if (sensorsChannel)
+				SensorsRfChannel = 7 - (f[19] & 0x07);
+			MemoryMode = (f[3] & 0x10) != 0;
+
+			LedsOn.Clear();
+			if (led)
+			{
+				for (int n = 1; n <= 16; n++)
+					if ((address == 0 || address == n) && Answers(n))
+						LedsOn.Add(n);
+				for (int n = 1; n <= 2; n++)
+					if ((address == 0 || address == 16 + n) && Config.FootSwitches.Contains(n))
+						LedsOn.Add(16 + n);
+			}
+
+			bool allAnswer = true;
+			for (int n = 1; n <= 16; n++)
+				if ((f[1 + (n - 1) / 8] & (1 << ((n - 1) % 8))) != 0 && !Answers(n))
+					allAnswer = false;
+			if (startRecording && allAnswer && !Recording)
+			{
+				Recording = true;
+				_recordingSince = DateTime.UtcNow;
+			}
+			if (stopRecording && allAnswer && Recording)
+			{
+				Recording = false;
+				MemoryTrials.Add(Math.Round((DateTime.UtcNow - _recordingSince).TotalSeconds, 1));
+			}
+			if ((clear || format) && allAnswer)
+				MemoryTrials.Clear();
+
+			_doneBits = 0;
+			if (offset || impedance || clear || format || imuCalibration || gyroCalibration || mpSave || sensorsChannel)
+			{
+				for (int n = 1; n <= 16; n++)
+				{
+					if ((address == 0 || address == n || sensorsChannel) && Answers(n))
+					{
+						if (impedance && Config.BadElectrodes.Contains(n))
+							continue;
+						_doneBits |= 1 << (n - 1);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// The sensors' frame with the status bytes: 26 the mode code the micro reports (0 master,
+		/// 1 master-slave, 2 slave), 27 the firmware major, 28 the receiver channel code, 29
+		/// recording (0x01) / not recording (0x02) / memory mode (0x04), 30/31 the done bits.
+		/// </summary>
+		private byte[] Status()
+		{
+			byte[] s = new byte[38];
+			Array.Copy(SensorFrame, s, 38);
+			s[26] = (byte)(Config.Mode == 1 ? 2 : Config.Mode == 2 ? 1 : Config.Mode);
+			s[27] = Config.FwMajor;
+			s[28] = (byte)(7 - Config.RfChannel);
+			s[29] = (byte)((Recording ? 0x01 : 0x02) | (MemoryMode ? 0x04 : 0));
+			s[30] = (byte)(_doneBits & 0xFF);
+			s[31] = (byte)(_doneBits >> 8);
+			return s;
 		}
 	}
 
@@ -193,6 +369,7 @@ namespace CyUSB
 		public bool FpgaConfigured = true;
 		public readonly List<int> Sensors = new List<int>();
 		public readonly List<int> FootSwitches = new List<int>();
+		public readonly List<int> BadElectrodes = new List<int>();
 
 		public static ReceiverConfig Parse(IEnumerable<string> lines)
 		{
@@ -218,9 +395,12 @@ namespace CyUSB
 					case "rf": c.RfChannel = byte.Parse(value, CultureInfo.InvariantCulture); break;
 					case "sensors": Numbers(value, c.Sensors, 16); break;
 					case "footswitches": Numbers(value, c.FootSwitches, 2); break;
+					case "badelectrodes": Numbers(value, c.BadElectrodes, 16); break;
 					default: throw new FormatException("unknown receiver setting: " + key);
 				}
 			}
+			if (c.Mode > 2 || c.RfChannel > 7)
+				throw new FormatException("mode is 0..2 and rf 0..7");
 			return c;
 		}
 
