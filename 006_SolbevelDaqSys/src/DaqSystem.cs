@@ -225,11 +225,11 @@ namespace Solbevel.DaqSys
                 // for waveWRXMicro, 2 for waveWRX and 3 for INVALID. The same mapping is repeated
                 // in the removal handler.
                 Device1 = new DaqSys.Device(_usbDevices, 0, ref _device1Enabled);
-                if (Device1.Mode == DeviceMode.MasterSlave)
+                if (Device1.Mode == DeviceMode.Master)
                 {
                     Device2 = new DaqSys.Device(_usbDevices, 1, ref _device2Enabled);
                 }
-                if (Device1.Mode == DeviceMode.Master)
+                if (Device1.Mode == DeviceMode.MasterSlave)
                 {
                     Device2 = new DaqSys.Device(_usbDevices, 2, ref _device2Enabled);
                 }
@@ -272,11 +272,11 @@ namespace Solbevel.DaqSys
                 }
 
                 Device1.DeviceRemoved(_usbDevices, 0, ref _device1Enabled);
-                if (Device1.Mode == DeviceMode.MasterSlave)
+                if (Device1.Mode == DeviceMode.Master)
                 {
                     Device2.DeviceRemoved(_usbDevices, 1, ref _device2Enabled);
                 }
-                if (Device1.Mode == DeviceMode.Master)
+                if (Device1.Mode == DeviceMode.MasterSlave)
                 {
                     Device2.DeviceRemoved(_usbDevices, 2, ref _device2Enabled);
                 }
@@ -312,11 +312,11 @@ namespace Solbevel.DaqSys
                 }
 
                 Device1.DeviceAttached(_usbDevices, 0, ref _device1Enabled);
-                if (Device1.Mode == DeviceMode.MasterSlave)
+                if (Device1.Mode == DeviceMode.Master)
                 {
                     Device2.DeviceAttached(_usbDevices, 1, ref _device2Enabled);
                 }
-                if (Device1.Mode == DeviceMode.Master)
+                if (Device1.Mode == DeviceMode.MasterSlave)
                 {
                     Device2.DeviceAttached(_usbDevices, 2, ref _device2Enabled);
                 }

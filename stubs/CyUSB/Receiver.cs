@@ -27,7 +27,8 @@
  * 15-18, acquisition type in the high nibble of byte 19, memory read-back bit 0x80 of byte 3 with
  * the trial address in bytes 8-10); EnabledSensor(n) (present, switched on in the frame and on
  * the receiver's RF channel); Answers(n) (present and on the receiver's RF channel); Recording,
- * MemoryMode, MemoryTrials (durations in seconds of the trials each sensor holds); LedsOn.
+ * MemoryMode, MemoryTrials (durations in seconds of the trials each sensor holds); LedsOn;
+ * Requests (one "name address" entry per sensor request, e.g. "imu 5", "offset 0").
  */
 using System;
 using System.Collections.Generic;
@@ -67,6 +68,7 @@ namespace CyUSB
 		public bool MemoryMode { get; private set; }
 		public readonly List<double> MemoryTrials = new List<double>();
 		public readonly List<int> LedsOn = new List<int>();
+		public readonly List<string> Requests = new List<string>();
 
 		private readonly Queue<byte[]> _replies = new Queue<byte[]>();
 		private DateTime _recordingSince;
@@ -293,6 +295,12 @@ namespace CyUSB
 			bool sensorsChannel = (f[19] & 0x08) != 0;
 			bool gyroCalibration = (f[20] & 0x01) != 0;
 			bool mpSave = (f[20] & 0x02) != 0;
+
+			string[] names = { "led", "record", "impedance", "offset", "stop", "clear", "format", "imu", "rf", "sensorsrf", "gyro", "mpsave" };
+			bool[] asked = { led, startRecording, impedance, offset, stopRecording, clear, format, imuCalibration, receiverChannel, sensorsChannel, gyroCalibration, mpSave };
+			for (int i = 0; i < names.Length; i++)
+				if (asked[i])
+					Requests.Add(names[i] + " " + address);
 
 			if (receiverChannel)
 				Config.RfChannel = (byte)(7 - (f[19] & 0x07));
