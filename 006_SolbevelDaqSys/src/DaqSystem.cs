@@ -222,7 +222,7 @@ namespace Solbevel.DaqSys
                 _dataSyncBuffer2.imuCalibrationStep = new int[32];
 
                 // The index argument for the second receiver depends on the first one's mode: 1
-                // for waveWRXMicro, 2 for waveWRX and 3 for INVALID. The same mapping is repeated
+                // for Master, 2 for MasterSlave and 3 for Undefined. The same mapping is repeated
                 // in the removal handler.
                 Device1 = new DaqSys.Device(_usbDevices, 0, ref _device1Enabled);
                 if (Device1.Mode == DeviceMode.Master)
@@ -298,7 +298,7 @@ namespace Solbevel.DaqSys
         /// <summary>
         /// Follows the same sequence as removal: report unknown, re-bind through DeviceAttached,
         /// then report the recomputed state. Device 2 is re-bound here only when device 1's mode is
-        /// waveWRXMicro or waveWRX.
+        /// Master or MasterSlave.
         /// </summary>
         private void usbDevices_DeviceAttached(object sender, EventArgs e)
         {

@@ -225,7 +225,7 @@ namespace Solbevel.DaqSys
             // Request 0 probes mode 0 and then mode 2. Request 1 probes mode 1 and then mode 2.
             // Request 2 probes only mode 1. Any other value probes nothing, so the device stays
             // NotConnected. Example: with request 1 and a unit answering mode 2, the first probe
-            // fails, the second stores the endpoints and sets VisualFeedbackMode. Each probe
+            // fails, the second stores the endpoints and sets MasterSlave. Each probe
             // clears the endpoints first, so only a successful last probe leaves them set.
             switch (_deviceReq)
             {
@@ -479,7 +479,7 @@ namespace Solbevel.DaqSys
         private DeviceError SetDeviceType()
         {
             // Uses the same type codes as SetInstalledSensors: 0 and 1 both map to Solbevel and 10
-            // maps to Stplt. Any other code leaves Unknown and returns DeviceTypeIsUnknown.
+            // maps to SolbevelLight. Any other code leaves Undefined and returns DeviceTypeIsUnknown.
             this.Type = DaqSysInterface.DeviceType.Undefined;
             switch (_deviceInfo.Type)
             {
@@ -1048,10 +1048,10 @@ namespace Solbevel.DaqSys
                                         // The answer must echo 0xD0 and a zero byte, and byte 6
                                         // must equal the probed mode. Byte 6 is payload byte 4,
                                         // which ReadDeviceBoardEEPROMInfo stores as the EEPROM
-                                        // Mode. Mode 0 maps to ClinicModeL20, 1 to ClinicModeL10
-                                        // and 2 to VisualFeedbackMode. Example: probing mode 2
-                                        // against a unit whose byte 6 is 2 stores its endpoints
-                                        // and sets VisualFeedbackMode.
+                                        // Mode. Mode 0 maps to Master, 1 to Slave and 2 to
+                                        // MasterSlave. Example: probing mode 2 against a unit
+                                        // whose byte 6 is 2 stores its endpoints and sets
+                                        // MasterSlave.
                                         this.CmdOutEndPoint = cmdOutEndPoint;
                                         this.CmdInEndPoint = cmdInEndPoint;
                                         this.DataEndpoint = dataInEndPoint;
