@@ -253,6 +253,9 @@ namespace EvroLin
                 // Uses the current IMU name, which ReadXMLGlobalSettings may already have changed
                 // before the failure.
                 dorlatraSensorConnectionData.friendlyName = m_imuFriendlyName + " " + (cIndex + 1).ToString("D2"); 
+                dorlatraSensorConnectionData.dorlatraSensorType = IxviRo.Shared.Definitions.SensorType.INERTIAL_SENSOR;
+                dorlatraSensorConnectionData.accFullScale = m_defaultAccFullScale;
+                dorlatraSensorConnectionData.gyroFullScale = m_defaultGyroFullScale;
                 m_dorlatraSensorConnectionDataList.Add(dorlatraSensorConnectionData);
             }
             try
