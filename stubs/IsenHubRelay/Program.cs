@@ -98,7 +98,7 @@ namespace IsenHubRelay
 				m_streamClock.Restart();
 			}
 			else if (body == "R VER")
-				Reply(cmd, "IRN stand-in 1.0.0");
+				Reply(cmd, "IRN stand-in v1.0.0");
 			else if (body == "R SER")
 				Reply(cmd, "SER = " + m_serial.PadRight(14));
 			else if (body == "CAL")
@@ -209,11 +209,12 @@ namespace IsenHubRelay
 			var frames = new List<ushort[]>();
 			foreach (string line in File.ReadAllLines(fileName))
 			{
+				// A line with fewer than 11 numbers goes out as a frame cut short.
 				string[] items = line.Split(new[] { ',', ';', ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-				if (items.Length < 11)
+				if (items.Length == 0)
 					continue;
-				var frame = new ushort[11];
-				for (int i = 0; i < 11; i++)
+				var frame = new ushort[Math.Min(items.Length, 11)];
+				for (int i = 0; i < frame.Length; i++)
 					frame[i] = (ushort)double.Parse(items[i], CultureInfo.InvariantCulture);
 				frames.Add(frame);
 			}
@@ -232,6 +233,8 @@ namespace IsenHubRelay
 
 			var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 2205));
 			var tcp = new TcpListener(IPAddress.Loopback, 1909);
+			// A relay started again right after the last one may find the port still lingering.
+			tcp.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 			tcp.Start();
 			new Thread(() => AnswerProbes(udp)) { IsBackground = true }.Start();
 			Console.WriteLine("relay listening on 127.0.0.1 (UDP 2205, TCP 1909), sensor " + s_address);
