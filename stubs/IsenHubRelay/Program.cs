@@ -1,12 +1,15 @@
 // Stands in for the TCP relay (the "iSenHub" box that GyroSensorAPI's HardwareComms_TcpUdp talks
-// to) with one IRN motion sensor behind it. Written from the callers in
-// 005_GyroSensorAPICSSpace: the relay answers the UDP "Knoc Knoc" probe on port 2205 and serves
-// btDiscover / btConnect / btWrite / btRead / btDisconnect on TCP port 1909; the sensor answers the
-// IRN ASCII commands of DeviceComms_IRN from a small byte memory and streams, after "G", the frames
-// of an input file written in SaveRawData's format (count, acc XYZ, mag XYZ, gyro XYZ, temp per
-// line) as SerialConverter_11_bin_v2 reads them. It listens on 127.0.0.1 only.
+// to) with one motion sensor behind it. Written from the callers in 005_GyroSensorAPICSSpace: the
+// relay answers the UDP "Knoc Knoc" probe on port 2205 and serves btDiscover / btConnect / btWrite /
+// btRead / btDisconnect on TCP port 1909; the sensor answers both command sets the API speaks to it
+// from one byte memory: the IRN ASCII commands of DeviceComms_IRN (CommsType.iSenHub) and the
+// "$..%" commands of DeviceComms_IXVATO_IBS (CommsType.IiSenHub). After a start command ("G" or
+// "$g%") it streams, in that protocol's raw frame format (SerialConverter_11_bin_v2 or
+// SerialConverter_11_INV_bin), the frames of an input file written in SaveRawData's format (count,
+// acc XYZ, mag XYZ, gyro XYZ, temp per line, raw counts; an IXVATO sensor's values sit around
+// 32768, its accelerometer within 2047 of it). It listens on 127.0.0.1 only.
 //
-//   mono IsenHubRelay.exe <frames file> [address (12 chars)] [serial]
+//   mono IsenHubRelay.exe <frames file> [address (12 chars)] [serial (letters only for IXVATO)]
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -25,14 +28,15 @@ namespace IsenHubRelay
 	class Sensor
 	{
 		readonly object m_lock = new object();
-		readonly byte[] m_memory = new byte[1000];
+		readonly byte[] m_memory = new byte[2049];
 		readonly List<ushort[]> m_frames;
 		readonly List<byte> m_output = new List<byte>();
 		readonly StringBuilder m_command = new StringBuilder();
 		readonly string m_serial;
 		string m_userData = "";
 		char m_accRange = '0', m_gyroRange = '0';
-		bool m_streaming;
+		bool m_streaming, m_ixvato;
+		int m_rawCounter = 4, m_procCounter = 1;
 		int m_nextFrame;
 		Stopwatch m_streamClock = new Stopwatch();
 		long m_framesSent;
@@ -49,6 +53,8 @@ namespace IsenHubRelay
 
 		double Frequency()
 		{
+			if (m_ixvato)
+				return 1000.0 / m_rawCounter;
 			return 7.37e6 / ((m_memory[44] + 1) * (256.0 * m_memory[43] + m_memory[42]));
 		}
 
@@ -67,7 +73,15 @@ namespace IsenHubRelay
 						continue;
 					}
 					m_command.Append((char)b);
-					if (b == 0x0D)
+					if (m_command[0] == '$')
+					{
+						if (b == '%')
+						{
+							AnswerIxvato(m_command.ToString(1, m_command.Length - 2));
+							m_command.Clear();
+						}
+					}
+					else if (b == 0x0D)
 					{
 						Answer(m_command.ToString());
 						m_command.Clear();
@@ -91,12 +105,7 @@ namespace IsenHubRelay
 		{
 			string body = cmd.TrimEnd('\r');
 			if (body == "G")
-			{
-				m_streaming = true;
-				m_nextFrame = 0;
-				m_framesSent = 0;
-				m_streamClock.Restart();
-			}
+				Start(false);
 			else if (body == "R VER")
 				Reply(cmd, "IRN stand-in v1.0.0");
 			else if (body == "R SER")
@@ -154,21 +163,120 @@ namespace IsenHubRelay
 				Reply(cmd, "?");
 		}
 
+		void Start(bool ixvato)
+		{
+			m_ixvato = ixvato;
+			m_streaming = true;
+			m_nextFrame = 0;
+			m_framesSent = 0;
+			m_streamClock.Restart();
+		}
+
+		/// <summary>
+		/// An IXVATO answer: five bytes, the command between '$' and '%', one byte, the data, one
+		/// byte.
+		/// </summary>
+		void ReplyIxvato(string body, byte[] data)
+		{
+			foreach (char c in "ANS: " + body + ":")
+				m_output.Add((byte)c);
+			m_output.AddRange(data);
+			m_output.Add((byte)'%');
+		}
+
+		static byte[] Text(string text, int length)
+		{
+			return Encoding.ASCII.GetBytes(text.PadRight(length).Substring(0, length));
+		}
+
+		void AnswerIxvato(string body)
+		{
+			byte[] data = new byte[0];
+			if (body == "g")
+				Start(true);
+			else if (body == "~")
+			{
+				m_streaming = false;
+				data = Text("stopped", 15);
+			}
+			else if (body == "i")
+				data = Text("Stand in sensor firmware 0.0.7", 128);
+			else if (body == "s")
+				data = Text(m_serial, 16);
+			else if (body == "rfc")
+				data = Text(m_rawCounter.ToString("000"), 3);
+			else if (body == "rfs")
+				data = Text(m_procCounter.ToString("000"), 3);
+			else if (body.StartsWith("wfc "))
+				m_rawCounter = int.Parse(body.Substring(4, 3));
+			else if (body.StartsWith("wfs "))
+				m_procCounter = int.Parse(body.Substring(4, 3));
+			else if (body.StartsWith("rmr "))
+			{
+				int position = int.Parse(body.Substring(4, 3));
+				data = new byte[int.Parse(body.Substring(8, 3))];
+				Array.Copy(m_memory, position, data, 0, data.Length);
+			}
+			else if (body.StartsWith("wmr "))
+				m_memory[int.Parse(body.Substring(4, 3))] = (byte)int.Parse(body.Substring(12, 3));
+			else if (body == "accel" || body == "magnet" || body == "gyro")
+				data = Text("OK", 2);
+			else if (body == "time")
+				data = new byte[2];
+			ReplyIxvato(body, data);
+		}
+
+		/// <summary>
+		/// The words of one frame on the wire. IRN: the file's order, 14 bits each. IXVATO: count
+		/// (13 bits), then gyro XYZ, acc XYZ times 16, mag Y X Z, temp, signed around 32768.
+		/// </summary>
+		ushort[] Wire(ushort[] frame)
+		{
+			if (!m_ixvato)
+				return frame;
+			ushort[] f = new ushort[11];
+			for (int i = 0; i < 11; i++)
+				f[i] = i < frame.Length ? frame[i] : (ushort)32768;
+			int[] order = { 7, 8, 9, 1, 2, 3, 5, 4, 6, 10 };
+			ushort[] wire = new ushort[frame.Length];
+			wire[0] = (ushort)(f[0] & 0x1FFF);
+			for (int i = 1; i < wire.Length; i++)
+			{
+				int k = order[i - 1];
+				int value = f[k] - 32768;
+				if (k >= 1 && k <= 3)
+					value *= 16;
+				wire[i] = (ushort)(short)value;
+			}
+			return wire;
+		}
+
 		/// <summary>Puts into the output the frames that are due by now.</summary>
 		void StreamDueFrames()
 		{
 			if (!m_streaming)
 				return;
-			long due = (long)(m_streamClock.Elapsed.TotalSeconds * Frequency()) + 1;
+			long due = (long)(m_streamClock.Elapsed.TotalSeconds * Frequency());
 			while (m_framesSent < due && m_nextFrame < m_frames.Count)
 			{
-				m_output.Add(0x00);
-				m_output.Add(0x00);
-				foreach (ushort word in m_frames[m_nextFrame])
+				byte separator = m_ixvato ? (byte)0xFF : (byte)0x00;
+				m_output.Add(separator);
+				m_output.Add(separator);
+				ushort[] wire = Wire(m_frames[m_nextFrame]);
+				for (int i = 0; i < wire.Length; i++)
 				{
-					// Only the low 14 bits are data; bit 6 of the high byte keeps it from being zero.
-					m_output.Add((byte)(0x40 | ((word >> 8) & 0x3F)));
-					m_output.Add((byte)(word & 0xFF));
+					// IRN: high byte first, only the low 14 bits are data, bit 6 keeps the high byte
+					// from being zero. IXVATO: the count high byte first, the other words low byte first.
+					if (m_ixvato && i > 0)
+					{
+						m_output.Add((byte)(wire[i] & 0xFF));
+						m_output.Add((byte)(wire[i] >> 8));
+					}
+					else
+					{
+						m_output.Add(m_ixvato ? (byte)(wire[i] >> 8) : (byte)(0x40 | ((wire[i] >> 8) & 0x3F)));
+						m_output.Add((byte)(wire[i] & 0xFF));
+					}
 				}
 				m_nextFrame++;
 				m_framesSent++;
@@ -228,7 +336,7 @@ namespace IsenHubRelay
 				Console.Error.WriteLine("usage: IsenHubRelay.exe <frames file> [address] [serial]");
 				return 2;
 			}
-			s_sensor = new Sensor(ReadFrames(args[0]), args.Length > 2 ? args[2] : "IRN000001");
+			s_sensor = new Sensor(ReadFrames(args[0]), args.Length > 2 ? args[2] : "STANDIN");
 			s_address = (args.Length > 1 ? args[1] : "00066601A0B1").ToUpper();
 
 			var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 2205));

@@ -74,7 +74,7 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 		/// Starts stubs/IsenHubRelay on loopback with the given frames file and waits until it
 		/// listens.
 		/// </summary>
-		public static Process StartRelay(string framesFile)
+		public static Process StartRelay(string framesFile, string serial)
 		{
 			string dir = AppDomain.CurrentDomain.BaseDirectory;
 			while (dir != null && !Directory.Exists(Path.Combine(dir, "stubs", "IsenHubRelay", "bin")))
@@ -82,7 +82,7 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 			string exe = Directory.GetFiles(Path.Combine(dir, "stubs", "IsenHubRelay", "bin"), "IsenHubRelay.exe", SearchOption.AllDirectories)
 				.OrderByDescending(File.GetLastWriteTimeUtc).First();
 
-			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" \"" + framesFile + "\" " + Address + " IRN000042");
+			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" \"" + framesFile + "\" " + Address + " " + serial);
 			info.UseShellExecute = false;
 			info.RedirectStandardOutput = true;
 			Process relay = Process.Start(info);

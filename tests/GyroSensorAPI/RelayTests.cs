@@ -34,8 +34,13 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 
 		void Connect(params string[] frames)
 		{
-			m_relay = GyroInput.StartRelay(GyroInput.Write(m_folder, "frames.txt", frames));
-			m_api.SetCommsType(CommsType.iSenHub);
+			Connect(CommsType.iSenHub, "IRN000042", frames);
+		}
+
+		void Connect(CommsType commsType, string serial, params string[] frames)
+		{
+			m_relay = GyroInput.StartRelay(GyroInput.Write(m_folder, "frames.txt", frames), serial);
+			m_api.SetCommsType(commsType);
 			m_api.SetConnectionPort(GyroInput.Address.ToLower());
 			Assert.Equal(1, m_api.Connect(2000));
 		}
@@ -43,7 +48,7 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 		[Fact]
 		public void DiscoveryFindsTheSensorAndKeepsItsAlias()
 		{
-			m_relay = GyroInput.StartRelay(GyroInput.Write(m_folder, "frames.txt", GyroInput.Frames(1, 0, 0)));
+			m_relay = GyroInput.StartRelay(GyroInput.Write(m_folder, "frames.txt", GyroInput.Frames(1, 0, 0)), "IRN000042");
 			DevicesDiscoverer discoverer = DevicesDiscoverer.CreateDevicesDiscoverer();
 			discoverer.SetCommsType(CommsType.iSenHub);
 			Assert.True(discoverer.DiscoverDevices(""));
@@ -75,7 +80,7 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 		[Fact]
 		public void ConnectToASensorNoRelayHasFails()
 		{
-			m_relay = GyroInput.StartRelay(GyroInput.Write(m_folder, "frames.txt", GyroInput.Frames(1, 0, 0)));
+			m_relay = GyroInput.StartRelay(GyroInput.Write(m_folder, "frames.txt", GyroInput.Frames(1, 0, 0)), "IRN000042");
 			m_api.SetCommsType(CommsType.iSenHub);
 			m_api.SetConnectionPort("0006660FFFFF");
 			Assert.Equal(-1, m_api.Connect(2000));
@@ -152,6 +157,29 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 			ProcessedData proc = new ProcessedData();
 			Assert.True(m_api.GetProcessedData(-1, ref proc));
 			Assert.Equal(-Math.Sin(Math.PI / 4), proc.m_quatY, 1);
+		}
+
+		[Fact]
+		public void TheIxvatoProtocolStreamsSignedFramesAroundTheMiddle()
+		{
+			// The same sensor as the other tests, its counts moved from 8192 up to 32768.
+			Assert.True(m_api.SetCalibrationFile(GyroInput.Write(m_folder, "s.cal", GyroInput.Cal3.Replace("8192", "32768"))));
+			string[] frames = Enumerable.Range(0, 60).Select(i => GyroInput.Line(i, 32768, 32768, 33768, 33768, 32768, 31036, 32868, 32768, 32668, 250)).ToArray();
+			Connect(CommsType.IiSenHub, "STANDIN", frames);
+			Assert.Equal("STANDIN", m_api.GetSerialVersion());
+			Assert.Equal(250.0, m_api.GetHardwareFreq(), 6);
+			Assert.True(m_api.SetUserData("left arm"));
+			Assert.Equal("left arm", m_api.GetUserData().TrimEnd('\0'));
+
+			Assert.True(m_api.StartSerialAcquisition());
+			FileReplayTests.WaitFor(() => m_api.GetNumberOfProcessedData() == frames.Length - 1 - 49);
+			m_api.StopAcquisition();
+			RawData raw = new RawData();
+			Assert.True(m_api.GetRawData(0, ref raw));
+			Assert.Equal(frames[49], GyroInput.Line(raw.m_count, raw.m_accX, raw.m_accY, raw.m_accZ, raw.m_magX, raw.m_magY, raw.m_magZ, raw.m_gyroX, raw.m_gyroY, raw.m_gyroZ, raw.m_temp));
+			ConvertedData conv = new ConvertedData();
+			Assert.True(m_api.GetConvertedData(0, ref conv));
+			Assert.Equal(-10.0, conv.m_gyroZ, 6);
 		}
 
 		[Fact]
