@@ -63,7 +63,7 @@ namespace Solbevel.DaqSys
         private readonly object _memoryTrialsNumberLocker = new object();                       // _memoryTrialsNumber lock.
 
         // Impostazioni dell'acquisizione.
-        private readonly ICaptureConfiguration _captureConfiguration;
+        internal readonly ICaptureConfiguration _captureConfiguration;
 
         // Stato di disposing della classe.
         private bool _disposed;                                             // Indica se la classe da gestire e' disposed.
