@@ -8,19 +8,22 @@ namespace EmbeddedHardwareRobotics.Tests.Native
     [Collection("Native")]
     public class IWS2Tests
     {
+        // Frames start at 0.3 s, well after the manager's worker has taken its starting point.
         const string Recording = @"sensor S1 wifi
 sensor S2 wifi
 sensor U1 usb
-S1 quat 100000 0.7071068 0 0 0.7071068
-S1 quat 110000 1 0 0 0
-S1 quat 120000 0 0 0 1
-S2 quat 100000 0 1 0 0
-S1 acc 100000 0.1 0.2 9.8
-S1 acc 120000 0.2 0.3 9.7
-S1 mag 100000 30 0 -20
-S1 temp 100000 31.5
-S1 batt 100000 88
-S1 rssi 100000 -40
+S1 quat 300000 0.7071068 0 0 0.7071068
+S1 quat 310000 1 0 0 0
+S1 quat 320000 0 0 0 1
+S2 quat 300000 0 1 0 0
+S2 quat 310000 0 1 0 0
+S2 quat 320000 0 1 0 0
+S1 acc 300000 0.1 0.2 9.8
+S1 acc 320000 0.2 0.3 9.7
+S1 mag 300000 30 0 -20
+S1 temp 300000 31.5
+S1 batt 300000 88
+S1 rssi 300000 -40
 ";
         static readonly Type[] Types = { typeof(QuaternionData), typeof(LocalAccelerometerData), typeof(LocalMagnetometerData), typeof(TemperatureData), typeof(BatteryData), typeof(RssiData) };
 
@@ -71,17 +74,46 @@ S1 rssi 100000 -40
 
             QuaternionData[] q = Acquire<QuaternionData>(sensor, storage, 3);
 
-            Assert.Equal(new[] { 0.1m, 0.11m, 0.12m }, q.Select(d => d.time));
+            Assert.Equal(new[] { 0.3m, 0.31m, 0.32m }, q.Select(d => d.time));
             Assert.Equal(new[] { 0.7071068f, 1, 0 }, q.Select(d => d.w));
             LocalAccelerometerData acc = new LocalAccelerometerData();
             storage.GetData(1, acc);
-            Assert.Equal((0.12m, 0.3f), (acc.time, acc.y));
+            Assert.Equal((0.32m, 0.3f), (acc.time, acc.y));
             TemperatureData temp = new TemperatureData();
             storage.GetLastData(temp);
-            Assert.Equal((0.1m, 31.5f), (temp.time, temp.value));
+            Assert.Equal((0.3m, 31.5f), (temp.time, temp.value));
             Assert.True(sensor.Disconnect());
             Assert.False(sensor.IsConnected());
             Assert.Equal(-1, sensor.GetAcquisitionFreq(typeof(QuaternionData)));
+        }
+
+        [Fact]
+        public void Acquire_TwoSensorsEachKeepOnlyTheirOwnReadings()
+        {
+            NativeInput.Use("XIO_IWS2_INPUT", Recording);
+            SensorDiscoverer discoverer = new SensorDiscoverer();
+            discoverer.LookForDevices(Sensor.SensorModel.IXVATO_IWS2, ConnectionInfo.CommunicationSystem.WiFi, 0);
+            Sensor[] sensors = { Sensor.CreateSensor(Sensor.SensorModel.IXVATO_IWS2), Sensor.CreateSensor(Sensor.SensorModel.IXVATO_IWS2) };
+            DataStorage[] storages = { new DataStorage(2), new DataStorage(2) };
+            for (int i = 0; i < 2; i++)
+            {
+                sensors[i].Connect(discoverer.GetConnectionInfo(i));
+                sensors[i].SetAcquisitionFreq(typeof(QuaternionData), 400);
+                Assert.True(sensors[i].StartAcquisition(storages[i]));
+            }
+            bool arrived = NativeInput.WaitFor(() => storages.All(s => s.GetLastDataIndex(typeof(QuaternionData)) == 2));
+            sensors[0].StopAcquisition();
+            sensors[1].StopAcquisition();
+            Assert.True(arrived);
+
+            QuaternionData q = new QuaternionData();
+            for (int i = 0; i < 3; i++)
+            {
+                storages[1].GetData(i, q);
+                Assert.Equal(1, q.x);
+                storages[0].GetData(i, q);
+                Assert.Equal(0, q.x);
+            }
         }
 
         [Fact]
