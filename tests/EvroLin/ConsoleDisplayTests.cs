@@ -1,35 +1,48 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using EvroLin;
 using Xunit;
 
 namespace EmbeddedHardwareRobotics.Tests.EvroLinTests
 {
+	/// <summary>
+	/// The message stack is global and other tests' sensors may push onto it meanwhile, so each
+	/// test pops until Empty and looks only at its own messages.
+	/// </summary>
 	[Collection("EvroLinStatics")]
 	public class ConsoleDisplayTests
 	{
+		static List<OBRILOR_MessageData> PopOwn(string tag)
+		{
+			List<OBRILOR_MessageData> own = new List<OBRILOR_MessageData>();
+			OBRILOR_MessageData message = ConsoleDisplay.PopMessage();
+			for (int i = 0; i < 100000 && message.messageCode != OBRILOR_MessageCode.Empty; ++i)
+			{
+				if (message.messageStr.StartsWith(tag))
+					own.Add(message);
+				message = ConsoleDisplay.PopMessage();
+			}
+			Assert.Equal(OBRILOR_MessageCode.Empty, message.messageCode);
+			Assert.Equal(OBRILOR_MessageLevel.Info, message.messageLevel);
+			return own;
+		}
+
 		[Fact]
 		public void MessagesComeBackNewestFirstThenEmpty()
 		{
-			while (ConsoleDisplay.PopMessage().messageCode != OBRILOR_MessageCode.Empty) { }
 			OBRILOR_Settings.ShowConsoleMessages(false);
 
-			ConsoleDisplay.WriteInfo("connected");
-			ConsoleDisplay.WriteError("settings could not be read");
-			ConsoleDisplay.WriteException("memory", new InvalidOperationException("busy"), OBRILOR_MessageCode.Failed_Dorlatra_FormattingMemory);
+			ConsoleDisplay.WriteInfo("stack connected");
+			ConsoleDisplay.WriteError("stack settings could not be read");
+			ConsoleDisplay.WriteException("stack memory", new InvalidOperationException("busy"), OBRILOR_MessageCode.Failed_Dorlatra_FormattingMemory);
 
-			OBRILOR_MessageData message = ConsoleDisplay.PopMessage();
-			Assert.Equal(OBRILOR_MessageLevel.Exception, message.messageLevel);
-			Assert.Equal(OBRILOR_MessageCode.Failed_Dorlatra_FormattingMemory, message.messageCode);
-			Assert.Equal("busy", message.detailsStr);
-			message = ConsoleDisplay.PopMessage();
-			Assert.Equal(OBRILOR_MessageLevel.Error, message.messageLevel);
-			Assert.Equal("settings could not be read", message.messageStr);
-			Assert.Equal("", message.detailsStr);
-			Assert.Equal(OBRILOR_MessageLevel.Info, ConsoleDisplay.PopMessage().messageLevel);
-			message = ConsoleDisplay.PopMessage();
-			Assert.Equal(OBRILOR_MessageCode.Empty, message.messageCode);
-			Assert.Equal(OBRILOR_MessageLevel.Info, message.messageLevel);
+			List<OBRILOR_MessageData> own = PopOwn("stack ");
+			Assert.Equal(new[] { "stack memory", "stack settings could not be read", "stack connected" }, own.Select(m => m.messageStr).ToArray());
+			Assert.Equal(new[] { OBRILOR_MessageLevel.Exception, OBRILOR_MessageLevel.Error, OBRILOR_MessageLevel.Info }, own.Select(m => m.messageLevel).ToArray());
+			Assert.Equal(OBRILOR_MessageCode.Failed_Dorlatra_FormattingMemory, own[0].messageCode);
+			Assert.Equal(new[] { "busy", "", "" }, own.Select(m => m.detailsStr).ToArray());
 		}
 
 		[Fact]
@@ -41,19 +54,18 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinTests
 			try
 			{
 				OBRILOR_Settings.ShowConsoleMessages(true);
-				ConsoleDisplay.WriteInfo("shown-message", "shown-detail");
+				ConsoleDisplay.WriteInfo("print shown-message", "shown-detail");
 				OBRILOR_Settings.ShowConsoleMessages(false);
-				ConsoleDisplay.WriteError("hidden-message", "hidden-detail");
+				ConsoleDisplay.WriteError("print hidden-message", "hidden-detail");
 			}
 			finally
 			{
 				Console.SetOut(console);
 			}
 
-			Assert.Contains("shown-message" + Environment.NewLine + "shown-detail", output.ToString());
+			Assert.Contains("print shown-message" + Environment.NewLine + "shown-detail", output.ToString());
 			Assert.DoesNotContain("hidden", output.ToString());
-			Assert.Equal("hidden-message", ConsoleDisplay.PopMessage().messageStr);
-			Assert.Equal("shown-detail", ConsoleDisplay.PopMessage().detailsStr);
+			Assert.Equal(new[] { "hidden-detail", "shown-detail" }, PopOwn("print ").Select(m => m.detailsStr).ToArray());
 		}
 	}
 }
