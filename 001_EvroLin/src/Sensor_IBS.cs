@@ -42,9 +42,11 @@ namespace EvroLin
                 m_gyroAPI.SetCalculationMode(GyroSensorAPI_space.CalculationMode.Calculation_On_Sensor);
             }
 
-            // Starting requires calibration data in memory; without it nothing is started.
+            // Starting requires calibration data in memory; without it nothing is started. The
+            // client-side conversion uses that calibration, so it is loaded here.
             if (!m_gyroAPI.IsCalibrationDataAvailableInMemory())
                 return false;
+            m_gyroAPI.ReadCalibrationParametersFromSensor();
 
             m_dataStorage = dataStorage;
 
