@@ -1,0 +1,168 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Threading;
+using EvroLin;
+using GyroSensorAPI_space;
+using Xunit;
+
+namespace EmbeddedHardwareRobotics.Tests.EvroLinDevices
+{
+	// IXVATO_IBS sensors through EvroLin, over the relay stand-in (stubs/IsenHubRelay) on loopback.
+	[Collection("Relay")]
+	public class IbsTests : IDisposable
+	{
+		const string Address = "00066601A0B1";
+		readonly string m_folder = Path.Combine(Path.GetTempPath(), "evrolin-ibs-" + Guid.NewGuid().ToString("N"));
+		Process m_relay;
+		Sensor m_sensor;
+
+		public IbsTests()
+		{
+			Directory.CreateDirectory(m_folder);
+			Environment.SetEnvironmentVariable("GYROSENSOR_RELAY_ADDRESS", "127.0.0.1");
+			// A sensor lying flat turning about z: counts around 32768, 1000 a g.
+			string[] frames = Enumerable.Range(0, 1500).Select(i => string.Join(", ", i, 32768 + i % 20, 32768, 33768,
+				32768 + (int)(250 * Math.Cos(i / 100.0)), 32768 - (int)(250 * Math.Sin(i / 100.0)), 32335, 32768, 32768, 32868, 250)).ToArray();
+			File.WriteAllLines(Path.Combine(m_folder, "frames.txt"), frames);
+			StartRelay();
+		}
+
+		public void Dispose()
+		{
+			if (m_sensor != null)
+			{
+				m_sensor.StopAcquisition();
+				m_sensor.Disconnect();
+			}
+			if (!m_relay.HasExited)
+				m_relay.Kill();
+			m_relay.WaitForExit(5000);
+			m_relay.Dispose();
+			Directory.Delete(m_folder, true);
+		}
+
+		void StartRelay()
+		{
+			string dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(dir, "stubs", "IsenHubRelay", "bin")))
+				dir = Path.GetDirectoryName(dir);
+			string exe = Directory.GetFiles(Path.Combine(dir, "stubs", "IsenHubRelay", "bin"), "IsenHubRelay.exe", SearchOption.AllDirectories).First();
+			WaitFor(() => !PortInUse(), 30);
+			m_relay = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" \"" + Path.Combine(m_folder, "frames.txt") + "\" " + Address + " STANDIN") { UseShellExecute = false });
+			WaitFor(PortInUse, 10);
+		}
+
+		static bool PortInUse()
+		{
+			return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(e => e.Port == 1909);
+		}
+
+		static void WaitFor(Func<bool> condition, int seconds)
+		{
+			DateTime end = DateTime.Now.AddSeconds(seconds);
+			while (!condition())
+			{
+				Assert.True(DateTime.Now < end, "timed out");
+				Thread.Sleep(50);
+			}
+		}
+
+		// What a sensor out of the factory holds: its calibration in memory (counts around 32768, 1000 a g).
+		void WriteCalibrationIntoTheSensor()
+		{
+			string cal = Path.Combine(m_folder, "s.cal");
+			File.WriteAllText(cal, "<SensorData><Version> 3.0 </Version><Ra>0.001 0 0 0 0.001 0 0 0 0.001</Ra><Ka>1 1 1</Ka><ba>32768 32768 32768</ba>" +
+				"<Rg>0.1 0 0 0 0.1 0 0 0 0.1</Rg><Kg>1 1 1</Kg><bg>32768 32768 32768</bg><Rm>0.001 0 0 0 0.001 0 0 0 0.001</Rm><Km>1 1 1</Km><bm>32768 32768 32768</bm>" +
+				"<Kt> 0.1 </Kt><bt> 0 </bt><Acc_Temperature_Deltas>0 0 0</Acc_Temperature_Deltas><Mag_Temperature_Deltas>0 0 0</Mag_Temperature_Deltas>" +
+				"<Gyro_Temperature_Deltas>0 0 0</Gyro_Temperature_Deltas><Reference_Temperature> 250 </Reference_Temperature><Freq_temp_cal_data>0 1</Freq_temp_cal_data></SensorData>");
+			GyroSensorAPI api = GyroSensorAPI.CreateGyroSensorAPI();
+			api.SetCommsType(CommsType.IiSenHub);
+			api.SetConnectionPort(Address);
+			Assert.Equal(1, api.Connect(2000));
+			Assert.True(api.WriteCalibrationParametersToSensor(cal));
+			GyroSensorAPI.DeleteGyroSensorAPI(api);
+		}
+
+		SensorDiscoverer Discover()
+		{
+			SensorDiscoverer discoverer = new SensorDiscoverer();
+			Assert.Equal(1, discoverer.LookForDevices(Sensor.SensorModel.IXVATO_IBS, ConnectionInfo.CommunicationSystem.ISenHub, 0, m_folder));
+			return discoverer;
+		}
+
+		void Connect()
+		{
+			m_sensor = Sensor.CreateSensor(Sensor.SensorModel.IXVATO_IBS);
+			Assert.True(m_sensor.Connect(Discover().GetConnectionInfo(Address)));
+		}
+
+		[Fact]
+		public void DiscoveryNamesTheRelaySensorWithItsAlias()
+		{
+			File.WriteAllText(Path.Combine(m_folder, "IBSAlias.txt"), "<AliasDataList><AliasNode><Alias>Left wrist</Alias><Parameter>" + Address + "</Parameter></AliasNode></AliasDataList>");
+
+			ConnectionInfo info = Discover().GetConnectionInfo(0);
+
+			Assert.Equal(Address, info.GetStringID());
+			Assert.Equal("Left wrist - " + Address, info.GetFriendlyNameOfDevice());
+		}
+
+		[Fact]
+		public void ConnectReadsTheSensorAndSetsTheNearestRate()
+		{
+			Connect();
+
+			string serial, firmware;
+			Assert.True(m_sensor.CheckConnection());
+			Assert.True(m_sensor.GetProperty(Sensor.SensorProperties.SerialNumber, out serial));
+			Assert.Equal("STANDIN", serial);
+			Assert.True(m_sensor.GetProperty(Sensor.SensorProperties.FirmwareVersion, out firmware));
+			Assert.StartsWith("Stand in sensor firmware 0.0.7", firmware);
+			// The serial becomes the alias in the alias file.
+			Assert.Contains("<Alias>STANDIN</Alias>", File.ReadAllText(Path.Combine(m_folder, "IBSAlias.txt")));
+			// Raw rates are 1000 Hz over a counter of 4 to 40: 60 Hz gives 1000 / 17.
+			Assert.Equal(1000.0 / 17, m_sensor.SetAcquisitionFreq(typeof(LocalRawAccelerometerData), 60), 6);
+			Assert.Equal(1000.0 / 17, m_sensor.GetAcquisitionFreq(typeof(QuaternionData)), 6);
+
+			Assert.True(m_sensor.Disconnect());
+			Assert.False(m_sensor.IsConnected());
+		}
+
+		[Fact]
+		public void StartWithoutCalibrationInTheSensorFails()
+		{
+			Connect();
+			Assert.False(m_sensor.StartAcquisition(new DataStorage(5)));
+		}
+
+		[Fact]
+		public void CalculationOnTheClientStoresEveryType()
+		{
+			WriteCalibrationIntoTheSensor();
+			Connect();
+			Assert.True(m_sensor.SetProperty(Sensor.SensorProperties.PerformCalculationOnClient, true));
+			DataStorage storage = new DataStorage(10);
+
+			Assert.True(m_sensor.StartAcquisition(storage));
+			WaitFor(() => storage.HasDataFromEachType() && storage.GetLastDataIndex(typeof(QuaternionData)) > 100, 20);
+			Assert.True(m_sensor.StopAcquisition());
+
+			LocalRawAccelerometerData raw = new LocalRawAccelerometerData();
+			LocalAccelerometerData acc = new LocalAccelerometerData();
+			QuaternionData q = new QuaternionData();
+			storage.GetData(100, raw);
+			storage.GetData(100, acc);
+			storage.GetData(100, q);
+			Assert.Equal(33768f, raw.z);
+			// Converted with the sensor's own calibration, so gravity and the orientation are there.
+			Assert.True(acc.z > 0);
+			Assert.Equal(1.0, Math.Sqrt(q.w * q.w + q.x * q.x + q.y * q.y + q.z * q.z), 3);
+			Assert.Equal(9, new[] { typeof(QuaternionData), typeof(LocalAccelerometerData), typeof(LocalGyroscopeData), typeof(LocalMagnetometerData),
+				typeof(TemperatureData), typeof(LocalRawAccelerometerData), typeof(LocalRawGyroscopeData), typeof(LocalRawMagnetometerData),
+				typeof(RawTemperatureData) }.Count(storage.HasData));
+		}
+	}
+}
