@@ -6,7 +6,8 @@
 //   where the search listens;
 // - a message at a setting's address without arguments is answered with the value, with an
 //   argument it sets the value and is answered with it; a command is done and answered with its
-//   arguments; anything else gets no answer;
+//   arguments (/sleep mutes it like /data/mute, and it wakes at once); anything else gets no
+//   answer;
 // - unless muted, it sends each data kind at its send rate (/rate/...), one row of the input file
 //   per message, in a bundle stamped with its clock; the rows of a kind are used in turn, over and
 //   over. A GPS receiver sits behind the auxiliary serial port: its lines (the file's auxserial
