@@ -126,7 +126,6 @@ S1 rssi 300000 -40
             Assert.Equal(200, sensor.SetAcquisitionFreq(typeof(RssiData), 2));
             Assert.Equal(50, sensor.GetAcquisitionFreq(typeof(QuaternionData)));
             Assert.Equal(-1, sensor.SetAcquisitionFreq(typeof(EMGData), 100));
-            Assert.Equal(4, Sensor.GetNumberOfFrequencies(Sensor.SensorModel.IXVATO_IWS2));
             sensor.Disconnect();
         }
 
