@@ -11,7 +11,7 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 	/// GyroSensorAPI over the TCP relay stand-in (stubs/IsenHubRelay) on loopback. The relay's
 	/// ports are fixed (UDP 2205/2250, TCP 1909), so these tests run one at a time.
 	/// </summary>
-	[Collection("IsenHubRelay ports")]
+	[Collection("Relay")]
 	public class RelayTests : IDisposable
 	{
 		readonly string m_folder = Path.Combine(Path.GetTempPath(), "gyro-relay-" + Guid.NewGuid().ToString("N"));
