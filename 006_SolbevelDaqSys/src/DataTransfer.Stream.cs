@@ -126,9 +126,9 @@ namespace Solbevel.DaqSys
 		}
 
 		/// <summary>
-		/// Takes every whole packet out of the circular buffer, up to the block size. Out of step
-		/// (a packet that does not start with the sync word), words are dropped until a sync word is
-		/// followed by another one a packet later with the next packet counter.
+		/// Takes every whole packet out of the circular buffer, up to the block size. At the start
+		/// and out of step (a packet that does not start with the sync word), words are dropped until
+		/// a sync word is followed by another one a packet later with the next packet counter.
 		/// </summary>
 		private void DecodePackets(Int16[][] imuFrame, short[] footSwA, short[] footSwB)
 		{
@@ -139,29 +139,29 @@ namespace Solbevel.DaqSys
 			while ((_circularBufferIndex - _monintoringBufferIndex >= DeviceConstant.DEVICE_PACKET_SIZE_WORD) && (_newSamples < maxScans))
 			{
 				UInt16 syncWord = PacketWord(0);
-				if (_packetLengthCounter > 0)
+				bool inStep;
+				if ((_packetLengthCounter > 0) || (_packetIndex == 0))
 				{
-					// Out of step: a packet start is taken only where the next packet follows it.
+					// At the start and out of step, a packet start is taken only where the next
+					// packet follows it.
 					if (_circularBufferIndex - _monintoringBufferIndex < 2 * DeviceConstant.DEVICE_PACKET_SIZE_WORD)
 					{
 						break;
 					}
-					if (IsSyncWord(syncWord) && IsSyncWord(PacketWord(DeviceConstant.DEVICE_PACKET_SIZE_WORD))
-						&& (PacketWord(DeviceConstant.DEVICE_PACKET_SIZE_WORD + 1) == ((PacketWord(1) + 1) & DeviceConstant.DEVICE_PACKET_HW_COUNTER_MAXVAL)))
-					{
-						_packetLengthCounter = 0;
-					}
+					inStep = IsSyncWord(syncWord) && IsSyncWord(PacketWord(DeviceConstant.DEVICE_PACKET_SIZE_WORD))
+						&& (PacketWord(DeviceConstant.DEVICE_PACKET_SIZE_WORD + 1) == ((PacketWord(1) + 1) & DeviceConstant.DEVICE_PACKET_HW_COUNTER_MAXVAL));
 				}
-				else if (!IsSyncWord(syncWord))
+				else
 				{
-					_packetLengthCounter = 1;
+					inStep = IsSyncWord(syncWord);
 				}
-				if (_packetLengthCounter > 0)
+				if (!inStep)
 				{
 					_monintoringBufferIndex++;
 					_packetLengthCounter++;
 					continue;
 				}
+				_packetLengthCounter = 0;
 				// USB packet counter: a jump means packets lost on the way, and the IMU frame under
 				// way is given up until the next IMU sync bit.
 				_hwCounter = PacketWord(1);
