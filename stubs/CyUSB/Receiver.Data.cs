@@ -15,7 +15,8 @@
  *                foot switch: ta,t1,t5,tt, the four transducer counts 0-255
  *   gap N        the next N packets are lost on USB (the packet counter jumps by N)
  *   trial        the scan lines after it are the next trial in the sensors' memory; the first
- *                value of each sensor is its memory word
+ *                value of each sensor is its memory word (trials recorded while the receiver runs
+ *                follow them, made of the live scans; a clear or format drops both)
  *   header B V   byte B of sensor 1's memory header is sent as V (a corrupted header)
  * Live scans are sent while the endpoint is read, 2000 a second, and end with the file; a FIFO
  * reset (D5) starts them again from the first. An IMU sensor sends its values in 14-packet frames
@@ -56,6 +57,7 @@ namespace CyUSB
 		private string _memoryRequest;
 		private List<ushort[]> _memory;
 		private int _memoryPosition;
+		private int _requestsSeen;
 
 		/// <summary>Takes what the sensors send from these lines (the data file's format).</summary>
 		public void LoadData(params string[] lines)
@@ -258,7 +260,20 @@ namespace CyUSB
 		/// </summary>
 		private List<ushort[]> BuildMemory(int address)
 		{
-			List<List<ReceiverData.Scan>> trials = _data.Trials;
+			// The trials of the data file (until a clear or format), then those recorded since
+			// (StartSensorMemoryRecording), each holding the live scans its duration covers.
+			for (; _requestsSeen < Requests.Count; _requestsSeen++)
+				if (Requests[_requestsSeen].StartsWith("clear") || Requests[_requestsSeen].StartsWith("format"))
+					_data.Trials.Clear();
+			List<List<ReceiverData.Scan>> trials = new List<List<ReceiverData.Scan>>(_data.Trials);
+			List<ReceiverData.Scan> live = _data.Live.FindAll(scan => scan.Gap == 0);
+			foreach (double seconds in MemoryTrials)
+			{
+				List<ReceiverData.Scan> recorded = new List<ReceiverData.Scan>();
+				for (int k = 0; live.Count > 0 && k < seconds * 2000; k++)
+					recorded.Add(live[k % live.Count]);
+				trials.Add(recorded);
+			}
 			bool inertial = _data.Kind[0] == 2;
 			int[] start = new int[trials.Count + 1];
 			start[0] = 16;
