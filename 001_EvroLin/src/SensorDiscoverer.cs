@@ -235,6 +235,9 @@ namespace EvroLin
             searchTypes: listeningConnectionSearchTypes,
             udpTimeToWait: 0,
             maximumParallelProcesses: 100);
+            m_searchForConnections.Info += Reporter_Info;
+            m_searchForConnections.Error += Reporter_Error;
+            m_searchForConnections.Exception += Reporter_Exception;
 
             m_searchForConnections.BeginSearch();
             m_searchStarted = true;
