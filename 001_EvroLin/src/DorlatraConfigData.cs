@@ -246,6 +246,8 @@ namespace EvroLin
         protected void WriteDefaultXMLConfigFile(string xmlSettingsPath)
         {
             m_dorlatraSensorConnectionDataList.Clear();
+            m_dorlatraFootSwitchConnectionData_A = new DorlatraFootSwitchConnectionData(0);
+            m_dorlatraFootSwitchConnectionData_B = new DorlatraFootSwitchConnectionData(0);
             for (int cIndex = 0; cIndex < 32; cIndex++)
             {
                 DorlatraSensorConnectionData dorlatraSensorConnectionData = new DorlatraSensorConnectionData();
