@@ -312,12 +312,16 @@ namespace CyUSB
 			byte[] header1 = (byte[])header.Clone();
 			foreach (KeyValuePair<int, byte> b in _data.HeaderBytes)
 				header1[b.Key] = b.Value;
+			// An inertial sensor beside an EMG sensor 1 keeps its header fields 8 bytes further on.
+			byte[] shifted = new byte[224];
+			shifted[0] = shifted[1] = 0xFF;
+			Array.Copy(header, 2, shifted, 10, 18);
 			for (int k = 0; k < 112; k++)
 			{
 				ushort[] words = new ushort[SensorsNumber];
 				for (int i = 0; i < SensorsNumber; i++)
 				{
-					byte[] h = i == 0 ? header1 : header;
+					byte[] h = i == 0 ? header1 : (_data.Kind[i] == 2 && !inertial) ? shifted : header;
 					words[i] = _data.Kind[i] != 0 ? (ushort)(h[2 * k] | h[2 * k + 1] << 8) : (ushort)0;
 				}
 				m.Add(words);
