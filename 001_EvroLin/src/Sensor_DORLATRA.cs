@@ -927,6 +927,7 @@ namespace EvroLin
             // delegate instances so they can be detached.
             if (s_dorlatraManager.Connect(connectionInfoDORLATRA.GetChannel(), m_hookFunction, m_hookSensorMemoryFunction) == false)
             {
+                ReleaseDorlatraManager();
                 return (false);
             }
             // Storing the copy is what makes IsConnected true, so it only happens after the
