@@ -18,14 +18,16 @@
  *                value of each sensor is its memory word (trials recorded while the receiver runs
  *                follow them, made of the live scans; a clear or format drops both)
  *   header B V   byte B of sensor 1's memory header is sent as V (a corrupted header)
- * Live scans are sent while the endpoint is read, 2000 a second, and end with the file; a FIFO
- * reset (D5) starts them again from the first. An IMU sensor sends its values in 14-packet frames
- * as the acquisition type of the last sensor frame (D2 byte 19) asks, from the scan at each frame
- * start. While the last sensor frame asks for memory read-back (D2 byte 3 bit 0x80), the memory is
+ * Live scans are sent while the endpoint is read, 2000 a second; after the file's last one the
+ * packets go on with no sensor sending, and a FIFO reset (D5) starts the scans again from the
+ * first. Sensors send while present, switched on and on the receiver's channel (EnabledSensor).
+ * An IMU sensor sends its values in 14-packet frames as the acquisition type of the last sensor
+ * frame (D2 byte 19) asks, from the scan at each frame start. While the last sensor frame asks for memory read-back (D2 byte 3 bit 0x80), the memory is
  * sent instead, as fast as it is read: a 224-byte header per sensor after its 0xFFFF marker (after
  * FE01 EE11 DE21 CE31 0xFFFF when sensor 1 is inertial), then the trials from the one whose page,
  * sector and segment the frame names (bytes 8-10), each ended by 0xFFFF (inertial: FE01 EE11 DE21
- * CE31 0xFFFF and the 5936 scans the sensors leave before the next trial).
+ * CE31 0xFFFF and the 5936 scans the sensors leave before the next trial); memory packets carry
+ * bit 0x4000 in word 2.
  */
 using System;
 using System.Collections.Generic;
