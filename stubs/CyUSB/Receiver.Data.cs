@@ -178,7 +178,7 @@ namespace CyUSB
 					BuildImuFrame(i, scan.Values[i], acqType);
 				if (_data.Kind[i] == 1 && !scan.Lost[i])
 					p[3 + i] = (ushort)scan.Values[i][0];
-				p[19 + i] = (ushort)_imuWords[i][_packetInFrame];
+				p[19 + i] = _imuWords[i] != null ? (ushort)_imuWords[i][_packetInFrame] : (ushort)0;
 				p[35 + i] = (ushort)(scan.Lost[i] ? 0x0101 : 0x0001);
 			}
 			for (int f = 0; f < 2; f++)
