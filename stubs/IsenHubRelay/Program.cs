@@ -7,18 +7,25 @@
 // "$g%") it streams, in that protocol's raw frame format (SerialConverter_11_bin_v2 or
 // SerialConverter_11_INV_bin), the frames of an input file written in SaveRawData's format (count,
 // acc XYZ, mag XYZ, gyro XYZ, temp per line, raw counts; an IXVATO sensor's values sit around
-// 32768, its accelerometer within 2047 of it). It listens on 127.0.0.1 only.
+// 32768, its accelerometer within 2047 of it). After "$p%" or "$t%" (calculation on the sensor) it
+// streams instead, for each frame of the file, its count and the orientation it computes from that
+// frame: the tilt that turns the accelerometer's reading (counts less 32768) onto +Z, as the
+// frames of SerialConverter_11_INV_Proc_bin or, with a 0.1 ms timestamp, _ProcTimed_bin, at
+// 200 Hz over the "wfs" counter. A .cal file (SensorData XML) given as the fourth argument is put
+// in the memory the way WriteCalibrationParametersToSensor writes it. It listens on 127.0.0.1 only.
 //
-//   mono IsenHubRelay.exe <frames file> [address (12 chars)] [serial (letters only for IXVATO)]
+//   mono IsenHubRelay.exe <frames file> [address (12 chars)] [serial (letters only for IXVATO)] [.cal file]
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Xml;
 
 namespace IsenHubRelay
 {
@@ -36,6 +43,7 @@ namespace IsenHubRelay
 		string m_userData = "";
 		char m_accRange = '0', m_gyroRange = '0';
 		bool m_streaming, m_ixvato;
+		char m_ixvatoStart = 'g';
 		int m_rawCounter = 4, m_procCounter = 1;
 		int m_nextFrame;
 		Stopwatch m_streamClock = new Stopwatch();
@@ -54,7 +62,7 @@ namespace IsenHubRelay
 		double Frequency()
 		{
 			if (m_ixvato)
-				return 1000.0 / m_rawCounter;
+				return m_ixvatoStart == 'g' ? 1000.0 / m_rawCounter : 200.0 / m_procCounter;
 			return 7.37e6 / ((m_memory[44] + 1) * (256.0 * m_memory[43] + m_memory[42]));
 		}
 
@@ -192,8 +200,11 @@ namespace IsenHubRelay
 		void AnswerIxvato(string body)
 		{
 			byte[] data = new byte[0];
-			if (body == "g")
+			if (body == "g" || body == "p" || body == "t")
+			{
 				Start(true);
+				m_ixvatoStart = body[0];
+			}
 			else if (body == "~")
 			{
 				m_streaming = false;
@@ -251,6 +262,83 @@ namespace IsenHubRelay
 			return wire;
 		}
 
+		/// <summary>
+		/// The words of one processed frame: the count (13 bits), then the quaternion w x y z from
+		/// 0..65535 onto -1..1 (at most 65534, since FF FF reads as a separator), and for "$t%" the
+		/// time since the start in 0.1 ms, its bytes in the order _ProcTimed_bin puts them back.
+		/// </summary>
+		ushort[] Processed(ushort[] frame)
+		{
+			double[] a = new double[3];
+			for (int i = 0; i < 3; i++)
+				a[i] = i + 1 < frame.Length ? frame[i + 1] - 32768.0 : 0.0;
+			double[] q = { Math.Sqrt(a[0] * a[0] + a[1] * a[1] + a[2] * a[2]) + a[2], a[1], -a[0], 0.0 };
+			double norm = Math.Sqrt(q[0] * q[0] + q[1] * q[1] + q[2] * q[2]);
+			if (norm == 0.0)
+				q = new[] { 0.0, 1.0, 0.0, 0.0 };
+			else
+				q = q.Select(v => v / norm).ToArray();
+			uint time = (uint)(m_framesSent * 10000 / Frequency());
+			ushort[] words = new ushort[m_ixvatoStart == 't' ? 7 : 5];
+			words[0] = (ushort)(frame[0] & 0x1FFF);
+			for (int i = 0; i < 4; i++)
+				words[i + 1] = (ushort)Math.Min(65534.0, Math.Round((q[i] + 1) / 2 * 65535));
+			if (words.Length == 7)
+			{
+				words[5] = (ushort)((time >> 24) | ((time >> 8) & 0xFF) << 8);
+				words[6] = (ushort)((time & 0xFF) | ((time >> 16) & 0xFF) << 8);
+			}
+			return words;
+		}
+
+		/// <summary>
+		/// Puts a .cal file into the memory as WriteCalibrationParametersToSensor lays it out:
+		/// format 1 (the scales R K of each sensor as three gains) when Ra, Rg and Rm are diagonal,
+		/// else format 2 (R K by rows, six of the accelerometer's) and the sections up to the
+		/// file's version, 3 to 6.
+		/// </summary>
+		public void LoadCalibration(string fileName)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.Load(fileName);
+			Func<string, float[]> values = name => doc.GetElementsByTagName(name)[0].InnerText
+				.Split(new[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
+				.Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+			Func<string, float[]> scale = sensor =>
+			{
+				float[] r = values("R" + sensor), k = values("K" + sensor);
+				return r.Select((v, i) => v * k[i % 3]).ToArray();
+			};
+			int version = (int)values("Version")[0];
+			float[] a = scale("a"), m = scale("m"), g = scale("g");
+			bool diagonal = new[] { "Ra", "Rg", "Rm" }.All(name => values(name).Where((v, i) => i % 4 != 0).All(v => v == 0));
+			int[] cells = diagonal ? new[] { 0, 4, 8 } : new[] { 0, 1, 2, 3, 4, 5, 6, 7, 8 };
+			List<byte> memory = new List<byte>();
+			Action<IEnumerable<float>> put = floats => { foreach (float f in floats) memory.AddRange(BitConverter.GetBytes(f)); };
+			put((diagonal ? cells : new[] { 0, 1, 2, 4, 5, 8 }).Select(i => a[i]));
+			put(values("ba"));
+			put(cells.Select(i => m[i]));
+			put(values("bm"));
+			put(cells.Select(i => g[i]));
+			put(values("bg"));
+			put(values("Kt").Concat(values("bt")));
+			byte format = (byte)(diagonal ? 1 : 2);
+			if (!diagonal && version >= 2)
+			{
+				put(values("Acc_Temperature_Deltas").Concat(values("Mag_Temperature_Deltas")).Concat(values("Gyro_Temperature_Deltas")));
+				memory.AddRange(BitConverter.GetBytes((short)values("Reference_Temperature")[0]));
+				string[] sections = { "Freq_temp_cal_data", "Case_Quaternion", "Correction_Bm" };
+				format = (byte)Math.Min(6, version + 1);
+				for (int i = 0; i < format - 3; i++)
+					put(values(sections[i]));
+			}
+			lock (m_lock)
+			{
+				m_memory[50] = format;
+				memory.CopyTo(m_memory, 51);
+			}
+		}
+
 		/// <summary>Puts into the output the frames that are due by now.</summary>
 		void StreamDueFrames()
 		{
@@ -262,7 +350,7 @@ namespace IsenHubRelay
 				byte separator = m_ixvato ? (byte)0xFF : (byte)0x00;
 				m_output.Add(separator);
 				m_output.Add(separator);
-				ushort[] wire = Wire(m_frames[m_nextFrame]);
+				ushort[] wire = m_ixvato && m_ixvatoStart != 'g' ? Processed(m_frames[m_nextFrame]) : Wire(m_frames[m_nextFrame]);
 				for (int i = 0; i < wire.Length; i++)
 				{
 					// IRN: high byte first, only the low 14 bits are data, bit 6 keeps the high byte
@@ -333,10 +421,12 @@ namespace IsenHubRelay
 		{
 			if (args.Length < 1)
 			{
-				Console.Error.WriteLine("usage: IsenHubRelay.exe <frames file> [address] [serial]");
+				Console.Error.WriteLine("usage: IsenHubRelay.exe <frames file> [address] [serial] [.cal file]");
 				return 2;
 			}
 			s_sensor = new Sensor(ReadFrames(args[0]), args.Length > 2 ? args[2] : "STANDIN");
+			if (args.Length > 3)
+				s_sensor.LoadCalibration(args[3]);
 			s_address = (args.Length > 1 ? args[1] : "00066601A0B1").ToUpper();
 
 			var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 2205));

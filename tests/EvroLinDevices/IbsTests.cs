@@ -139,6 +139,26 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinDevices
 		}
 
 		[Fact]
+		public void CalculationOnTheSensorStoresItsQuaternions()
+		{
+			WriteCalibrationIntoTheSensor();
+			Connect();
+			Assert.True(m_sensor.SetProperty(Sensor.SensorProperties.PerformCalculationOnClient, false));
+			DataStorage storage = new DataStorage(10);
+
+			Assert.True(m_sensor.StartAcquisition(storage));
+			WaitFor(() => storage.HasData(typeof(QuaternionData)) && storage.GetLastDataIndex(typeof(QuaternionData)) > 20, 20);
+			Assert.True(m_sensor.StopAcquisition());
+
+			QuaternionData q = new QuaternionData();
+			storage.GetData(20, q);
+			// The sensor lies flat, its accelerometer at most 19 counts off its Z axis.
+			Assert.InRange(q.w, 0.9999f, 1f);
+			Assert.InRange(q.y, -0.01f, 0.0001f);
+			Assert.False(storage.HasType(typeof(LocalRawAccelerometerData)));
+		}
+
+		[Fact]
 		public void CalculationOnTheClientStoresEveryType()
 		{
 			WriteCalibrationIntoTheSensor();

@@ -122,6 +122,26 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 		}
 
 		[Fact]
+		public void CalibrationInTheFirstFormatConvertsAsTheFile()
+		{
+			// Diagonal matrices go into the sensor as format 1, one gain an axis.
+			string cal = GyroInput.Write(m_folder, "s.cal", GyroInput.Cal3.Replace("0.00001", "0").Replace("8192", "32768"));
+			string[] frames = Enumerable.Range(0, 60).Select(i => GyroInput.Line(i, 32768, 32768, 33768, 33768, 32768, 31036, 32868, 32768, 32668, 250)).ToArray();
+			Connect(CommsType.IiSenHub, "STANDIN", frames);
+			Assert.True(m_api.WriteCalibrationParametersToSensor(cal));
+			Assert.Equal(1, m_api.CalibrationDataFormatInMemory());
+			Assert.True(m_api.ReadCalibrationParametersFromSensor());
+
+			Assert.True(m_api.StartSerialAcquisition());
+			FileReplayTests.WaitFor(() => m_api.GetNumberOfProcessedData() == frames.Length - 1 - 49);
+			m_api.StopAcquisition();
+			ConvertedData conv = new ConvertedData();
+			Assert.True(m_api.GetConvertedData(0, ref conv));
+			Assert.Equal(1.0, conv.m_accZ, 6);
+			Assert.Equal(-10.0, conv.m_gyroZ, 5);
+		}
+
+		[Fact]
 		public void MagnetometerBiasIsWrittenToAndResetInTheSensor()
 		{
 			Connect(GyroInput.Frames(1, 0, 0));

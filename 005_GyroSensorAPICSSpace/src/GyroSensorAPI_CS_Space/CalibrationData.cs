@@ -488,18 +488,19 @@ namespace GyroSensorAPI_CS_Space
         public bool GetFromMemory(float[] ka, float[] ba, float[] km, float[] bm, float[] kg, float[] bg, ref float kt, ref float bt, ref Boolean hasTemperatureCalibration, float[] deltaTemperatures, ref float refTemperature, ref Boolean hasFreqCalibration, float[] freqCalMB, ref Boolean hasCasingCalibration, float[] casingQuat, ref Boolean hasNewMagBias, float[] difMagBias)
         {
             // The choice between 9 and 3 values mirrors LoadFromMemory, so the output arrays must
-            // be large enough for whichever layout applies.
+            // be large enough for whichever layout applies. LoadFromMemory takes them as the whole
+            // scale (identity matrices, or gains of 1), so the products are given here.
             if (!HasAlignmentParameters())
             {
-                m_Ka.GetValues(ka);
-                m_Km.GetValues(km);
-                m_Kg.GetValues(kg);
+                m_RaKa.GetDiagonal(ka);
+                m_RmKm.GetDiagonal(km);
+                m_RgKg.GetDiagonal(kg);
             }
             else
             {
-                m_Ra.GetValuesByRows(ka);
-                m_Rm.GetValuesByRows(km);
-                m_Rg.GetValuesByRows(kg);
+                m_RaKa.GetValuesByRows(ka);
+                m_RmKm.GetValuesByRows(km);
+                m_RgKg.GetValuesByRows(kg);
             }
 
             m_ba.GetValues(ba);
