@@ -13,6 +13,7 @@
  *   words 3-18   sensors 1-16: EMG sample, (value - 32768) x 0.10070800781 uV; while the sensor
  *                memory is read, the sensor's next memory word as it is
  *   words 19-34  sensors 1-16: word n of the sensor's IMU frame, n = packets since the IMU sync bit
+ *                (in memory packets too, for the scans read back)
  *   words 35-50  sensors 1-16: state; low byte as the sensor reports it, 0x0100 when no sample came
  *                over the radio for this scan (counted as a lost sample, 14 to a radio packet)
  *   words 51-52  foot switch A transducers, 0-255 each: T_A | T_1 << 8, T_5 | T_T << 8
@@ -228,8 +229,8 @@ namespace Solbevel.DaqSys
 				else
 				{
 					_samples[i, s] = (float)((PacketWord(EmgWord + i) - DeviceConstant.EMG_CHANNELS_OFFSET) * DeviceConstant.EMG_CHANNEL_ADC_UNIT_TO_MICROVOLT);
-					DecodeImuWord(i, s, (Int16)PacketWord(ImuWord + i), lost, imuFrame);
 				}
+				DecodeImuWord(i, s, (Int16)PacketWord(ImuWord + i), lost, imuFrame);
 			}
 
 			if (!isMemoryReading)
@@ -493,7 +494,7 @@ namespace Solbevel.DaqSys
 				SensorRFLostPackets = _sensorRFLostPackets,
 			};
 			bool isMemoryReading = IsMemoryReading;
-			bool imuRawMixedDataAcq = !isMemoryReading && ((_imuAcqType == ImuAcqType.RawData) || (_imuAcqType == ImuAcqType.Mixed6xData_142Hz));
+			bool imuRawMixedDataAcq = (_imuAcqType == ImuAcqType.RawData) || (_imuAcqType == ImuAcqType.Mixed6xData_142Hz);
 			DataAvailableEventArgs processed = _dataProcessing.ProcessData(block, imuRawMixedDataAcq, isMemoryReading);
 			EventHandler<DataAvailableEventArgs> handler = DataAvailable;
 			if ((processed != null) && (handler != null))

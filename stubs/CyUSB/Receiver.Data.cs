@@ -15,8 +15,9 @@
  *                foot switch: ta,t1,t5,tt, the four transducer counts 0-255
  *   gap N        the next N packets are lost on USB (the packet counter jumps by N)
  *   trial        the scan lines after it are the next trial in the sensors' memory; the first
- *                value of each sensor is its memory word (trials recorded while the receiver runs
- *                follow them, made of the live scans; a clear or format drops both)
+ *                value of each sensor is its memory word, and an IMU's values go in its frames as
+ *                live (trials recorded while the receiver runs follow them, made of the live
+ *                scans; a clear or format drops both)
  *   header B V   byte B of sensor 1's memory header is sent as V (a corrupted header)
  * Live scans are sent while the endpoint is read, 2000 a second; after the file's last one the
  * packets go on with no sensor sending, and a FIFO reset (D5) starts the scans again from the
@@ -27,7 +28,8 @@
  * FE01 EE11 DE21 CE31 0xFFFF when sensor 1 is inertial), then the trials from the one whose page,
  * sector and segment the frame names (bytes 8-10), each ended by 0xFFFF (inertial: FE01 EE11 DE21
  * CE31 0xFFFF and the 5936 scans the sensors leave before the next trial); memory packets carry
- * bit 0x4000 in word 2.
+ * bit 0x4000 in word 2 and, like live ones, the IMU frames of the trials' scans, a frame starting
+ * with each trial.
  */
 using System;
 using System.Collections.Generic;
@@ -175,7 +177,7 @@ namespace CyUSB
 				if (scan == null || _data.Kind[i] == 0 || !EnabledSensor(i + 1))
 					continue;
 				if (_packetInFrame == 0 || (_packetInFrame == 7 && acqType == 2))
-					BuildImuFrame(i, scan.Values[i], acqType);
+					BuildImuFrame(_imuWords[i] = _imuWords[i] ?? new short[ImuFrameWords], _data.Kind[i], scan.Values[i], acqType, _packetInFrame, _frameIndex);
 				if (_data.Kind[i] == 1 && !scan.Lost[i])
 					p[3 + i] = (ushort)scan.Values[i][0];
 				p[19 + i] = _imuWords[i] != null ? (ushort)_imuWords[i][_packetInFrame] : (ushort)0;
@@ -197,28 +199,25 @@ namespace CyUSB
 			return p;
 		}
 
-		/// <summary>The words of sensor i's IMU frame, by acquisition type (0 RawData .. 5 Mixed6xData_142Hz).</summary>
-		private void BuildImuFrame(int i, int[] v, int acqType)
+		/// <summary>Fills w, a sensor's IMU frame, by acquisition type (0 RawData .. 5 Mixed6xData_142Hz).</summary>
+		private static void BuildImuFrame(short[] w, int kind, int[] v, int acqType, int packetInFrame, int frameIndex)
 		{
-			if (_imuWords[i] == null)
-				_imuWords[i] = new short[ImuFrameWords];
-			short[] w = _imuWords[i];
-			if (_packetInFrame == 0)
+			if (packetInFrame == 0)
 				Array.Clear(w, 0, w.Length);
 			if (v == null)
 				return;
-			if (_data.Kind[i] == 1)
+			if (kind == 1)
 			{
 				if (v.Length >= 4)
 					Copy(v, 1, w, 0, 3);
 				return;
 			}
-			bool everyOther = _frameIndex % 2 == 0;
+			bool everyOther = frameIndex % 2 == 0;
 			switch (acqType)
 			{
 				case 0: Copy(v, 0, w, 0, 9); break;
 				case 1: case 4: Copy(v, 9, w, 0, 4); break;
-				case 2: Copy(v, 9, w, _packetInFrame == 0 ? 0 : 7, 4); break;
+				case 2: Copy(v, 9, w, packetInFrame == 0 ? 0 : 7, 4); break;
 				case 3: if (everyOther) Copy(v, 9, w, 0, 4); break;
 				case 5:
 					Copy(v, 9, w, 0, 4);
@@ -245,10 +244,11 @@ namespace CyUSB
 			ushort[] words = _memory[_memoryPosition++];
 			ushort[] p = new ushort[PacketWords];
 			p[1] = _packetCounter++;
-			p[2] = 0x4000;
+			p[2] = (ushort)(0x4000 | words[2 * SensorsNumber]);
 			for (int i = 0; i < SensorsNumber; i++)
 			{
 				p[3 + i] = words[i];
+				p[19 + i] = words[SensorsNumber + i];
 				p[35 + i] = (ushort)(_data.Kind[i] != 0 && Answers(i + 1) ? 1 : 0);
 			}
 			p[51] = p[52] = p[53] = p[54] = 0xFFFF;
@@ -257,8 +257,9 @@ namespace CyUSB
 
 		/// <summary>
 		/// The memory as the sensors send it when read from the given address (page | sector << 8
-		/// | segment << 16): one word a sensor a scan. Each trial takes the pages that the code's
-		/// own size formula turns back into its length.
+		/// | segment << 16): one word a sensor a scan, then the sensors' IMU frame words of the scan
+		/// and its IMU sync bit (a frame starts with each trial). Each trial takes the pages that
+		/// the code's own size formula turns back into its length.
 		/// </summary>
 		private List<ushort[]> BuildMemory(int address)
 		{
@@ -277,6 +278,7 @@ namespace CyUSB
 				trials.Add(recorded);
 			}
 			bool inertial = _data.Kind[0] == 2;
+			int acqType = (SensorFrame[19] >> 4) - 3;
 			int[] start = new int[trials.Count + 1];
 			start[0] = 16;
 			for (int t = 0; t < trials.Count; t++)
@@ -320,7 +322,7 @@ namespace CyUSB
 			Array.Copy(header, 2, shifted, 10, 18);
 			for (int k = 0; k < 112; k++)
 			{
-				ushort[] words = new ushort[SensorsNumber];
+				ushort[] words = new ushort[2 * SensorsNumber + 1];
 				for (int i = 0; i < SensorsNumber; i++)
 				{
 					byte[] h = i == 0 ? header1 : (_data.Kind[i] == 2 && !inertial) ? shifted : header;
@@ -331,11 +333,19 @@ namespace CyUSB
 			Fill(m, 0x2222, 113);
 			for (int t = first; t < trials.Count; t++)
 			{
-				foreach (ReceiverData.Scan scan in trials[t])
+				short[][] frames = new short[SensorsNumber][];
+				for (int k = 0; k < trials[t].Count; k++)
 				{
-					ushort[] words = new ushort[SensorsNumber];
+					ReceiverData.Scan scan = trials[t][k];
+					ushort[] words = new ushort[2 * SensorsNumber + 1];
+					words[2 * SensorsNumber] = (ushort)(k % ImuFrameWords == 0 ? 0x8000 : 0);
 					for (int i = 0; i < SensorsNumber; i++)
+					{
 						words[i] = scan.Values[i] != null ? (ushort)scan.Values[i][0] : (ushort)0;
+						if (k % ImuFrameWords == 0 || (k % ImuFrameWords == 7 && acqType == 2))
+							BuildImuFrame(frames[i] = frames[i] ?? new short[ImuFrameWords], _data.Kind[i], scan.Values[i], acqType, k % ImuFrameWords, k / ImuFrameWords);
+						words[SensorsNumber + i] = _data.Kind[i] != 0 ? (ushort)frames[i][k % ImuFrameWords] : (ushort)0;
+					}
 					m.Add(words);
 				}
 				if (inertial)
@@ -355,7 +365,7 @@ namespace CyUSB
 		{
 			for (int k = 0; k < scans; k++)
 			{
-				ushort[] words = new ushort[SensorsNumber];
+				ushort[] words = new ushort[2 * SensorsNumber + 1];
 				for (int i = 0; i < SensorsNumber; i++)
 					words[i] = word;
 				m.Add(words);
