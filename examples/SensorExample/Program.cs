@@ -26,7 +26,7 @@ namespace SensorExample
         {
             if (args.Length < 2)
             {
-                Console.WriteLine("usage: SensorExample <model> <comms> [configFolder] [sensorID|-] [seconds] [frequencyHz]");
+                Console.WriteLine("usage: SensorExample <model> <comms> [configFolder] [sensorID|-] [seconds] [frequencyHz] [Property=value|Property?|calibrate=Type ...]");
                 Console.WriteLine("  models: " + string.Join(", ", Enum.GetNames(typeof(Sensor.SensorModel))));
                 Console.WriteLine("  comms:  " + string.Join(", ", Enum.GetNames(typeof(ConnectionInfo.CommunicationSystem))));
                 return 2;
@@ -75,6 +75,10 @@ namespace SensorExample
             sensor.GetProperty(Sensor.SensorProperties.FirmwareVersion, out firmware);
             Console.WriteLine("Connected to " + info.GetStringID() + ": name " + name + ", serial " + serial + ", firmware " + firmware);
 
+            sensor.RegisterEventHandler((sender, e) => Console.WriteLine("Event: " + e.EventID));
+            for (int a = 6; a < args.Length; ++a)
+                Apply(sensor, args[a]);
+
             foreach (Type type in DataTypes)
             {
                 if (!sensor.CanAcquire(type))
@@ -118,6 +122,36 @@ namespace SensorExample
             sensor.Disconnect();
             Console.WriteLine("Disconnected");
             return 0;
+        }
+
+        /// <summary>
+        /// Property=value sets a property (bool, int, double or text, as the value reads),
+        /// Property? prints it, calibrate=Type runs that calibration.
+        /// </summary>
+        static void Apply(Sensor sensor, string arg)
+        {
+            string[] parts = arg.Split(new[] { '=' }, 2);
+            bool b; int i; double d; string text;
+            if (parts[0] == "calibrate")
+            {
+                Sensor.CalibrationType type = (Sensor.CalibrationType)Enum.Parse(typeof(Sensor.CalibrationType), parts[1], true);
+                Console.WriteLine("Calibrate " + type + ": " + sensor.Calibrate(type));
+                return;
+            }
+            Sensor.SensorProperties property = (Sensor.SensorProperties)Enum.Parse(typeof(Sensor.SensorProperties), parts[0].TrimEnd('?'), true);
+            if (parts.Length == 1)
+            {
+                if (sensor.GetProperty(property, out i)) Console.WriteLine(property + " = " + i);
+                else if (sensor.GetProperty(property, out b)) Console.WriteLine(property + " = " + b);
+                else if (sensor.GetProperty(property, out text)) Console.WriteLine(property + " = " + text);
+                else Console.WriteLine(property + ": not readable");
+                return;
+            }
+            bool done = bool.TryParse(parts[1], out b) ? sensor.SetProperty(property, b)
+                : int.TryParse(parts[1], out i) ? sensor.SetProperty(property, i)
+                : double.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d) ? sensor.SetProperty(property, d)
+                : sensor.SetProperty(property, parts[1]);
+            Console.WriteLine("Set " + property + " = " + parts[1] + ": " + done);
         }
     }
 }
