@@ -42,7 +42,7 @@ namespace IsenHubRelay
 		readonly string m_serial;
 		string m_userData = "";
 		char m_accRange = '0', m_gyroRange = '0';
-		bool m_streaming, m_ixvato;
+		bool m_streaming, m_ixvato, m_clockWaits;
 		char m_ixvatoStart = 'g';
 		int m_rawCounter = 4, m_procCounter = 1;
 		int m_nextFrame;
@@ -177,7 +177,8 @@ namespace IsenHubRelay
 			m_streaming = true;
 			m_nextFrame = 0;
 			m_framesSent = 0;
-			m_streamClock.Restart();
+			// The frames start once the start's answer has been read, so none is read with it.
+			m_clockWaits = true;
 		}
 
 		/// <summary>
@@ -342,7 +343,7 @@ namespace IsenHubRelay
 		/// <summary>Puts into the output the frames that are due by now.</summary>
 		void StreamDueFrames()
 		{
-			if (!m_streaming)
+			if (!m_streaming || m_clockWaits)
 				return;
 			long due = (long)(m_streamClock.Elapsed.TotalSeconds * Frequency());
 			while (m_framesSent < due && m_nextFrame < m_frames.Count)
@@ -380,6 +381,11 @@ namespace IsenHubRelay
 				int n = Math.Min(max, m_output.Count);
 				byte[] data = m_output.GetRange(0, n).ToArray();
 				m_output.RemoveRange(0, n);
+				if (m_clockWaits && m_output.Count == 0)
+				{
+					m_clockWaits = false;
+					m_streamClock.Restart();
+				}
 				return data;
 			}
 		}
