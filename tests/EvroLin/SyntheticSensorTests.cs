@@ -50,13 +50,6 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinTests
 			return sensor;
 		}
 
-		static void WaitFor(Func<bool> condition)
-		{
-			for (int i = 0; i < 250 && !condition(); ++i)
-				Thread.Sleep(20);
-			Assert.True(condition());
-		}
-
 		[Fact]
 		public void DiscoveryWritesTheDefaultSettingsWhenTheFileIsMissing()
 		{
@@ -181,7 +174,7 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinTests
 			storage.NewDataArrived += (s, e) => Interlocked.Increment(ref arrived);
 
 			Assert.True(sensor.StartAcquisition(storage));
-			WaitFor(() => storage.HasDataFromEachType() && storage.GetLastDataIndex(typeof(QuaternionData)) >= 5);
+			Assert.True(Poll.Until(() => storage.HasDataFromEachType() && storage.GetLastDataIndex(typeof(QuaternionData)) >= 5, 5000));
 			Assert.True(sensor.StopAcquisition());
 
 			Assert.True(storage.HasType(typeof(LocalAccelerometerData)));
@@ -223,7 +216,7 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinTests
 				sensor.SetAcquisitionFreq(type, 100);
 			DataStorage storage = new DataStorage(1);
 			Assert.True(sensor.StartAcquisition(storage));
-			WaitFor(() => storage.HasDataFromEachType() && storage.GetLastDataIndex(typeof(QuaternionData)) >= 20);
+			Assert.True(Poll.Until(() => storage.HasDataFromEachType() && storage.GetLastDataIndex(typeof(QuaternionData)) >= 20, 5000));
 			sensor.StopAcquisition();
 			sensor.Disconnect();
 

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
-using System.Threading;
 using EvroLin;
 using GyroSensorAPI_space;
 using Xunit;
@@ -50,24 +49,14 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinDevices
 			while (!Directory.Exists(Path.Combine(dir, "stubs", "IsenHubRelay", "bin")))
 				dir = Path.GetDirectoryName(dir);
 			string exe = Directory.GetFiles(Path.Combine(dir, "stubs", "IsenHubRelay", "bin"), "IsenHubRelay.exe", SearchOption.AllDirectories).First();
-			WaitFor(() => !PortInUse(), 30);
+			Assert.True(Poll.Until(() => !PortInUse(), 30000), "timed out");
 			m_relay = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" \"" + Path.Combine(m_folder, "frames.txt") + "\" " + Address + " STANDIN") { UseShellExecute = false });
-			WaitFor(PortInUse, 10);
+			Assert.True(Poll.Until(PortInUse, 10000), "timed out");
 		}
 
 		static bool PortInUse()
 		{
 			return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(e => e.Port == 1909);
-		}
-
-		static void WaitFor(Func<bool> condition, int seconds)
-		{
-			DateTime end = DateTime.Now.AddSeconds(seconds);
-			while (!condition())
-			{
-				Assert.True(DateTime.Now < end, "timed out");
-				Thread.Sleep(50);
-			}
 		}
 
 		// What a sensor out of the factory holds: its calibration in memory (counts around 32768, 1000 a g).
@@ -147,7 +136,7 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinDevices
 			DataStorage storage = new DataStorage(10);
 
 			Assert.True(m_sensor.StartAcquisition(storage));
-			WaitFor(() => storage.HasData(typeof(QuaternionData)) && storage.GetLastDataIndex(typeof(QuaternionData)) > 20, 20);
+			Assert.True(Poll.Until(() => storage.HasData(typeof(QuaternionData)) && storage.GetLastDataIndex(typeof(QuaternionData)) > 20, 20000), "timed out");
 			Assert.True(m_sensor.StopAcquisition());
 
 			QuaternionData q = new QuaternionData();
@@ -167,7 +156,7 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinDevices
 			DataStorage storage = new DataStorage(10);
 
 			Assert.True(m_sensor.StartAcquisition(storage));
-			WaitFor(() => storage.HasDataFromEachType() && storage.GetLastDataIndex(typeof(QuaternionData)) > 100, 20);
+			Assert.True(Poll.Until(() => storage.HasDataFromEachType() && storage.GetLastDataIndex(typeof(QuaternionData)) > 100, 20000), "timed out");
 			Assert.True(m_sensor.StopAcquisition());
 
 			LocalRawAccelerometerData raw = new LocalRawAccelerometerData();

@@ -80,7 +80,7 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinIws
 			DataStorage storage = new DataStorage(5);
 
 			Assert.True(sensor.StartAcquisition(storage));
-			IwsStandIns.WaitFor(() => types.All(t => storage.HasData(t) && storage.GetLastDataIndex(t) >= 20), 3000);
+			Poll.Until(() => types.All(t => storage.HasData(t) && storage.GetLastDataIndex(t) >= 20), 3000);
 			Assert.True(sensor.StopAcquisition());
 			Assert.All(types, t => Assert.InRange(storage.GetLastDataIndex(t), 20, 200));
 			QuaternionData q = new QuaternionData();
@@ -121,7 +121,7 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinIws
 			DataStorage storage = new DataStorage(5);
 
 			Assert.True(sensor.StartAcquisition(storage));
-			IwsStandIns.WaitFor(() => storage.HasData(typeof(GPSData)), 3000);
+			Poll.Until(() => storage.HasData(typeof(GPSData)), 3000);
 			sensor.StopAcquisition();
 			GPSData gps = Last<GPSData>(storage);
 			Assert.Equal(48 + 7.038 / 60, gps.x, 4);

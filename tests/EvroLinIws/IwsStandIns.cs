@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Threading;
 using EvroLin;
 using NgimuDevice;
 using Xunit;
@@ -62,13 +61,6 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinIws
 			Assert.True(sensor.Connect(Find(id)));
 			Sensors.Add(sensor);
 			return sensor;
-		}
-
-		public static void WaitFor(Func<bool> condition, int ms)
-		{
-			DateTime end = DateTime.Now.AddMilliseconds(ms);
-			while (!condition() && DateTime.Now < end)
-				Thread.Sleep(20);
 		}
 
 		public void Dispose()

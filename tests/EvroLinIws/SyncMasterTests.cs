@@ -49,7 +49,7 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinIws
 			m_standIns.Start(28, 9208, "IWS-M2", true);
 			Sensor plain = m_standIns.Connect(m_standIns.Start(29, 9209, "IWS-P"));
 			m_manager = new StartedEarlier();
-			IwsStandIns.WaitFor(() => m_manager.GetNumberOfDetectedSyncMasters() == 2, 3000);
+			Poll.Until(() => m_manager.GetNumberOfDetectedSyncMasters() == 2, 3000);
 			Assert.Equal(2, m_manager.GetNumberOfDetectedSyncMasters());
 			Assert.False(m_manager.IsThereAUniqueSyncMaster());
 
@@ -57,7 +57,7 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinIws
 			bool master;
 			Assert.True(plain.GetProperty(Sensor.SensorProperties.SyncMaster, out master) && master);
 			Assert.True(listedMaster.GetProperty(Sensor.SensorProperties.SyncMaster, out master) && !master);
-			IwsStandIns.WaitFor(() => m_manager.GetNumberOfDetectedSyncMasters() == 1, 3000);
+			Poll.Until(() => m_manager.GetNumberOfDetectedSyncMasters() == 1, 3000);
 			Assert.True(m_manager.IsThereAUniqueSyncMaster());
 		}
 	}

@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using GyroSensorAPI_space;
 using Xunit;
 
@@ -24,18 +22,10 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 			Directory.Delete(m_folder, true);
 		}
 
-		internal static void WaitFor(Func<bool> done)
-		{
-			Stopwatch clock = Stopwatch.StartNew();
-			while (!done() && clock.ElapsedMilliseconds < 20000)
-				Thread.Sleep(20);
-			Assert.True(done());
-		}
-
 		void Replay(string framesFile, int nFrames)
 		{
 			Assert.True(m_api.StartFileAcquisition(framesFile, 0));
-			WaitFor(() => !m_api.IsRecording(10) && m_api.GetNumberOfProcessedData() == nFrames - 49);
+			Assert.True(Poll.Until(() => !m_api.IsRecording(10) && m_api.GetNumberOfProcessedData() == nFrames - 49, 20000));
 			m_api.StopAcquisition();
 		}
 

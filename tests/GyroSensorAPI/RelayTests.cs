@@ -133,7 +133,7 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 			Assert.True(m_api.ReadCalibrationParametersFromSensor());
 
 			Assert.True(m_api.StartSerialAcquisition());
-			FileReplayTests.WaitFor(() => m_api.GetNumberOfProcessedData() == frames.Length - 1 - 49);
+			Assert.True(Poll.Until(() => m_api.GetNumberOfProcessedData() == frames.Length - 1 - 49, 20000));
 			m_api.StopAcquisition();
 			ConvertedData conv = new ConvertedData();
 			Assert.True(m_api.GetConvertedData(0, ref conv));
@@ -165,7 +165,7 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 			Assert.True(m_api.StartSerialAcquisition());
 			Assert.True(m_api.IsRecording(10));
 			// The last frame waits for a separator that never comes.
-			FileReplayTests.WaitFor(() => m_api.GetNumberOfProcessedData() == frames.Length - 1 - 49);
+			Assert.True(Poll.Until(() => m_api.GetNumberOfProcessedData() == frames.Length - 1 - 49, 20000));
 			m_api.StopAcquisition();
 
 			Assert.Equal(frames.Length - 1, m_api.GetNumberOfArrivedPackets());
@@ -192,7 +192,7 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 			Assert.Equal("left arm", m_api.GetUserData().TrimEnd('\0'));
 
 			Assert.True(m_api.StartSerialAcquisition());
-			FileReplayTests.WaitFor(() => m_api.GetNumberOfProcessedData() == frames.Length - 1 - 49);
+			Assert.True(Poll.Until(() => m_api.GetNumberOfProcessedData() == frames.Length - 1 - 49, 20000));
 			m_api.StopAcquisition();
 			RawData raw = new RawData();
 			Assert.True(m_api.GetRawData(0, ref raw));
@@ -211,7 +211,7 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 			frames = frames.Where((f, i) => i != 1 && (i < 49 || i > 51)).ToArray();
 			Connect(frames);
 			Assert.True(m_api.StartSerialAcquisition());
-			FileReplayTests.WaitFor(() => m_api.GetNumberOfArrivedPackets() == frames.Length - 2);
+			Assert.True(Poll.Until(() => m_api.GetNumberOfArrivedPackets() == frames.Length - 2, 20000));
 			m_api.StopAcquisition();
 
 			Assert.Equal(5, m_api.GetNumberOfMissingPackets());

@@ -52,7 +52,7 @@ imu 0.1135 1 0 0 0 0.5 0.5 0.5 0.5 0 0 1 0
             DataStorage storage = new DataStorage(2);
 
             Assert.True(sensor.StartAcquisition(storage));
-            bool arrived = NativeInput.WaitFor(() => storage.GetLastDataIndex(typeof(EMGData)) == 2 && storage.GetLastDataIndex(typeof(QuaternionData)) == 1);
+            bool arrived = Poll.Until(() => storage.GetLastDataIndex(typeof(EMGData)) == 2 && storage.GetLastDataIndex(typeof(QuaternionData)) == 1, 3000);
             Assert.True(sensor.StopAcquisition());
             Assert.True(arrived);
 

@@ -40,7 +40,7 @@ S1 rssi 300000 -40
         static T[] Acquire<T>(Sensor sensor, DataStorage storage, int count) where T : SensorData, new()
         {
             Assert.True(sensor.StartAcquisition(storage));
-            bool arrived = NativeInput.WaitFor(() => storage.GetLastDataIndex(typeof(T)) + 1 >= count && storage.HasDataFromEachType());
+            bool arrived = Poll.Until(() => storage.GetLastDataIndex(typeof(T)) + 1 >= count && storage.HasDataFromEachType(), 3000);
             Assert.True(sensor.StopAcquisition());
             Assert.True(arrived);
             return Enumerable.Range(0, storage.GetLastDataIndex(typeof(T)) + 1).Select(i => { T d = new T(); storage.GetData(i, d); return d; }).ToArray();
@@ -101,7 +101,7 @@ S1 rssi 300000 -40
                 sensors[i].SetAcquisitionFreq(typeof(QuaternionData), 400);
                 Assert.True(sensors[i].StartAcquisition(storages[i]));
             }
-            bool arrived = NativeInput.WaitFor(() => storages.All(s => s.GetLastDataIndex(typeof(QuaternionData)) == 2));
+            bool arrived = Poll.Until(() => storages.All(s => s.GetLastDataIndex(typeof(QuaternionData)) == 2), 3000);
             sensors[0].StopAcquisition();
             sensors[1].StopAcquisition();
             Assert.True(arrived);

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 
 namespace EmbeddedHardwareRobotics.Tests.Native
 {
@@ -15,13 +14,6 @@ namespace EmbeddedHardwareRobotics.Tests.Native
             string path = Path.Combine(Path.GetTempPath(), "ehr-native-" + variable + ".txt");
             File.WriteAllText(path, recording.Replace("\r", ""));
             Environment.SetEnvironmentVariable(variable, path);
-        }
-
-        public static bool WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 150 && !condition(); i++)
-                Thread.Sleep(20);
-            return condition();
         }
     }
 }
