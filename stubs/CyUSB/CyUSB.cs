@@ -41,8 +41,6 @@ namespace CyUSB
 
 		public int Count { get { return Devices().Count; } }
 
-		public USBDevice this[int index] { get { return Devices()[index]; } }
-
 		public IEnumerator GetEnumerator() { return Devices().GetEnumerator(); }
 
 		internal void RaiseAttached() { EventHandler h = DeviceAttached; if (h != null && !_disposed) h(this, EventArgs.Empty); }
@@ -104,7 +102,6 @@ namespace CyUSB
 		public int MaxPktSize { get; private set; }
 		public int XferSize { get; set; }
 		public uint TimeOut { get; set; }
-		public bool bIn { get { return (Address & 0x80) != 0; } }
 
 		/// <summary>Set by Abort, cleared by Reset: a transfer waiting on the device gives up.</summary>
 		internal volatile bool Aborted;

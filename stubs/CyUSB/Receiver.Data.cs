@@ -46,7 +46,6 @@ namespace CyUSB
 		private const int PacketWords = 89;
 		private const int SensorsNumber = 16;
 		private const int ImuFrameWords = 14;
-		private const int BytesPerMillisecond = 2 * PacketWords * 2000 / 1000;
 
 		private ReceiverData _data;
 		private bool _dataTried;
@@ -58,10 +57,11 @@ namespace CyUSB
 		private int _packetInFrame;
 		private int _frameIndex;
 		private readonly short[][] _imuWords = new short[SensorsNumber][];
-		private string _memoryRequest;
+		private int? _memoryRequest;
 		private List<ushort[]> _memory;
 		private int _memoryPosition;
-		private int _requestsSeen;
+		// A clear or format has been asked for since the memory was last built.
+		private bool _fileTrialsCleared;
 
 		/// <summary>Takes what the sensors send from these lines (the data file's format).</summary>
 		public void LoadData(params string[] lines)
@@ -142,14 +142,14 @@ namespace CyUSB
 				_frameIndex = 0;
 				_pending.Clear();
 			}
-			string request = memory ? SensorFrame[8] + "." + SensorFrame[9] + "." + SensorFrame[10] : null;
+			int? request = memory ? SensorFrame[8] | SensorFrame[9] << 8 | SensorFrame[10] << 16 : (int?)null;
 			if (request != _memoryRequest)
 			{
 				// The packet partly sent is finished; the rest of what was made waits no more.
 				_memoryRequest = request;
 				int partial = _pending.Count % (2 * PacketWords);
 				_pending.RemoveRange(partial, _pending.Count - partial);
-				_memory = memory && _data != null ? BuildMemory(SensorFrame[8] | SensorFrame[9] << 8 | SensorFrame[10] << 16) : null;
+				_memory = memory && _data != null ? BuildMemory(request.Value) : null;
 				_memoryPosition = 0;
 			}
 			return memory;
@@ -163,7 +163,7 @@ namespace CyUSB
 				_packetCounter += (ushort)_data.Live[_livePosition++].Gap;
 			// After the last scan the receiver goes on with packets in which no sensor sends.
 			ReceiverData.Scan scan = _livePosition < _data.Live.Count ? _data.Live[_livePosition++] : null;
-			int acqType = (SensorFrame[19] >> 4) - 3;
+			int acqType = AcquisitionType;
 
 			if (scan != null)
 				_triggerLine = scan.Trigger;
@@ -176,11 +176,9 @@ namespace CyUSB
 				p[3 + i] = 32768;
 				if (scan == null || _data.Kind[i] == 0 || !EnabledSensor(i + 1))
 					continue;
-				if (_packetInFrame == 0 || (_packetInFrame == 7 && acqType == 2))
-					BuildImuFrame(_imuWords[i] = _imuWords[i] ?? new short[ImuFrameWords], _data.Kind[i], scan.Values[i], acqType, _packetInFrame, _frameIndex);
 				if (_data.Kind[i] == 1 && !scan.Lost[i])
 					p[3 + i] = (ushort)scan.Values[i][0];
-				p[19 + i] = _imuWords[i] != null ? (ushort)_imuWords[i][_packetInFrame] : (ushort)0;
+				p[19 + i] = ImuWord(_imuWords, i, scan.Values[i], acqType, _packetInFrame, _frameIndex);
 				p[35 + i] = (ushort)(scan.Lost[i] ? 0x0101 : 0x0001);
 			}
 			for (int f = 0; f < 2; f++)
@@ -197,6 +195,23 @@ namespace CyUSB
 				_frameIndex++;
 			}
 			return p;
+		}
+
+		/// <summary>The acquisition type the last sensor frame asks for (0 RawData .. 5 Mixed6xData_142Hz).</summary>
+		private int AcquisitionType
+		{
+			get { return (SensorFrame[19] >> 4) - 3; }
+		}
+
+		/// <summary>
+		/// Word n of sensor i's IMU frame in frames (frame frameIndex of the scans), the frame built
+		/// from the scan at its start (Fused6xData_284Hz: and at its middle).
+		/// </summary>
+		private ushort ImuWord(short[][] frames, int i, int[] values, int acqType, int n, int frameIndex)
+		{
+			if (n == 0 || (n == 7 && acqType == 2))
+				BuildImuFrame(frames[i] = frames[i] ?? new short[ImuFrameWords], _data.Kind[i], values, acqType, n, frameIndex);
+			return frames[i] != null ? (ushort)frames[i][n] : (ushort)0;
 		}
 
 		/// <summary>Fills w, a sensor's IMU frame, by acquisition type (0 RawData .. 5 Mixed6xData_142Hz).</summary>
@@ -265,9 +280,11 @@ namespace CyUSB
 		{
 			// The trials of the data file (until a clear or format), then those recorded since
 			// (StartSensorMemoryRecording), each holding the live scans its duration covers.
-			for (; _requestsSeen < Requests.Count; _requestsSeen++)
-				if (Requests[_requestsSeen].StartsWith("clear") || Requests[_requestsSeen].StartsWith("format"))
-					_data.Trials.Clear();
+			if (_fileTrialsCleared)
+			{
+				_data.Trials.Clear();
+				_fileTrialsCleared = false;
+			}
 			List<List<ReceiverData.Scan>> trials = new List<List<ReceiverData.Scan>>(_data.Trials);
 			List<ReceiverData.Scan> live = _data.Live.FindAll(scan => scan.Gap == 0);
 			foreach (double seconds in MemoryTrials)
@@ -278,7 +295,7 @@ namespace CyUSB
 				trials.Add(recorded);
 			}
 			bool inertial = _data.Kind[0] == 2;
-			int acqType = (SensorFrame[19] >> 4) - 3;
+			int acqType = AcquisitionType;
 			int[] start = new int[trials.Count + 1];
 			start[0] = 16;
 			for (int t = 0; t < trials.Count; t++)
@@ -342,9 +359,7 @@ namespace CyUSB
 					for (int i = 0; i < SensorsNumber; i++)
 					{
 						words[i] = scan.Values[i] != null ? (ushort)scan.Values[i][0] : (ushort)0;
-						if (k % ImuFrameWords == 0 || (k % ImuFrameWords == 7 && acqType == 2))
-							BuildImuFrame(frames[i] = frames[i] ?? new short[ImuFrameWords], _data.Kind[i], scan.Values[i], acqType, k % ImuFrameWords, k / ImuFrameWords);
-						words[SensorsNumber + i] = _data.Kind[i] != 0 ? (ushort)frames[i][k % ImuFrameWords] : (ushort)0;
+						words[SensorsNumber + i] = _data.Kind[i] != 0 ? ImuWord(frames, i, scan.Values[i], acqType, k % ImuFrameWords, k / ImuFrameWords) : (ushort)0;
 					}
 					m.Add(words);
 				}
@@ -456,7 +471,8 @@ namespace CyUSB
 								int i = Number(column.Split(':')[0], 1, 16) - 1;
 								scan.Lost[i] = token == "-";
 								scan.Values[i] = token == "-" || token == "." ? previous[i] : Numbers(token);
-								if (token != "-" && token != "." && scan.Values[i].Length != (d.Kind[i] == 2 ? 13 : 1) && scan.Values[i].Length != (d.Kind[i] == 2 ? 13 : 4))
+								// An IMU sends 13 values, an EMG sensor 1 or 4 (with its accelerometer).
+								if (token != "-" && token != "." && (d.Kind[i] == 2 ? scan.Values[i].Length != 13 : scan.Values[i].Length != 1 && scan.Values[i].Length != 4))
 									throw new FormatException("wrong number of values for sensor " + (i + 1) + ": " + token);
 								previous[i] = scan.Values[i];
 							}
@@ -473,7 +489,7 @@ namespace CyUSB
 			throw new FormatException("unknown data column: " + what);
 		}
 
-		private static int Number(string token, int min, int max)
+		internal static int Number(string token, int min, int max)
 		{
 			int n = int.Parse(token, CultureInfo.InvariantCulture);
 			if (n < min || n > max)

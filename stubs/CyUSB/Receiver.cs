@@ -34,7 +34,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Threading;
 
 namespace CyUSB
 {
@@ -296,6 +295,8 @@ namespace CyUSB
 			bool gyroCalibration = (f[20] & 0x01) != 0;
 			bool mpSave = (f[20] & 0x02) != 0;
 
+			if (clear || format)
+				_fileTrialsCleared = true;
 			string[] names = { "led", "record", "impedance", "offset", "stop", "clear", "format", "imu", "rf", "sensorsrf", "gyro", "mpsave" };
 			bool[] asked = { led, startRecording, impedance, offset, stopRecording, clear, format, imuCalibration, receiverChannel, sensorsChannel, gyroCalibration, mpSave };
 			for (int i = 0; i < names.Length; i++)
@@ -423,12 +424,7 @@ namespace CyUSB
 		{
 			into.Clear();
 			foreach (string part in value.Split(new[] { ' ', ',', '\t' }, StringSplitOptions.RemoveEmptyEntries))
-			{
-				int n = int.Parse(part, CultureInfo.InvariantCulture);
-				if (n < 1 || n > max)
-					throw new FormatException("number out of range 1.." + max + ": " + n);
-				into.Add(n);
-			}
+				into.Add(ReceiverData.Number(part, 1, max));
 		}
 	}
 }

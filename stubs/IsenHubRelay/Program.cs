@@ -47,7 +47,6 @@ namespace IsenHubRelay
 		int m_rawCounter = 4, m_procCounter = 1;
 		int m_nextFrame;
 		Stopwatch m_streamClock = new Stopwatch();
-		long m_framesSent;
 
 		public Sensor(List<ushort[]> frames, string serial)
 		{
@@ -176,7 +175,6 @@ namespace IsenHubRelay
 			m_ixvato = ixvato;
 			m_streaming = true;
 			m_nextFrame = 0;
-			m_framesSent = 0;
 			// The frames start once the start's answer has been read, so none is read with it.
 			m_clockWaits = true;
 		}
@@ -279,7 +277,7 @@ namespace IsenHubRelay
 				q = new[] { 0.0, 1.0, 0.0, 0.0 };
 			else
 				q = q.Select(v => v / norm).ToArray();
-			uint time = (uint)(m_framesSent * 10000 / Frequency());
+			uint time = (uint)(m_nextFrame * 10000.0 / Frequency());
 			ushort[] words = new ushort[m_ixvatoStart == 't' ? 7 : 5];
 			words[0] = (ushort)(frame[0] & 0x1FFF);
 			for (int i = 0; i < 4; i++)
@@ -346,7 +344,7 @@ namespace IsenHubRelay
 			if (!m_streaming || m_clockWaits)
 				return;
 			long due = (long)(m_streamClock.Elapsed.TotalSeconds * Frequency());
-			while (m_framesSent < due && m_nextFrame < m_frames.Count)
+			while (m_nextFrame < due && m_nextFrame < m_frames.Count)
 			{
 				byte separator = m_ixvato ? (byte)0xFF : (byte)0x00;
 				m_output.Add(separator);
@@ -368,7 +366,6 @@ namespace IsenHubRelay
 					}
 				}
 				m_nextFrame++;
-				m_framesSent++;
 			}
 		}
 
