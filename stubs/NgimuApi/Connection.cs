@@ -41,11 +41,6 @@ namespace NgimuApi
 		public AnalogueInputsData AnalogueInputs { get; private set; }
 		public AuxiliarySerialData AuxiliarySerial { get; private set; }
 
-		/// <summary>
-		/// Every message sent or received.
-		/// </summary>
-		public event MessageEvent Message;
-
 		public Connection(IConnectionInfo connectionInfo)
 		{
 			if (!(connectionInfo is UdpConnectionInfo) && !(connectionInfo is SerialConnectionInfo))
@@ -90,10 +85,6 @@ namespace NgimuApi
 			if (transport == null)
 				throw new InvalidOperationException("The connection is not open.");
 			transport.Send(packet.ToByteArray());
-			OscMessage message = packet as OscMessage;
-			MessageEvent handler = Message;
-			if (message != null && handler != null)
-				handler(this, MessageDirection.Transmit, message);
 		}
 
 		public CommunicationProcessResult SendCommand(Command command)
@@ -158,9 +149,6 @@ namespace NgimuApi
 				return;
 			}
 			OscMessage message = (OscMessage)packet;
-			MessageEvent handler = Message;
-			if (handler != null)
-				handler(this, MessageDirection.Receive, message);
 			DataBase data;
 			if (m_data.TryGetValue(message.Address, out data))
 			{

@@ -124,7 +124,6 @@ namespace NgimuApi
 
 		public SendRateSettings SendRates { get; private set; }
 		public DeviceInformationSettings DeviceInformation { get; private set; }
-		public ISettingValue<string> DeviceName { get; private set; }
 		public ISettingValue<WifiMode> WifiMode { get; private set; }
 		public ISettingValue<string> WifiClientSSID { get; private set; }
 		public ISettingValue<string> WifiClientKey { get; private set; }
@@ -165,7 +164,6 @@ namespace NgimuApi
 				SerialNumber = Add("/device/serialnumber", ""),
 				FirmwareVersion = Add("/device/firmwareversion", ""),
 			};
-			DeviceName = Add("/device/name", "");
 			WifiMode = Add("/wifi/mode", NgimuApi.WifiMode.Client);
 			WifiClientSSID = Add("/wifi/client/ssid", "");
 			WifiClientKey = Add("/wifi/client/key", "");
@@ -196,11 +194,8 @@ namespace NgimuApi
 		/// </summary>
 		public CommunicationProcessResult Read(int timeout, int retries)
 		{
-			HashSet<string> done = new HashSet<string>();
 			foreach (ISettingItem item in m_items)
 			{
-				if (!done.Add(item.OscAddress))
-					continue;
 				CommunicationProcessResult result = item.Read(timeout, retries);
 				if (result != CommunicationProcessResult.Succeeded)
 					return result;

@@ -36,8 +36,6 @@ namespace NgimuApi
 		Transmit,
 	}
 
-	public delegate void MessageEvent(Connection source, MessageDirection direction, Rug.Osc.OscMessage message);
-
 	public class MessageEventArgs : EventArgs
 	{
 		public string Message { get; private set; }

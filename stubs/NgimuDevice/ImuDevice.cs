@@ -244,15 +244,24 @@ namespace NgimuDevice
 					return;
 			}
 			Console.WriteLine(message);
-			Send(new OscMessage(message.Address, message.ToArray()), SendTarget());
+			Send(message, SendTarget());
 		}
 
 		/// <summary>
-		/// The GPS receiver reads what comes through the auxiliary serial port at its own baud rate.
+		/// The GPS receiver and the auxiliary serial port hear each other while the port is enabled
+		/// at the receiver's baud rate.
+		/// </summary>
+		bool GpsLinked
+		{
+			get { return (bool)m_settings["/auxserial/enabled"] && (int)m_settings["/auxserial/baudrate"] == m_gpsBaud; }
+		}
+
+		/// <summary>
+		/// The GPS receiver reads what comes through the auxiliary serial port.
 		/// </summary>
 		void ToGps(string text)
 		{
-			if (!(bool)m_settings["/auxserial/enabled"] || (int)m_settings["/auxserial/baudrate"] != m_gpsBaud)
+			if (!GpsLinked)
 				return;
 			Match match = Regex.Match(text, @"^\$PMTK(220|251),(\d+)\*");
 			if (!match.Success)
@@ -302,21 +311,24 @@ namespace NgimuDevice
 				if (now < next)
 					continue;
 				m_nextSend[address] = next + 1.0 / rate;
-				int row;
-				m_nextRow.TryGetValue(address, out row);
-				m_nextRow[address] = (row + 1) % rows.Count;
-				Send(new OscBundle(Clock(), new OscMessage(address, rows[row])), SendTarget());
+				Send(new OscBundle(Clock(), new OscMessage(address, rows[NextRow(address, rows.Count)])), SendTarget());
 			}
-			if (m_gpsLines.Count > 0 && now >= m_nextGps && (bool)m_settings["/auxserial/enabled"] && (int)m_settings["/auxserial/baudrate"] == m_gpsBaud)
+			if (m_gpsLines.Count > 0 && now >= m_nextGps && GpsLinked)
 			{
 				m_nextGps = now + m_gpsInterval / 1000.0;
-				int row;
-				m_nextRow.TryGetValue("/auxserial", out row);
-				m_nextRow["/auxserial"] = (row + 1) % m_gpsLines.Count;
-				string line = m_gpsLines[row];
+				string line = m_gpsLines[NextRow("/auxserial", m_gpsLines.Count)];
 				object data = (bool)m_settings["/auxserial/sendasstring"] ? (object)line : Encoding.ASCII.GetBytes(line);
 				Send(new OscBundle(Clock(), new OscMessage("/auxserial", data)), SendTarget());
 			}
+		}
+
+		/// <summary>The row of a kind to send now; the rows are used in turn.</summary>
+		int NextRow(string address, int count)
+		{
+			int row;
+			m_nextRow.TryGetValue(address, out row);
+			m_nextRow[address] = (row + 1) % count;
+			return row;
 		}
 
 		public void Dispose()

@@ -47,12 +47,6 @@ namespace Rug.Osc
 			return new OscTimeTag((seconds << 32) | fraction);
 		}
 
-		public DateTime ToDateTime()
-		{
-			long ticks = (long)Seconds * TimeSpan.TicksPerSecond + (long)((ulong)Fraction * TimeSpan.TicksPerSecond >> 32);
-			return BaseDate.AddTicks(ticks);
-		}
-
 		public bool Equals(OscTimeTag other)
 		{
 			return Value == other.Value;
@@ -66,11 +60,6 @@ namespace Rug.Osc
 		public override int GetHashCode()
 		{
 			return Value.GetHashCode();
-		}
-
-		public override string ToString()
-		{
-			return ToDateTime().ToString("yyyy-MM-ddTHH:mm:ss.fffffffZ");
 		}
 	}
 }

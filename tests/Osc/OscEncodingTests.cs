@@ -77,9 +77,6 @@ namespace EmbeddedHardwareRobotics.Tests.Osc
 			Assert.Equal(1.5m, oneAndAHalf.SecondsDecimal);
 			Assert.Equal(oneAndAHalf, OscTimeTag.FromDateTime(new DateTime(1900, 1, 1, 0, 0, 1, 500, DateTimeKind.Utc)));
 			Assert.Equal(2208988800u, OscTimeTag.FromDateTime(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).Seconds);
-			DateTime when = new DateTime(2026, 12, 18, 10, 0, 0, 123, DateTimeKind.Utc);
-			Assert.InRange((when - OscTimeTag.FromDateTime(when).ToDateTime()).Ticks, 0, 1);
-			Assert.InRange((DateTime.UtcNow - OscTimeTag.Now.ToDateTime()).TotalSeconds, -1, 1);
 		}
 	}
 }
