@@ -181,8 +181,9 @@ const char *callGetSensorName(void *h, int index, int link)
 
 static int connected_index(const char *name, int link)
 {
+	sensor_t *s = find(name, link);
 	for (int i = 0; i < g.nconnected; i++)
-		if (&g.sensors[g.connected[i]] == find(name, link))
+		if (&g.sensors[g.connected[i]] == s)
 			return i;
 	return -1;
 }
