@@ -111,27 +111,25 @@ namespace CyUSB
 		/// <summary>Puts the receiver on the bus and raises DeviceAttached on every open list.</summary>
 		public static void Plug(Receiver receiver)
 		{
-			USBDeviceList[] lists;
-			lock (s_lock)
-			{
-				s_plugged = receiver;
-				lists = s_lists.ToArray();
-			}
-			foreach (USBDeviceList list in lists)
+			foreach (USBDeviceList list in PutOnBus(receiver))
 				list.RaiseAttached();
 		}
 
 		/// <summary>Takes the receiver off the bus and raises DeviceRemoved on every open list.</summary>
 		public static void Unplug()
 		{
-			USBDeviceList[] lists;
+			foreach (USBDeviceList list in PutOnBus(null))
+				list.RaiseRemoved();
+		}
+
+		/// <summary>Makes this the receiver on the bus (none for null); gives the open lists.</summary>
+		private static USBDeviceList[] PutOnBus(Receiver receiver)
+		{
 			lock (s_lock)
 			{
-				s_plugged = null;
-				lists = s_lists.ToArray();
+				s_plugged = receiver;
+				return s_lists.ToArray();
 			}
-			foreach (USBDeviceList list in lists)
-				list.RaiseRemoved();
 		}
 
 		internal static void Register(USBDeviceList list)
