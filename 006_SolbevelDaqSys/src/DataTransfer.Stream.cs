@@ -116,6 +116,13 @@ namespace Solbevel.DaqSys
 			}
 		}
 
+		// Acquisition types that send raw accelerometer and gyroscope values, which DataProcessing
+		// interpolates between deliveries.
+		private bool ImuRawMixedDataAcq
+		{
+			get { return (_imuAcqType == ImuAcqType.RawData) || (_imuAcqType == ImuAcqType.Mixed6xData_142Hz); }
+		}
+
 		private static bool IsSyncWord(UInt16 word)
 		{
 			return (word & ~(DeviceConstant.BIT_MASK_DATA_PROTOCOL_INTERNAL_STOP_TRIGGER | DeviceConstant.BIT_MASK_DATA_PROTOCOL_EXTERNAL_STOP_TRIGGER)) == DeviceConstant.DEVICE_PACKET_SYNC_WORD;
@@ -327,7 +334,7 @@ namespace Solbevel.DaqSys
 		{
 			int n = _imuDataPacketIndex;
 			bool inertial = _sensorType[i] == SensorType.INERTIAL_SENSOR;
-			bool rawAcq = (_imuAcqType == ImuAcqType.RawData) || (_imuAcqType == ImuAcqType.Mixed6xData_142Hz);
+			bool rawAcq = ImuRawMixedDataAcq;
 
 			for (int c = 0; c < DeviceConstant.ACC_GYRO_MAG_AXES; c++)
 			{
@@ -494,8 +501,7 @@ namespace Solbevel.DaqSys
 				SensorRFLostPackets = _sensorRFLostPackets,
 			};
 			bool isMemoryReading = IsMemoryReading;
-			bool imuRawMixedDataAcq = (_imuAcqType == ImuAcqType.RawData) || (_imuAcqType == ImuAcqType.Mixed6xData_142Hz);
-			DataAvailableEventArgs processed = _dataProcessing.ProcessData(block, imuRawMixedDataAcq, isMemoryReading);
+			DataAvailableEventArgs processed = _dataProcessing.ProcessData(block, ImuRawMixedDataAcq, isMemoryReading);
 			EventHandler<DataAvailableEventArgs> handler = DataAvailable;
 			if ((processed != null) && (handler != null))
 			{
