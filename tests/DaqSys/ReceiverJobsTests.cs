@@ -44,7 +44,7 @@ namespace EmbeddedHardwareRobotics.Tests.DaqSys
 				_daq.Dispose();
 		}
 
-		static void Fails(DeviceError error, Action job)
+		internal static void Fails(DeviceError error, Action job)
 		{
 			var e = Assert.Throws<DaqDeviceException>(job);
 			Assert.EndsWith("DA" + (int)error + "]", e.Message);

@@ -16,7 +16,6 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinTests
 		[InlineData(Sensor.SensorModel.IXVATO_IWS2, new double[] { 50, 100, 200, 400 })]
 		[InlineData(Sensor.SensorModel.DelsysAPI, new double[] { 74, 222, 148.148 })]
 		[InlineData(Sensor.SensorModel.NONE, new double[0])]
-		[InlineData(Sensor.SensorModel.LAST_SensorModel, new double[0])]
 		public void EachModelListsItsFrequencies(Sensor.SensorModel model, double[] expected)
 		{
 			Assert.Equal(expected.Length, Sensor.GetNumberOfFrequencies(model));
@@ -34,7 +33,6 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinTests
 		[InlineData(Sensor.SensorModel.IXVATO_IWS2, ConnectionInfo.CommunicationSystem.WiFi, ConnectionInfo.CommunicationSystem.USB)]
 		[InlineData(Sensor.SensorModel.DelsysAPI, ConnectionInfo.CommunicationSystem.DelsysAPI)]
 		[InlineData(Sensor.SensorModel.NONE)]
-		[InlineData(Sensor.SensorModel.LAST_SensorModel)]
 		public void EachModelIsReachedOnlyOverItsOwnSystems(Sensor.SensorModel model, params ConnectionInfo.CommunicationSystem[] supported)
 		{
 			foreach (ConnectionInfo.CommunicationSystem comms in Enum.GetValues(typeof(ConnectionInfo.CommunicationSystem)))

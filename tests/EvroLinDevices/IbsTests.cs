@@ -2,8 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.NetworkInformation;
 using EvroLin;
+using EmbeddedHardwareRobotics.Tests.Gyro;
 using GyroSensorAPI_space;
 using Xunit;
 
@@ -13,7 +13,7 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinDevices
 	[Collection("Relay")]
 	public class IbsTests : IDisposable
 	{
-		const string Address = "00066601A0B1";
+		const string Address = GyroInput.Address;
 		readonly string m_folder = Path.Combine(Path.GetTempPath(), "evrolin-ibs-" + Guid.NewGuid().ToString("N"));
 		Process m_relay;
 		Sensor m_sensor;
@@ -25,8 +25,7 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinDevices
 			// A sensor lying flat turning about z: counts around 32768, 1000 a g.
 			string[] frames = Enumerable.Range(0, 1500).Select(i => string.Join(", ", i, 32768 + i % 20, 32768, 33768,
 				32768 + (int)(250 * Math.Cos(i / 100.0)), 32768 - (int)(250 * Math.Sin(i / 100.0)), 32335, 32768, 32768, 32868, 250)).ToArray();
-			File.WriteAllLines(Path.Combine(m_folder, "frames.txt"), frames);
-			StartRelay();
+			m_relay = GyroInput.StartRelay(GyroInput.Write(m_folder, "frames.txt", frames), "STANDIN");
 		}
 
 		public void Dispose()
@@ -36,27 +35,8 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinDevices
 				m_sensor.StopAcquisition();
 				m_sensor.Disconnect();
 			}
-			if (!m_relay.HasExited)
-				m_relay.Kill();
-			m_relay.WaitForExit(5000);
-			m_relay.Dispose();
+			GyroInput.StopRelay(m_relay);
 			Directory.Delete(m_folder, true);
-		}
-
-		void StartRelay()
-		{
-			string dir = AppDomain.CurrentDomain.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(dir, "stubs", "IsenHubRelay", "bin")))
-				dir = Path.GetDirectoryName(dir);
-			string exe = Directory.GetFiles(Path.Combine(dir, "stubs", "IsenHubRelay", "bin"), "IsenHubRelay.exe", SearchOption.AllDirectories).First();
-			Assert.True(Poll.Until(() => !PortInUse(), 30000), "timed out");
-			m_relay = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" \"" + Path.Combine(m_folder, "frames.txt") + "\" " + Address + " STANDIN") { UseShellExecute = false });
-			Assert.True(Poll.Until(PortInUse, 10000), "timed out");
-		}
-
-		static bool PortInUse()
-		{
-			return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(e => e.Port == 1909);
 		}
 
 		// What a sensor out of the factory holds: its calibration in memory (counts around 32768, 1000 a g).

@@ -19,7 +19,7 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinIws
 		static T Last<T>(DataStorage storage) where T : SensorData, new()
 		{
 			T data = new T();
-			storage.GetData(storage.GetLastDataIndex(typeof(T)), data);
+			storage.GetLastData(data);
 			return data;
 		}
 

@@ -32,6 +32,9 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 			Directory.Delete(m_folder, true);
 		}
 
+		// An IXVATO sensor at rest, counts around 32768: 1 g on z, -10 degree/s about z by the calibration of the tests.
+		static readonly string[] IxvatoFrames = Enumerable.Range(0, 60).Select(i => GyroInput.Line(i, 32768, 32768, 33768, 33768, 32768, 31036, 32868, 32768, 32668, 250)).ToArray();
+
 		void Connect(params string[] frames)
 		{
 			Connect(CommsType.iSenHub, "IRN000042", frames);
@@ -126,7 +129,7 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 		{
 			// Diagonal matrices go into the sensor as format 1, one gain an axis.
 			string cal = GyroInput.Write(m_folder, "s.cal", GyroInput.Cal3.Replace("0.00001", "0").Replace("8192", "32768"));
-			string[] frames = Enumerable.Range(0, 60).Select(i => GyroInput.Line(i, 32768, 32768, 33768, 33768, 32768, 31036, 32868, 32768, 32668, 250)).ToArray();
+			string[] frames = IxvatoFrames;
 			Connect(CommsType.IiSenHub, "STANDIN", frames);
 			Assert.True(m_api.WriteCalibrationParametersToSensor(cal));
 			Assert.Equal(1, m_api.CalibrationDataFormatInMemory());
@@ -184,7 +187,7 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 		{
 			// The same sensor as the other tests, its counts moved from 8192 up to 32768.
 			Assert.True(m_api.SetCalibrationFile(GyroInput.Write(m_folder, "s.cal", GyroInput.Cal3.Replace("8192", "32768"))));
-			string[] frames = Enumerable.Range(0, 60).Select(i => GyroInput.Line(i, 32768, 32768, 33768, 33768, 32768, 31036, 32868, 32768, 32668, 250)).ToArray();
+			string[] frames = IxvatoFrames;
 			Connect(CommsType.IiSenHub, "STANDIN", frames);
 			Assert.Equal("STANDIN", m_api.GetSerialVersion());
 			Assert.Equal(250.0, m_api.GetHardwareFreq(), 6);

@@ -27,11 +27,11 @@ S1 rssi 300000 -40
 ";
         static readonly Type[] Types = { typeof(QuaternionData), typeof(LocalAccelerometerData), typeof(LocalMagnetometerData), typeof(TemperatureData), typeof(BatteryData), typeof(RssiData) };
 
-        static Sensor Connect(string name, ConnectionInfo.CommunicationSystem link = ConnectionInfo.CommunicationSystem.WiFi)
+        static Sensor Connect(string name)
         {
             NativeInput.Use("XIO_IWS2_INPUT", Recording);
             SensorDiscoverer discoverer = new SensorDiscoverer();
-            discoverer.LookForDevices(Sensor.SensorModel.IXVATO_IWS2, link, 0);
+            discoverer.LookForDevices(Sensor.SensorModel.IXVATO_IWS2, ConnectionInfo.CommunicationSystem.WiFi, 0);
             Sensor sensor = Sensor.CreateSensor(Sensor.SensorModel.IXVATO_IWS2);
             Assert.True(sensor.Connect(discoverer.GetConnectionInfo(name)));
             return sensor;

@@ -4,8 +4,7 @@ using System.IO;
 namespace EmbeddedHardwareRobotics.Tests.Native
 {
     /// <summary>
-    /// Points a native stand-in at a recording written to a temporary file, and waits, bounded,
-    /// for what the stand-in serves in real time.
+    /// Points a native stand-in at a recording written to a temporary file.
     /// </summary>
     static class NativeInput
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace EmbeddedHardwareRobotics.Tests.Osc
 {
 	/// <summary>
-	/// A connection to a UDP socket playing the device on loopback ports 9101-9105.
+	/// A connection to a UDP socket playing the device on loopback ports 9101-9107.
 	/// </summary>
 	public class OscUdpTests
 	{
