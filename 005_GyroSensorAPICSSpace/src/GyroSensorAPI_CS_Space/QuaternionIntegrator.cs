@@ -1,5 +1,3 @@
-using System;
-
 namespace GyroSensorAPI_CS_Space {
 /// <summary>
 /// Holds the previous and current frame, the matching quaternions, and scratch quaternions for the
@@ -100,7 +98,7 @@ internal class QuaternionIntegrator{
 		// Runge-Kutta on dq/dt = 1/2 q * w, w being the gyro rate (degree/s to rad/s) taken
 		// between the previous and the new frame, plus the external correction if any.
 		m_currentConvFrameData = newFrameData;
-		double halfRad = 0.5*Math.PI/180.0;
+		double halfRad = 0.5*Constants.DEG2RAD;
 
 		EvalRotationSpeedAsQuat(-1.0, ref t_rotQuat);
 		t_k1.Prod(ref m_prevQ, ref t_rotQuat);
