@@ -582,9 +582,9 @@ namespace EvroLin
             {
                 case DeviceState.Idle:
                     {
-                        // The capture is reconfigured only when the device returns from Unplugged,
+                        // The capture is reconfigured only when the device returns from NotConnected,
                         // because unplugging loses the configuration the device had. Other
-                        // transitions into ReadyToAcquire fire no event.
+                        // transitions into Idle fire no event.
                         if (m_lastDeviceState == DeviceState.NotConnected)
                         {
                             ConfigureAcquisition(m_currentImuAcqType);
@@ -604,7 +604,7 @@ namespace EvroLin
                     break;
             }
             // The previous state is recorded for every state, including ones not handled here, so
-            // that the Unplugged-to-ready check above sees the real previous state.
+            // that the NotConnected-to-ready check above sees the real previous state.
             m_lastDeviceState = state;
 
             if (eventArgs != null && EventHandlers != null)

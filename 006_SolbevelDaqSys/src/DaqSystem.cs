@@ -256,7 +256,7 @@ namespace Solbevel.DaqSys
 
         #region Event handlers for device attached and removed
         /// <summary>
-        /// Reports unknown first, so listeners see the system as unavailable while the receivers
+        /// Reports NotConnected first, so listeners see the system as unavailable while the receivers
         /// re-bind. It then re-binds both receivers with the constructor's index rule and reports
         /// the recomputed state. Both events are skipped once disposal has begun.
         /// </summary>
@@ -296,7 +296,7 @@ namespace Solbevel.DaqSys
         }
 
         /// <summary>
-        /// Follows the same sequence as removal: report unknown, re-bind through DeviceAttached,
+        /// Follows the same sequence as removal: report NotConnected, re-bind through DeviceAttached,
         /// then report the recomputed state. Device 2 is re-bound here only when device 1's mode is
         /// Master or MasterSlave.
         /// </summary>
@@ -392,11 +392,12 @@ namespace Solbevel.DaqSys
         }
         /// <summary>
         /// Combines the two receiver states, with device 1 taking priority. A disabled receiver
-        /// counts as unknown, so a disabled device 1 always yields unknown. Device 1's unknown,
-        /// hasError, configuring, verifying, idle or disconnected state is returned as it is.
-        /// Device 2 is consulted, with the same two tiers, only when device 1 is in some other
-        /// state such as souldBeConfigured. Example: device 1 souldBeConfigured and device 2 idle
-        /// gives idle, while both souldBeConfigured falls through to souldBeConfigured.
+        /// counts as NotConnected, so a disabled device 1 always yields NotConnected. Device 1's
+        /// NotConnected, InitializingError, UpdatingFirmware, CommunicationError, Initializing,
+        /// Capturing or ReadingSensorMemory state is returned as it is. Device 2 is consulted, with
+        /// the same two tiers, only when device 1 is in some other state such as Idle. Example:
+        /// device 1 Idle and device 2 Capturing gives Capturing, while both Idle falls through to
+        /// Idle.
         /// </summary>
         private DeviceState GetDaqDeviceState()
         {
@@ -431,7 +432,7 @@ namespace Solbevel.DaqSys
             }
 
             // With one receiver, a device 1 state outside both lists always ends in
-            // souldBeConfigured.
+            // Idle.
             if (_device2Enabled)
             {
                 switch (device2State)
@@ -704,7 +705,7 @@ namespace Solbevel.DaqSys
         /// <summary>
         /// Resets all ring and trigger state, stores the event period for later restarts, then
         /// starts each enabled receiver. With two receivers it polls every 10 ms, up to 400 times
-        /// (about 4 s), until both report idle. If that never happens, both receivers are stopped
+        /// (about 4 s), until both report Capturing. If that never happens, both receivers are stopped
         /// again. The method returns without an error either way.
         /// </summary>
         public void StartCapturing(DataAvailableEventPeriod dataAvailableEventPeriod)
@@ -748,7 +749,7 @@ namespace Solbevel.DaqSys
                     timeOutCount = 0;
                     do
                     {
-                        // Idle is the state this method treats as a successful start. The
+                        // Capturing is the state this method treats as a successful start. The
                         // calibration routines use it the same way to detect running capture.
                         if ((Device1.State == DaqSysInterface.DeviceState.Capturing) && (Device2.State == DaqSysInterface.DeviceState.Capturing))
                         {
@@ -759,7 +760,7 @@ namespace Solbevel.DaqSys
                     }
                     while (!(d1StartState) && (timeOutCount < 400));
 
-                    // 400 polls without both receivers idle counts as a failed start, and both are
+                    // 400 polls without both receivers Capturing counts as a failed start, and both are
                     // stopped.
                     if (timeOutCount >= 400)
                     {
@@ -772,7 +773,7 @@ namespace Solbevel.DaqSys
 
         /// <summary>
         /// Stops every enabled receiver. With two receivers it polls up to 400 × 10 ms for both to
-        /// reach souldBeConfigured, and simply returns when the wait runs out.
+        /// reach Idle, and simply returns when the wait runs out.
         /// </summary>
         public void StopCapturing()
         {
@@ -1115,18 +1116,18 @@ namespace Solbevel.DaqSys
         }        
        
         /// <summary>
-        /// Rejected at once when either enabled receiver is of waveWRXMicro type. Otherwise it
-        /// stops every receiver that was idle and runs offset detection on the targeted sensors. It
+        /// Rejected at once when either enabled receiver is of SolbevelLight type. Otherwise it
+        /// stops every receiver that was Capturing and runs offset detection on the targeted sensors. It
         /// calls the check every 100 ms for 30 rounds, then resets. The finally block clears the
-        /// ring and trigger state and restarts the receivers that were idle, so an exception still
+        /// ring and trigger state and restarts the receivers that were Capturing, so an exception still
         /// leaves capture running as before.
         /// </summary>
         public void DetectAccelerometerOffset(Int32 sensor)
         {
             lock (_codeLocher)
             {
-                // && binds tighter than ||, so this reads as (device 1 enabled and waveWRXMicro)
-                // or (device 2 enabled and waveWRXMicro).
+                // && binds tighter than ||, so this reads as (device 1 enabled and SolbevelLight)
+                // or (device 2 enabled and SolbevelLight).
                 if ((_device1Enabled) && (Device1.Type == DeviceType.SolbevelLight) ||
                     (_device2Enabled) && (Device2.Type == DeviceType.SolbevelLight))
                 {
@@ -1515,7 +1516,7 @@ namespace Solbevel.DaqSys
         }
 
         /// <summary>
-        /// Every sensor memory call first rejects any setup that contains an enabled waveWRXMicro
+        /// Every sensor memory call first rejects any setup that contains an enabled SolbevelLight
         /// receiver, then acts through device 1 alone, even when two receivers are present. The
         /// timeout is passed on in seconds unchanged.
         /// </summary>
@@ -1580,7 +1581,7 @@ namespace Solbevel.DaqSys
         }
 
         /// <summary>
-        /// Same rule as ClearSensorMemory: rejected with any waveWRXMicro receiver, otherwise sent
+        /// Same rule as ClearSensorMemory: rejected with any SolbevelLight receiver, otherwise sent
         /// to device 1 unshifted.
         /// </summary>
         public void FormatSensorMemory(int sensor)
@@ -1613,7 +1614,7 @@ namespace Solbevel.DaqSys
         {
             lock (_codeLocher)
             {
-                // Idle is taken to mean capture is running, as in StartCapturing. These flags
+                // Capturing is taken to mean capture is running, as in StartCapturing. These flags
                 // decide which receivers are restarted at the end.
                 bool d1StartState = Device1.State == DeviceState.Capturing;
                 bool d2StartState = Device2.State == DeviceState.Capturing;
@@ -2317,7 +2318,7 @@ namespace Solbevel.DaqSys
         }
 
         /// <summary>
-        /// Device 1 only, after the waveWRXMicro rejection shared by all memory calls.
+        /// Device 1 only, after the SolbevelLight rejection shared by all memory calls.
         /// </summary>
         public void EnableSensorMemoryMode()
         {
@@ -3068,7 +3069,7 @@ namespace Solbevel.DaqSys
 
         /// <summary>
         /// On explicit disposal it detaches this object's handlers from each receiver, then
-        /// disposes each receiver. A receiver of type waveWRXMicro first has all its sensors
+        /// disposes each receiver. A receiver of type SolbevelLight first has all its sensors
         /// disabled. It then unhooks the USB list events and disposes the list. IsDisposing is set
         /// first, so no event leaves this object during teardown. _disposed is set last, which
         /// makes later calls no-ops. The code lock is not taken.

@@ -314,8 +314,9 @@ namespace Solbevel.DaqSys
                 // Check if the device has the FPGA the inside
                 bool isConfigured;
                 // Device info is read only after the FPGA flag reads 1. If the FPGA is not
-                // configured, the device stops at Error with FPGANotConfigured. UpdateFPGAFirmware
-                // is the code in this class that loads the FPGA image.
+                // configured, the device stops at InitializingError with
+                // FpgaConfiguredFlagNotAsserted. UpdateFPGAFirmware is the code in this class that
+                // loads the FPGA image.
                 if ((deviceError = this.GetFPGAConfiguredFlag(out isConfigured)) != DeviceError.Success)
                 {
                     this.SetDeviceError(deviceError);
@@ -350,7 +351,7 @@ namespace Solbevel.DaqSys
                 }
                 // SetInstalledSensors and SetDeviceType both switch on _deviceInfo.Type, so they
                 // rely on ReadDeviceInfo having succeeded above. Type codes other than 0, 1 and 10
-                // end the sequence here with DeviceTypeIsUnknown.
+                // end the sequence here with WrongDeviceTypeFromDevice.
                 if ((deviceError = this.SetInstalledSensors()) != DeviceError.Success)
                 {
                     this.SetDeviceError(deviceError);
@@ -437,7 +438,7 @@ namespace Solbevel.DaqSys
         private DeviceError SetInstalledSensors()
         {
             // Both counts are zeroed before the switch, so an unknown type leaves them at zero
-            // while DeviceTypeIsUnknown is returned.
+            // while WrongDeviceTypeFromDevice is returned.
             this.InstalledSensors = 0;
             this.InstalledFootSwSensors = 0;
             // Type 0 gives 8 sensors and 2 foot switches, type 1 gives 16 and 2, and type 10 gives
@@ -479,7 +480,7 @@ namespace Solbevel.DaqSys
         private DeviceError SetDeviceType()
         {
             // Uses the same type codes as SetInstalledSensors: 0 and 1 both map to Solbevel and 10
-            // maps to SolbevelLight. Any other code leaves Undefined and returns DeviceTypeIsUnknown.
+            // maps to SolbevelLight. Any other code leaves Undefined and returns WrongDeviceTypeFromDevice.
             this.Type = DaqSysInterface.DeviceType.Undefined;
             switch (_deviceInfo.Type)
             {
@@ -1648,7 +1649,7 @@ namespace Solbevel.DaqSys
             DeviceError deviceError;
             // The whole image goes out in one transfer. The FPGA flag is then read back, so a
             // transfer that succeeds without the FPGA coming up still fails with
-            // FPGANotConfigured.
+            // FpgaConfiguredFlagNotAsserted.
             if ((deviceError = this.SendFirmwareCode(0xDE, offset, entryLen, ref dataBuffer)) != DeviceError.Success)
             {
                 return deviceError;
@@ -1896,7 +1897,7 @@ namespace Solbevel.DaqSys
         private void ClearDeviceInfo()
         {
             // Type 0xFF matches no case in SetInstalledSensors or SetDeviceType. Both would report
-            // DeviceTypeIsUnknown until ReadDeviceInfo succeeds again.
+            // WrongDeviceTypeFromDevice until ReadDeviceInfo succeeds again.
             _deviceInfo.HwVersionMajor = 0;
             _deviceInfo.HwVersionMinor = 0;
             _deviceInfo.FwVersionMajor = 0;

@@ -182,8 +182,8 @@ namespace Solbevel.DaqSys
         /// <summary>
         /// Sends a frame with the set command and verifies the echo. The frame is copied into buf,
         /// so the reply can come back through the ref parameter while the original stays available
-        /// for comparison. The method returns the transport error, SensorCommandGetErrorDataValue
-        /// when the compared bytes differ, or Ok.
+        /// for comparison. The method returns the transport error, ReadingBackSensorCommandBuffer
+        /// when the compared bytes differ, or Success.
         /// </summary>
         DeviceError SendSensorCommandBuffer(byte[] sensorCommandBuffer)
             {
@@ -308,7 +308,7 @@ namespace Solbevel.DaqSys
             // Only bytes 0 to 19 are compared, and the first differing byte ends the check. Bytes
             // 20 and up are never checked here, including the byte-20 calibration request bits and
             // the status bytes 26 to 31 that other methods read. Example: byte 1 sent as 0x05 and
-            // echoed as 0x04 gives SensorCommandGetErrorDataValue.
+            // echoed as 0x04 gives ReadingBackSensorCommandBuffer.
             for (int index=0; index<20; index++)
             {
                 if (sensorCommandBuffer1[index] != sensorCommandBuffer2[index])
