@@ -255,6 +255,8 @@ namespace GyroSensorAPI_space {
 
 		/// <summary>
 		/// Connect to a serial port with a certain TimeOut period.
+		/// Takes its wait limit in milliseconds and returns an int status, unlike the bool results
+		/// of most other members.
 		/// </summary>
 		/// <param name="timeOutInMs">TimeOut time in miliseconds for expected response from device.</param>
 		/// <returns>0 is connection failed<br />
@@ -340,6 +342,7 @@ namespace GyroSensorAPI_space {
 		/// <summary>
 		/// Writes the calibration parameters of the supplied *.cal file to the IMU memory
 		/// </summary>
+		/// <remarks>The input file is optional and defaults to null, mirroring WriteBiasOfMagnetometer.</remarks>
 		/// <param name="inCalFileName">The *.cal file to read calibration data from</param>
 		/// <returns>True if the calibration was written to the IMU memory successfully, False otherwise</returns>
 		abstract public bool WriteCalibrationParametersToSensor(string inCalFileName = null);
@@ -352,6 +355,8 @@ namespace GyroSensorAPI_space {
 		/// <summary>
 		/// Calculate bias for the magnetometer.<br />
 		/// This is an expensive procedure.
+		/// Works from a recorded raw-data file together with an existing calibration file, both
+		/// named by path.
 		/// </summary>
 		/// <param name="fileWithRawDataAcq">Name of the input file containing the raw acquisition data that user has previously collected</param>
 		/// <param name="originalCalFile">Optional param. If not given, the API automatically load its current cal data, otherwise if valid, it loads the provided filename</param>
@@ -361,6 +366,7 @@ namespace GyroSensorAPI_space {
 		/// <summary>
 		/// Write the contents of m_magnetekRecalibCalc to the sensor
 		/// </summary>
+		/// <remarks>The file name defaults to null, so callers may omit it.</remarks>
 		/// <param name="calFileName">Optional param. If not given, the API automatically calculates the optimal bias values and writes them to the bias area
 		/// in the sensor's memory where available, otherwise if valid, it calculates the bias values and writes them to the supplied filename</param>
 		/// <returns>false if could not write bias values to the sensor</returns>
@@ -437,6 +443,9 @@ namespace GyroSensorAPI_space {
 
 		/// <summary>
 		/// Gets the recorded raw data that has been more or less "processed" by the Processing loop. Refer to documentation to see what raw data is.
+		/// Each getter fills a caller-owned struct passed by ref for the given buffer index and
+		/// reports success as a bool, so a false result leaves the caller to decide what the struct
+		/// holds.
 		/// </summary>
 		/// <param name="index">Data frame index to access. If out of range function fails, returning false. To get the last sample available, use GetNumberOfProcessedData()-1</param>
 		/// <param name="rawData">Reference to raw data structure (see IRN document for details)</param>
@@ -534,6 +543,8 @@ namespace GyroSensorAPI_space {
 		/// <summary>
 		/// Sets the hardware sampling frequency. If CalculationMode is for sensor, sets the frquency on the sensor (at this moment inoperative for GTEvo, GT7, GT9 and GTAg) and sets
 		/// the one that results if no calculation is set. For client side, simply sets the frequency used in integration. You cannot query this as well, see function <code>GetHardwareFreq</code>.
+		/// Returns a double rather than a bool, so the caller receives a frequency value from the
+		/// set call.
 		/// </summary>
 		/// <param name="newFreq">new frequency for the hardware computer in Hertz, between [1-250] Hz </param>
 		/// <returns>the real set frequency (given the hardware doesn't do everything, below-equal nominal-never above-equal zero), or -1 if communication fails. The real operating frequency then is <code>GetHardwareFreq()</code></returns>
