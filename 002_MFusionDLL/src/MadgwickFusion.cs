@@ -316,7 +316,7 @@ namespace MFusion_DLL
                     avgTot[i] = 0;
                 }
                 //Calcolo lo spannometro
-                for (j = 1; j < nSamples; j++)
+                for (j = 0; j < nSamples; j++)
                 {
 
                     for (i = 0; i < 3; i++)
@@ -364,8 +364,7 @@ namespace MFusion_DLL
                     break;
                 case CalibrationType.GyroOffset:
                     {
-                        // Offsets are computed into memory first and then saved. Reading the XML
-                        // does not restore them, so PrepareForNewAcquisition drops them.
+                        // Offsets are computed into memory first and then saved.
                         calcOffsetCalibration();
                         
                         string singleSensorFile=m_configFolder + "\\SingleSensorMFusionParameters.xml";
@@ -619,6 +618,10 @@ namespace MFusion_DLL
                                 {
                                     m_fusionParamsSingleSensor[Convert.ToInt16(sensorNumber) - 1].exclude_mag_fusion = false;
                                 }
+                                m_fusionParamsSingleSensor[Convert.ToInt16(sensorNumber) - 1].gyro_offset = new double[] {
+                                    Convert.ToDouble(singleSensorFusionParametersReader.GetAttribute("gyr_of_x")),
+                                    Convert.ToDouble(singleSensorFusionParametersReader.GetAttribute("gyr_of_y")),
+                                    Convert.ToDouble(singleSensorFusionParametersReader.GetAttribute("gyr_of_z")) };
 
                             }
                         }
@@ -1042,10 +1045,7 @@ namespace MFusion_DLL
             temp0[1] = 0;
             temp0[2] = 0;
 
-            // The divisor is the frame count minus one, so the mean is scaled up slightly. For
-            // example, 10 frames are each weighted by 1/9. When endFrame - startFrame is 1, this
-            // divides by zero.
-            double divider = 1.0 / (endFrame - startFrame - 1);
+            double divider = 1.0 / (endFrame - startFrame);
 
             for (int a = startFrame; a < endFrame; a++)
             {
@@ -1463,10 +1463,12 @@ namespace MFusion_DLL
             fusionParams.nProcessedFrames++;
             if (fusionParams.firstFrame)
             {
-                // Reset reallocates every array, which clears gyro_offset and acc_offset to zero
-                // and sets perform_fusion. It does not touch exclude_mag_fusion or
-                // nProcessedFrames.
+                // Reset reallocates every array, which clears acc_offset to zero and sets
+                // perform_fusion; the calibrated gyro_offset is kept. It does not touch
+                // exclude_mag_fusion or nProcessedFrames.
+                double[] gyroOffset = fusionParams.gyro_offset;
                 fusionParams.Reset();
+                fusionParams.gyro_offset = gyroOffset;
                 fusionParams.firstFrame = false;
             }
             else
@@ -1582,7 +1584,7 @@ namespace MFusion_DLL
             /* Read configuration files again */
 
 			ResetSingleSensorFusionsParams();
-            // The reset clears the gyro offsets in memory, and the reload does not restore them.
+            // The reset clears the gyro offsets in memory, and the reload reads them back.
             LoadConfigFiles();
         }
 
