@@ -184,7 +184,7 @@ public bool ComputeRefGravityAndMagnet(ref ConvertedFrameData convData)
 		t_rotMat = MathTypeConversion.QuaternionToMat33(ref t_quatInt);
 		Vect3 gyroAccConv = t_rotMat*convData.m_acc;
 		Vect3 gravity = m_useInitPosAsZeroRef ? m_refAcc : m_absRefAcc;
-		Vect3 globalAcc = 9.8*(gyroAccConv - gravity);
+		Vect3 globalAcc = Constants.GRAVITY*(gyroAccConv - gravity);
 
 		Vect3 globalVel = m_velIntegrator.IntegrationStep(m_time, ref globalAcc);
 		m_velIntegrator.UpdateHistoric();
