@@ -460,7 +460,7 @@ namespace Solbevel.DaqSys
         #region Initial error
         /// <summary>
         /// The first error from device 1 wins, then the one from device 2. Disabled receivers count
-        /// as noDeviceError.
+        /// as Success.
         /// </summary>
         public DeviceError InitialError
         {
@@ -1269,7 +1269,7 @@ namespace Solbevel.DaqSys
         /// Starts the impedance check on the targeted receivers, polls it every 100 ms for 30
         /// rounds keeping the last reports, resets, then merges the results into a 32-entry array
         /// in system numbering. Capture is not stopped first. Example: with 16 and 8 sensors, slots
-        /// 0–15 come from device 1, 16–23 from device 2, and 24–31 stay reportNotAvailable.
+        /// 0–15 come from device 1, 16–23 from device 2, and 24–31 stay NotExecuted.
         /// </summary>
         public SensorCheckReport[] CheckElectrodeImpedance(Int32 sensor)
         {
@@ -1291,7 +1291,7 @@ namespace Solbevel.DaqSys
                 }
 
                 // Stays null when that receiver is not targeted or never returns reports, which
-                // leaves its slots as reportNotAvailable.
+                // leaves its slots as NotExecuted.
                 SensorCheckReport[] d1Reports = null;
                 SensorCheckReport[] d2Reports = null;
 

@@ -211,7 +211,7 @@ namespace Solbevel.DaqSys
             deviceEnabled = false;
             // The state starts as NotConnected and no event is raised. SendCommand refuses to run
             // in this state, so no command reaches the hardware until InitializeDevice sets
-            // Connected.
+            // Initializing.
             this.SetDeviceState(DeviceState.NotConnected, false);
             this.SetDeviceError(DeviceError.Success);
             // _deviceInfo must exist before ClearDeviceInfo fills it with defaults. The counts and
@@ -286,14 +286,15 @@ namespace Solbevel.DaqSys
         /// <param name="generateEvents">If true the StateChanged events will be generated, otherwise not</param>
         private void InitializeDevice(bool generateEvents)
         {
-            // Each step runs only if the one before it returned NoError. The first failure records
-            // its error, sets the state to Error, or to CommunicationError for the echo test, and
-            // returns. Later steps are left undone and the device never reaches Ready. The empty
-            // catch swallows any exception, which leaves state and error as they were last set.
+            // Each step runs only if the one before it returned Success. The first failure records
+            // its error, sets the state to InitializingError, or to CommunicationError for the echo
+            // test, and returns. Later steps are left undone and the device never reaches Idle. The
+            // empty catch swallows any exception, which leaves state and error as they were last
+            // set.
             try
             {
-                // Connected must be set before any command, because SendCommand returns
-                // NotConnected while the state is NotConnected.
+                // Initializing must be set before any command, because SendCommand returns
+                // DeviceNotConnected while the state is NotConnected.
                 this.SetDeviceState(DeviceState.Initializing, generateEvents);
                 DeviceError deviceError;
 
@@ -305,7 +306,7 @@ namespace Solbevel.DaqSys
                 if ((deviceError = this.DeviceCommunicationTest()) != DeviceError.Success)
                 {
                     // A failed echo is the only step reported as CommunicationError. Every later
-                    // failure uses Error.
+                    // failure uses InitializingError.
                     this.SetDeviceError(deviceError);
                     this.SetDeviceState(DeviceState.CommunicationError, generateEvents);
                     return;
@@ -421,7 +422,7 @@ namespace Solbevel.DaqSys
             byte[] commandBuffer = null;
 
             // A null buffer makes SendCommand send only the command byte and skip reading an
-            // answer. NoError therefore means the out transfer completed, not that the device
+            // answer. Success therefore means the out transfer completed, not that the device
             // replied.
             if ((deviceError = SendCommand(0xDC, ref commandBuffer)) != DeviceError.Success)
             {
@@ -555,8 +556,9 @@ namespace Solbevel.DaqSys
             get
             {
                 // Reads of Type, InstalledSensors and InstalledFootSwSensors are gated by the
-                // allowed-action table and throw DaqDeviceException with ActionNotAllowed. The
-                // private setters are not gated, so the reset and set methods work in any state.
+                // allowed-action table and throw DaqDeviceException with
+                // ActionNotAllowedInTheCurrentDeviceState. The private setters are not gated, so
+                // the reset and set methods work in any state.
                 if (this.IsActionAllowed(DeviceAction.GetDeviceType))
                 {
                     DaqSysInterface.DeviceType type = _type;
@@ -831,7 +833,7 @@ namespace Solbevel.DaqSys
                     this.DataTransfer = null;
                 }
                 // Every cached value returns to its default: device info with Mode and Type 0xFF,
-                // zero counts, type Unknown, the default capture configuration, disabled sensors,
+                // zero counts, type Undefined, the default capture configuration, disabled sensors,
                 // no error and no conditioned functionalities. No StateChanged event is raised on
                 // this path.
                 this.ClearDeviceInfo();
@@ -860,7 +862,7 @@ namespace Solbevel.DaqSys
             this.DataTransfer = new DataTransfer(this);
             this.DataTransfer.DataAvailable += _capture.DataTransferDataAvailable;
             // A stale error from before the removal is cleared, so a successful reinitialization
-            // ends with NoError. InitializeDevice records a new error if any step fails.
+            // ends with Success. InitializeDevice records a new error if any step fails.
             this.ClearDeviceError();
             this.InitializeDevice(false);   // Note: do not generate any event, the events will be generated after the initialization
         }
@@ -947,7 +949,7 @@ namespace Solbevel.DaqSys
             lock (_endPointAccessCodeLocher)
             {
                 // Endpoints and Mode are cleared first, so every false return leaves no endpoints
-                // and Mode Unknown. Later commands then return NotConnected.
+                // and Mode Undefined. Later commands then return DeviceNotConnected.
                 CmdOutEndPoint = null;
                 CmdInEndPoint = null;
                 DataEndpoint = null;
@@ -1217,7 +1219,7 @@ namespace Solbevel.DaqSys
                 return deviceError;
             }
             // Only a payload byte 0 equal to 1 counts as configured. Any other value still returns
-            // NoError with isConfigured false, so callers must check both results.
+            // Success with isConfigured false, so callers must check both results.
             if (cmdBuffer[0] == 0x01)   // Is the FPGA configured?
             {
                 isConfigured = true;
@@ -1235,7 +1237,7 @@ namespace Solbevel.DaqSys
         internal DeviceError SendCommand(byte cmd, ref byte[] dataBuffer)
         {
             // The state check runs before the lock. Inside the lock, null endpoints left by a
-            // failed probe also give NotConnected.
+            // failed probe also give DeviceNotConnected.
             if (this.State == DeviceState.NotConnected)
             {
                 return DeviceError.DeviceNotConnected;
@@ -1259,8 +1261,8 @@ namespace Solbevel.DaqSys
                     if (CmdOutEndPoint.XferData(ref appCmdBuffer, ref cmdBufferLen) == false)
                     {
                         // A failed transfer aborts the pending transfers on that endpoint and
-                        // resets it before returning. CmdTransferError marks a failed send and
-                        // AnswerTransferError a failed receive.
+                        // resets it before returning. SendingCommand marks a failed send and
+                        // ReceivingCommandReply a failed receive.
                         CmdOutEndPoint.Abort();
                         CmdOutEndPoint.Reset();
                         return DeviceError.SendingCommand;
@@ -1454,7 +1456,7 @@ namespace Solbevel.DaqSys
             {
                 DeviceError error;
                 // Error keeps the last recorded failure until ClearDeviceError runs. Reaching
-                // Ready does not clear it by itself.
+                // Idle does not clear it by itself.
                 lock (_errorLocker)
                 {
                     error = _error;
@@ -1572,7 +1574,7 @@ namespace Solbevel.DaqSys
         internal DeviceError UpdateFPGAFirmware()
         {
             // Unlike InitializeDevice, every state change here raises StateChanged: first
-            // Configuring, then Ready or Error.
+            // UpdatingFirmware, then Idle or InitializingError.
             this.ClearDeviceError();
 
             // Update the device state
@@ -1638,7 +1640,7 @@ namespace Solbevel.DaqSys
                     fileHexData.Add(fpgaFile.ReadLine());
                 }
             }
-            // A parse failure returns DataFormatNotValid before any command is sent.
+            // A parse failure returns ParsingFpgaConfigurationFile before any command is sent.
             if (CyUSB.Util.ParseHexData(fileHexData, dataBuffer, ref entryLen, ref offset) == false)
             {
                 return DeviceError.ParsingFpgaConfigurationFile;
@@ -1677,8 +1679,8 @@ namespace Solbevel.DaqSys
             byte[] cmdParams = new byte[38];
             // Payload bytes 0 to 9 are set to 0 through 9 and the rest stay zero. SendCommand
             // overwrites the array with the answer payload, and the loop below requires the first
-            // ten bytes to come back unchanged, returning EchoFailed otherwise. Bytes 10 to 37 are
-            // not compared.
+            // ten bytes to come back unchanged, returning ReadingBackCommunicationTestData
+            // otherwise. Bytes 10 to 37 are not compared.
             for (int i = 0; i < 10; i++)
             {
                 cmdParams[i] = (byte)i;
@@ -1797,9 +1799,9 @@ namespace Solbevel.DaqSys
                 //
                 int deviceModeFromQueryCmd;
                 // The mode code from GetModeCode must pair with the EEPROM code as 0 with 0, 1
-                // with 2 and 2 with 1. Otherwise DeviceBoardMFCNotValid is returned. Example:
-                // EEPROM 1 with query 2 passes and stores Mode 2. An EEPROM code above 2 is not
-                // checked, and the query value is stored.
+                // with 2 and 2 with 1. Otherwise ConflictingDeviceModeFromEEPROMandFromMicro is
+                // returned. Example: EEPROM 1 with query 2 passes and stores Mode 2. An EEPROM code
+                // above 2 is not checked, and the query value is stored.
                 deviceError = _sensor.GetModeCode(out deviceModeFromQueryCmd);
                 if (deviceError != DeviceError.Success)
                 {

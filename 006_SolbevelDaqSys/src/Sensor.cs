@@ -76,9 +76,9 @@ namespace Solbevel.DaqSys
         readonly object _isDisposingLocker = new object();
 
         /// <summary>
-        /// Once true, SendSensorCommandBuffer and ResetSensorCommand return Ok without contacting
+        /// Once true, SendSensorCommandBuffer and ResetSensorCommand return Success without contacting
         /// the device. GetDeviceRFChannel throws instead, and FirmwareVersion and GetModeCode
-        /// return their default outputs with Ok.
+        /// return their default outputs with Success.
         /// </summary>
         bool _isDisposing; // To detect redundant calls
 
@@ -101,12 +101,12 @@ namespace Solbevel.DaqSys
         // ReSharper disable once InconsistentNaming
         readonly SensorType[]                           _sensorType;
         /// <summary>
-        /// Range per sensor, default Fs2G, packed two bits per sensor into bytes 4 to 7 of every
+        /// Range per sensor, default g_2, packed two bits per sensor into bytes 4 to 7 of every
         /// frame.
         /// </summary>
         internal readonly AccelerometerFullScale[]      _accelerometerFullScale;
         /// <summary>
-        /// Range per sensor, default Fs1000DegreesPerSecond, packed two bits per sensor into bytes
+        /// Range per sensor, default dps_1000, packed two bits per sensor into bytes
         /// 15 to 18 of every frame.
         /// </summary>
         internal readonly GyroscopeFullScale[]          _gyroscopeFullScale;
@@ -187,7 +187,7 @@ namespace Solbevel.DaqSys
         /// </summary>
         DeviceError SendSensorCommandBuffer(byte[] sensorCommandBuffer)
             {
-            // During disposal nothing is sent and Ok is returned, so retry loops and reset paths
+            // During disposal nothing is sent and Success is returned, so retry loops and reset paths
             // end quietly instead of throwing.
             if (IsDisposing) return DeviceError.Success;
 
@@ -359,7 +359,7 @@ namespace Solbevel.DaqSys
         /// Puts the acquisition type in the high nibble of byte 19 by OR, using 0x3 to 0x8 for the
         /// six listed types; any other value leaves the nibble clear. Because it ORs, channel bits
         /// set earlier in the low nibble survive. For example, channel 3 (0x05) with
-        /// ComplementaryFilter gives 0x45.
+        /// Fused9xData_142Hz gives 0x45.
         /// </summary>
         static void EncodeImuAcqTypeBits(byte[] sensorCommandBuffer)
         {
@@ -463,7 +463,7 @@ namespace Solbevel.DaqSys
         /// <summary>
         /// Packs each sensor's range as a 2-bit code: 2G is 0, 4G is 1, 8G is 2 and 16G is 3, four
         /// sensors per byte. Sensor n goes into byte 4+(n-1)/4 at bit 2*((n-1)%4). For example,
-        /// sensor 6 at Fs8G gives code 2 shifted by 2, which is 0x08 in byte 5. The counter named
+        /// sensor 6 at g_8 gives code 2 shifted by 2, which is 0x08 in byte 5. The counter named
         /// sensor runs on across all four loops, from 0 to 15, while index restarts at 0 for each
         /// byte.
         /// </summary>
@@ -494,7 +494,7 @@ namespace Solbevel.DaqSys
                 }
 
                 // Shifting by index*2 moves the code into its slot; index 3 uses bits 6 and 7. An
-                // unlisted range keeps code 0, the same as Fs2G.
+                // unlisted range keeps code 0, the same as g_2.
                 sensorFullScaleBits = (byte)(sensorFullScaleBits << (index * 2));
                 sensorCommandBuffer[4] = (byte)(sensorCommandBuffer[4] | sensorFullScaleBits);
 
@@ -757,7 +757,7 @@ namespace Solbevel.DaqSys
 
         /// <summary>
         /// The firmware feature check comes first, so firmware without RF frequency setting reports
-        /// WrongDeviceFirmwareVersion even when the action would also be refused.
+        /// FunctionNotAvailable even when the action would also be refused.
         /// </summary>
         public RFChannel DeviceRFChannel
         {
@@ -1010,7 +1010,7 @@ namespace Solbevel.DaqSys
             byte[] buf = new byte[DataBufferSize];
 
             // Only these four types pass; everything else is rejected, including the constructor
-            // default unknown.
+            // default UNKNOWN_SENSOR.
             switch (sensorConfiguration.SensorType)
             {
                     case    SensorType.EMG_SENSOR:
@@ -1278,9 +1278,9 @@ namespace Solbevel.DaqSys
 
         /// <summary>
         /// Reads status once and returns sixteen reports. Sensors not selected, or not enabled,
-        /// stay NotEnabled; selected enabled ones get GoodValue or BadValue from their bit in byte
-        /// 30 or 31. Example: argument 0, sensors 1 and 2 enabled, byte 30 = 0x02 gives BadValue,
-        /// GoodValue and NotEnabled for the rest.
+        /// stay NotExecuted; selected enabled ones get Passed or Failed from their bit in byte
+        /// 30 or 31. Example: argument 0, sensors 1 and 2 enabled, byte 30 = 0x02 gives Failed,
+        /// Passed and NotExecuted for the rest.
         /// </summary>
         public SensorCheckReport[] CheckElectrodeImpedance_Check(int sensor)
         {
@@ -1375,8 +1375,8 @@ namespace Solbevel.DaqSys
         /// <summary>
         /// Picks which sensors to examine: sensor 0 means every enabled sensor, another number only
         /// that sensor, if it is enabled. Byte 30 carries sensors 1 to 8 and byte 31 sensors 9 to
-        /// 16, at bit n-1 or n-9. Each examined sensor gets GoodValue when its bit is set and
-        /// BadValue otherwise, and entries not examined keep what the caller put there. When
+        /// 16, at bit n-1 or n-9. Each examined sensor gets Passed when its bit is set and
+        /// Failed otherwise, and entries not examined keep what the caller put there. When
         /// nothing is examined the result is true.
         /// </summary>
         bool IsCommandProperlyExecuted(byte[] sensorCommandBuffer, int sensor, SensorCheckReport[] sensorCommandReports)
@@ -1630,7 +1630,7 @@ namespace Solbevel.DaqSys
         /// <summary>
         /// Sends the frame, then reads status every 100 ms until byte 29 bit 0x01 shows recording
         /// started. After 30 unsuccessful reads, about three seconds, it sends a reset and returns
-        /// SensorMemoryRecordingNotStarted. On success the result of the final reset is returned.
+        /// TimeoutExecutingSensorCommand. On success the result of the final reset is returned.
         /// With no sensor enabled the first read already counts as success.
         /// </summary>
         public DeviceError ExecuteStartMemoryRecordingCmd(byte[] sensorCommandBuffer)
@@ -1736,7 +1736,7 @@ namespace Solbevel.DaqSys
 
         /// <summary>
         /// Polls exactly as the start case does, waiting for bit 0x02 of byte 29. On timeout it
-        /// returns the same SensorMemoryRecordingNotStarted code.
+        /// returns the same TimeoutExecutingSensorCommand code.
         /// </summary>
         public DeviceError ExecuteStopMemoryRecordingCmd(byte[] sensorCommandBuffer)
         {
@@ -1898,8 +1898,8 @@ namespace Solbevel.DaqSys
         /// <summary>
         /// Send, then the fixed three-second status pass, then a reset; the per-sensor results of
         /// that pass do not decide success. If the pass returns an error, a reset is sent and the
-        /// error returned. The exception is SensorMemoryRecordingNotStarted, which falls through to
-        /// the normal reset and can still end in Ok.
+        /// error returned. The exception is TimeoutExecutingSensorCommand, which falls through to
+        /// the normal reset and can still end in Success.
         /// </summary>
         DeviceError ExecuteClearMemoryCmd(byte[] sensorCommandBuffer, int sensor)
         {
@@ -2242,7 +2242,7 @@ namespace Solbevel.DaqSys
         /// <summary>
         /// Polls byte 29 for bit 0x04 and pauses 100 ms after every read, including the one that
         /// succeeds. It stops after 30 reads; a timeout sends a reset and returns
-        /// SensorMemoryRecordingNotStarted.
+        /// TimeoutExecutingSensorCommand.
         /// </summary>
         DeviceError ExecuteEnableSensorMemoryModeCmd(byte[] sensorCommandBuffer)
         {
@@ -2603,7 +2603,7 @@ namespace Solbevel.DaqSys
 
         /// <summary>
         /// The request is bit 0x02 of byte 20. Unlike the calibration checks,
-        /// RawDataSixDofMixedFilter is refused with ImuDataTypeNotSupported. The retry count reuses
+        /// RawData is refused with SaveMPStatusNotAvailable. The retry count reuses
         /// RetriesNumberForOffsetCalibration.
         /// </summary>
         public void SaveMPStatus(int sensor)
@@ -2711,7 +2711,8 @@ namespace Solbevel.DaqSys
         /// <summary>
         /// Sends the current state with the set command and decodes reply byte 28. It copies the
         /// frame itself instead of calling SendSensorCommandBuffer because it needs the reply.
-        /// During disposal it throws OperationNotAllowed instead of returning a channel.
+        /// During disposal it throws ActionNotAllowedInTheCurrentDeviceState instead of returning
+        /// a channel.
         /// </summary>
         RFChannel GetDeviceRFChannel()
         {
@@ -2792,8 +2793,8 @@ namespace Solbevel.DaqSys
 
         /// <summary>
         /// Uses the same send-and-compare as GetDeviceRFChannel but returns errors as codes. During
-        /// disposal nothing is sent and Ok comes back with version 0.0, so Ok alone does not show
-        /// that the device answered.
+        /// disposal nothing is sent and Success comes back with version 0.0, so Success alone does
+        /// not show that the device answered.
         /// </summary>
         internal DeviceError FirmwareVersion(out IVersion version)
         {
@@ -2846,7 +2847,7 @@ namespace Solbevel.DaqSys
 
         /// <summary>
         /// Reply byte 26 becomes the mode code. 0xFF stays in place when disposing, returned with
-        /// Ok, and when the send or comparison fails, returned with the error.
+        /// Success, and when the send or comparison fails, returned with the error.
         /// </summary>
         internal DeviceError GetModeCode(out int modeCode)
         {
@@ -3152,7 +3153,7 @@ namespace Solbevel.DaqSys
 
         /// <summary>
         /// Stores the type in the shared static field, derives the two byte-14 flags from it and
-        /// sends the full state through ResetSensorCommand. For example, SixAxisFusion gives raw
+        /// sends the full state through ResetSensorCommand. For example, Fused6xData_284Hz gives raw
         /// data off and magnetometer disabled, so byte 14 gets 0x20 and byte 19 gets 0x50. A type
         /// not listed leaves both flags unchanged. The fields change before the send and stay
         /// changed if it throws.
@@ -3266,7 +3267,7 @@ namespace Solbevel.DaqSys
         }
         /// <summary>
         /// Both paths only set the flags, so the disposing argument changes nothing, and _device is
-        /// not released here. After this, sends become silent no-ops that report Ok.
+        /// not released here. After this, sends become silent no-ops that report Success.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
