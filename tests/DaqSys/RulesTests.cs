@@ -119,7 +119,7 @@ namespace EmbeddedHardwareRobotics.Tests.DaqSys
 		public void StateTableAllowsActionsByState()
 		{
 			foreach (DeviceState state in Enum.GetValues(typeof(DeviceState)))
-				DeviceActionAllowed.isActionAllowedInCurrentState(state, DeviceAction.GetDeviceRFChannel);
+				Assert.Equal(state >= DeviceState.UpdatingFirmware, DeviceActionAllowed.isActionAllowedInCurrentState(state, DeviceAction.GetDeviceRFChannel));
 			Assert.True(DeviceActionAllowed.isActionAllowedInCurrentState(DeviceState.Idle, DeviceAction.StartCapturing));
 			Assert.False(DeviceActionAllowed.isActionAllowedInCurrentState(DeviceState.Capturing, DeviceAction.StartCapturing));
 			Assert.True(DeviceActionAllowed.isActionAllowedInCurrentState(DeviceState.Capturing, DeviceAction.StopCapturing));

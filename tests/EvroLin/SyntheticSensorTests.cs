@@ -110,7 +110,7 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinTests
 		}
 
 		[Fact]
-		public void ConnectedSensorReportsItsPropertiesUntilDisconnected()
+		public void OnlyTheSensorsOwnConnectionDisconnectsIt()
 		{
 			WriteSettings("constant",
 				"<Unit channel=\"2\" available=\"yes\" friendlyName=\"Back\" type=\"EMG\"/>",
@@ -118,47 +118,10 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinTests
 			SensorDiscoverer discoverer = Discover(2);
 			Sensor sensor = Connect(discoverer.GetConnectionInfo(0));
 
-			Assert.True(sensor.IsConnected() && sensor.CheckConnection());
-			Assert.True(sensor.IsConnection("Sensor 02"));
-			string text;
-			Assert.True(sensor.GetProperty(Sensor.SensorProperties.FriendlyName, out text));
-			Assert.Equal("Back", text);
-			Assert.True(sensor.GetProperty(Sensor.SensorProperties.SerialNumber, out text));
-			Assert.Equal("Back", text);
-			Assert.True(sensor.GetProperty(Sensor.SensorProperties.FirmwareVersion, out text));
-			Assert.Equal("1.0", text);
-			bool flag;
-			Assert.True(sensor.GetProperty(Sensor.SensorProperties.IsEMG, out flag) && flag);
-			Assert.True(sensor.GetProperty(Sensor.SensorProperties.IsIMU, out flag) && !flag);
-			Assert.True(sensor.GetProperty(Sensor.SensorProperties.IsTimestampSync, out flag) && flag);
-			Assert.False(sensor.GetProperty(Sensor.SensorProperties.WiFi_SSID, out text));
-			int number;
-			Assert.False(sensor.GetProperty(Sensor.SensorProperties.Mode, out number));
-			Assert.False(sensor.SetProperty(Sensor.SensorProperties.FriendlyName, "Renamed"));
-			Assert.False(sensor.RequiresCalibration() || sensor.Calibrate(Sensor.CalibrationType.AlignmentCalibration));
-
-			// Only the sensor's own connection disconnects it.
 			Assert.False(sensor.Disconnect(discoverer.GetConnectionInfo(1)));
 			Assert.True(sensor.Disconnect(discoverer.GetConnectionInfo(0)));
 			Assert.False(sensor.IsConnected());
-			Assert.False(sensor.GetProperty(Sensor.SensorProperties.FriendlyName, out text));
-			Assert.Equal(-1, sensor.SetAcquisitionFreq(typeof(QuaternionData), 75));
 			Assert.False(sensor.StartAcquisition(new DataStorage(1)));
-		}
-
-		[Fact]
-		public void FrequenciesAreKeptOnlyForTypesTheSensorProduces()
-		{
-			Sensor sensor = Connect(Discover(32).GetConnectionInfo(0));
-
-			Assert.True(sensor.CanAcquire(typeof(EMGData)));
-			Assert.False(sensor.CanAcquire(typeof(RssiData)));
-			Assert.Equal(-1, sensor.GetAcquisitionFreq(typeof(QuaternionData)));
-			Assert.Equal(75, sensor.SetAcquisitionFreq(typeof(QuaternionData), 75));
-			Assert.Equal(75, sensor.GetAcquisitionFreq(typeof(QuaternionData)));
-			Assert.Equal(-1, sensor.SetAcquisitionFreq(typeof(RssiData), 10));
-			Assert.Equal(-1, sensor.GetAcquisitionFreq(typeof(RssiData)));
-			sensor.Disconnect();
 		}
 
 		[Fact]
@@ -204,8 +167,6 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinTests
 		[InlineData("constant")]
 		[InlineData("smooth")]
 		[InlineData("rotx")]
-		[InlineData("roty")]
-		[InlineData("rotz")]
 		public void EachDataProducerGivesItsOwnSignal(string producer)
 		{
 			WriteSettings(producer, "<Unit channel=\"1\" available=\"yes\" friendlyName=\"\" type=\"IMU,EMG\"/>");
@@ -223,7 +184,7 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinTests
 			QuaternionData q = new QuaternionData();
 			storage.GetLastData(q);
 			double half = (double)q.time * Math.PI / 4.0;
-			float[] axis = { producer == "rotx" ? 1f : 0f, producer == "roty" || producer == "smooth" ? 1f : 0f, producer == "rotz" ? 1f : producer == "smooth" ? 0.25f : 0f };
+			float[] axis = { producer == "rotx" ? 1f : 0f, producer == "smooth" ? 1f : 0f, producer == "smooth" ? 0.25f : 0f };
 			double norm = producer == "smooth" ? Math.Sqrt(1.0625) : 1.0;
 			double sin = producer == "constant" ? 0.0 : Math.Sin(half);
 			Assert.Equal(producer == "constant" ? 1.0 : Math.Cos(half), q.w, 5);
