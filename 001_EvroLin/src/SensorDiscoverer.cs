@@ -118,7 +118,7 @@ namespace EvroLin
                 m_discoveredDevices.Add(new ConnectionInfo_DORLATRA(msd.channel, msd.friendlyName, msd.dorlatraSensorType));
             }
             // Foot switches A and B are added only when the config marks them available. Their
-            // type is forced to FootSwitch.
+            // type is forced to FSW_SENSOR.
             if (DorlatraConfigData.m_dorlatraFootSwitchConnectionData_A.available)
             {
                 m_discoveredDevices.Add(new ConnectionInfo_DORLATRA(DorlatraConfigData.m_dorlatraFootSwitchConnectionData_A.channel, DorlatraConfigData.m_dorlatraFootSwitchConnectionData_A.friendlyName, IxviRo.Shared.Definitions.SensorType.FSW_SENSOR));

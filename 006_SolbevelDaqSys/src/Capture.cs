@@ -369,7 +369,7 @@ namespace Solbevel.DaqSys
                 // SensorMemoryDataProcessInitialize has just cleared the header buffer and enabled
                 // processing. The transfer is started before the sensors are told to read, so
                 // events are already being delivered when they begin to stream. Trigger is off and
-                // the event period is fixed at Period_10ms.
+                // the event period is fixed at ms_10.
                 if ((dataTransferError = _device.DataTransfer.Start(false,
                                                                     0,
                                                                     _captureConfiguration.SamplingRate,
@@ -434,7 +434,7 @@ namespace Solbevel.DaqSys
                 // Stop data transfer.
                 _device.DataTransfer.Stop();
 
-                // A restart stop leaves the device in SensorMemoryReading, so the
+                // A restart stop leaves the device in ReadingSensorMemory, so the
                 // StartFromSensorMemory that follows still passes its action check.
                 if (!isFromRestartCall)
                     _device.SetDeviceState(DeviceState.Idle, true);
@@ -606,9 +606,9 @@ namespace Solbevel.DaqSys
                     if (attempts < 5 && getSensorInfoDataError != DeviceError.Success) Thread.Sleep(200);
                 } while (attempts < 5 && getSensorInfoDataError != DeviceError.Success && !sensorInfoAvailable);
                 // One entry is built for each of the 16 ports, enabled or not. Bytes 0, 1 and 2
-                // become the major numbers of System.Version with minor 0. Example: byte 0 equal
-                // to 3 gives FirmwareVersion_N 3.0. Non-GaitWatch sensors always have byte 1 at 0,
-                // so their FirmwareVersion_T is 0.0.
+                // become the major numbers of System.Version with minor 0. Example: byte 0 equal to
+                // 3 gives FirmwareVersion_N 3.0. Non-INERTIAL_SENSOR sensors always have byte 1 at
+                // 0, so their FirmwareVersion_T is 0.0.
                 for (int sensorId = 0; sensorId < 16; sensorId++)
                 {
                     sensorsInfoData[sensorId] = new SensorInfoData
@@ -651,10 +651,10 @@ namespace Solbevel.DaqSys
             // Indici per bytes informazioni sensori da leggere dallo status a seconda del tipo di dispositivo.
             int il = 0;  // Point to data in lower baord sensors.
             // ih and il move the info block within the 224-byte header of each port. If port 0 is
-            // RehaWatch, IXVATO3x3B or Other, GaitWatch ports are read 8 bytes higher and the others
-            // at the base offsets. Otherwise GaitWatch ports use the base offsets and the others
-            // are read 8 bytes lower. Example: the first check byte is at 18 or 10 for GaitWatch,
-            // and at 10 or 2 for the other types.
+            // EMG_SENSOR, ANALOG_GP_SENSOR or UNKNOWN_SENSOR, INERTIAL_SENSOR ports are read 8
+            // bytes higher and the others at the base offsets. Otherwise INERTIAL_SENSOR ports use
+            // the base offsets and the others are read 8 bytes lower. Example: the first check byte
+            // is at 18 or 10 for INERTIAL_SENSOR, and at 10 or 2 for the other types.
             int ih = 8;  // Point to data in higher baord sensors.
             if (_sensorType[0] == SensorType.EMG_SENSOR || _sensorType[0] == SensorType.ANALOG_GP_SENSOR || _sensorType[0] == SensorType.UNKNOWN_SENSOR)
             {
@@ -832,7 +832,7 @@ namespace Solbevel.DaqSys
                         }
                         // These types use the il offset. When il is -8, offsets 2, 4 and 6 plus il
                         // would be negative, and the guard below skips those three checks when
-                        // port 0 is GaitWatch.
+                        // port 0 is INERTIAL_SENSOR.
                         if (_sensorType[i1] == SensorType.EMG_SENSOR ||
                             _sensorType[i1] == SensorType.ANALOG_GP_SENSOR || 
                             _sensorType[i1] == SensorType.UNKNOWN_SENSOR)
@@ -859,7 +859,7 @@ namespace Solbevel.DaqSys
                             }
 
                             // Slot 1 is forced to 0 for these types, and the remaining slots use
-                            // the same swapped-pair copy as the GaitWatch branch, shifted by il.
+                            // the same swapped-pair copy as the INERTIAL_SENSOR branch, shifted by il.
                             if (sensorInfoDataValid)
                             {
                                 sensorsInfoDataBytes[i1, 1] = 0;
@@ -915,8 +915,8 @@ namespace Solbevel.DaqSys
             {
                 // Extract trial informations.
                 int selectiveReadingLowerBoard = 0;
-                // The table starts at byte 28 for RehaWatch and IXVATO3x3B, at byte 20 for GaitWatch,
-                // and at 0 for any other type of port 0.
+                // The table starts at byte 28 for EMG_SENSOR and ANALOG_GP_SENSOR, at byte 20 for
+                // INERTIAL_SENSOR, and at 0 for any other type of port 0.
                 if (_sensorType[0] == SensorType.EMG_SENSOR || _sensorType[0] == SensorType.ANALOG_GP_SENSOR)
                 {
                     selectiveReadingLowerBoard = 28;
@@ -927,7 +927,7 @@ namespace Solbevel.DaqSys
                 }
                 // N trials need N + 1 six-byte entries: entry k holds the 240 markers at +0, +2
                 // and +4 and page, sector and segment at +1, +3 and +5. Entry 0 is checked but not
-                // stored, so trial 0 starts at the default row 0. Example: GaitWatch with 2 trials
+                // stored, so trial 0 starts at the default row 0. Example: INERTIAL_SENSOR with 2 trials
                 // reads entries at 20, 26 and 32.
                 for (int counter = 0; counter <= MemoryTrialsNumber; counter++)
                 {
@@ -946,8 +946,8 @@ namespace Solbevel.DaqSys
                     }
                     // Extract address informations.
                     byte page = _memoryStatusBuffer[0, selectiveReadingLowerBoard + 1];
-                    // A broken marker in any entry returns ErrorSensorMemoryEmpty. The public
-                    // callers then return the partly filled status instead of throwing.
+                    // A broken marker in any entry returns SensorMemoryWrongTrialAddressFormat. The
+                    // public callers then return the partly filled status instead of throwing.
                     byte sector = _memoryStatusBuffer[0, selectiveReadingLowerBoard + 3];
                     byte segment = _memoryStatusBuffer[0, selectiveReadingLowerBoard + 5];
                     // Store informations for the next trial.
@@ -1307,7 +1307,7 @@ namespace Solbevel.DaqSys
                     else
                     {
                         // Once the attempts are used up, an error event with
-                        // ErrorSensorMemoryHeaderReadingTimeout and the raw event arrays is raised
+                        // TimeoutReadingSensorMemoryStatus and the raw event arrays is raised
                         // on every event. Processing is not stopped, so the scan loop below still
                         // runs.
                         sensorMemoryEventArgs.Samples = e.Samples;
@@ -1364,9 +1364,9 @@ namespace Solbevel.DaqSys
                 // it, scans are trial data or trial-end markers.
                 if (!_isMemoryHeaderRead)
                 {
-                    // Port 0's sample finds the start of the header: 65535 for RehaWatch and
-                    // IXVATO3x3B, and 0 for GaitWatch. The marker scan itself is stored at bytes 0
-                    // and 1.
+                    // Port 0's sample finds the start of the header: 65535 for EMG_SENSOR and
+                    // ANALOG_GP_SENSOR, and 0 for INERTIAL_SENSOR. The marker scan itself is stored
+                    // at bytes 0 and 1.
                     val = (ushort)e.Samples[0, scan];
                     if (_sensorType[0] == SensorType.EMG_SENSOR || _sensorType[0] == SensorType.ANALOG_GP_SENSOR)
                     {
@@ -1459,9 +1459,9 @@ namespace Solbevel.DaqSys
                                 if (sensorMemoryHeaderStatusError)
                                 {
                                     // A bad header uses the same restart path as the timeout and
-                                    // shares its 5-attempt count. After the last attempt, an
-                                    // ErrorSensorMemory event is raised and the download continues
-                                    // with this header.
+                                    // shares its 5-attempt count. After the last attempt, a
+                                    // SensorMemoryHeaderCorrupted event is raised and the download
+                                    // continues with this header.
                                     if (_memoryHeaderReadingAttempts < 5)
                                     {
                                         _memoryHeaderReadingAttempts++;
@@ -1604,9 +1604,9 @@ namespace Solbevel.DaqSys
                 }
                 else // File data
                 {
-                    // For RehaWatch and IXVATO3x3B, a port 0 sample other than 65535 is data and
-                    // 65535 marks the end of a trial. The GaitWatch branch below is the same with
-                    // 0 as the marker.
+                    // For EMG_SENSOR and ANALOG_GP_SENSOR, a port 0 sample other than 65535 is data
+                    // and 65535 marks the end of a trial. The INERTIAL_SENSOR branch below is the
+                    // same with 0 as the marker.
                     if (_sensorType[0] == SensorType.EMG_SENSOR || _sensorType[0] == SensorType.ANALOG_GP_SENSOR)
                     {
                         // A data scan clears the end-of-trial flag, so the next marker raises
@@ -1727,7 +1727,7 @@ namespace Solbevel.DaqSys
                             }
                         }
                     }
-                    // GaitWatch trial data is handled the same way, with 0 as the end marker.
+                    // INERTIAL_SENSOR trial data is handled the same way, with 0 as the end marker.
                     if (_sensorType[0] == SensorType.INERTIAL_SENSOR)
                     {
                         if (e.Samples[0, scan] != 0f)
@@ -1997,8 +1997,8 @@ namespace Solbevel.DaqSys
         // Compara due configurazioni di acquisizione.
         private static DeviceError CompareConfigurations(ICaptureConfiguration captureConfiguration1, ICaptureConfiguration captureConfiguration2)
         {
-            // A rate mismatch gives ErrorSamplingRateMismatch, and Configure then throws without
-            // storing the new settings.
+            // A rate mismatch gives ReadingBackCaptureConfigurationSamplingRate, and Configure then
+            // throws without storing the new settings.
             if (captureConfiguration1.SamplingRate != captureConfiguration2.SamplingRate)
             {
                 return DeviceError.ReadingBackCaptureConfigurationSamplingRate;

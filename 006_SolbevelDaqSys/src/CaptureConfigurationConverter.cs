@@ -20,7 +20,7 @@ namespace Solbevel.DaqSys
             {
                 case SamplingRate.Hz_2000:
                     {
-                        // Sampling2000 is stored as value 2 in the low two bits of byte 2, the
+                        // Hz_2000 is stored as value 2 in the low two bits of byte 2, the
                         // same bits DecodeParameters masks with 3.
                         deviceConfig[2] |= 2;
                         break;
@@ -35,13 +35,13 @@ namespace Solbevel.DaqSys
 
         /// <summary>
         /// Reads only the sampling rate from byte 2. On an unknown value the configuration is left
-        /// unchanged and ResponseUnknown is returned.
+        /// unchanged and WrongCaptureConfigurationSamplingRateFromDevice is returned.
         /// </summary>
         internal static DeviceError DecodeParameters(ICaptureConfiguration captureConfiguration, byte[] deviceConfig)
         {
             byte configByte = deviceConfig[2];
             // Only bits 0 and 1 carry the rate. For example, byte 0x06 gives 6 & 3 = 2, which is
-            // Sampling2000.
+            // Hz_2000.
             int settingVal = configByte & 3;
 
             switch (settingVal)

@@ -336,7 +336,7 @@ namespace Solbevel.DaqSys {
                 }
                 if (imuRawMixedDataAcq) {
                     // The same four steps as for sync, applied to each accelerometer, gyroscope
-                    // and magnetometer axis of every X6 sensor.
+                    // and magnetometer axis of every INERTIAL_SENSOR sensor.
                     FindLastSignificantSample2();
                     FindFirstSignificantSample1();
                     InterpolateLastSeq2AndFirstSeq1();
@@ -459,9 +459,9 @@ namespace Solbevel.DaqSys {
 
         /// <summary>
         /// Scans buffer set 1 forward for the first sample that is not the IMU marker, separately
-        /// for accelerometer, gyroscope and magnetometer of each X6 sensor. Only axis 0 is tested,
-        /// and the resulting index and leading gap length are applied to all axes. A marker on axis
-        /// 0 therefore marks the whole triad as missing.
+        /// for accelerometer, gyroscope and magnetometer of each INERTIAL_SENSOR sensor. Only axis
+        /// 0 is tested, and the resulting index and leading gap length are applied to all axes. A
+        /// marker on axis 0 therefore marks the whole triad as missing.
         /// </summary>
         private void FindFirstSignificantSample1() {
             for (int i = 0; i < DeviceSettings.MaxSensorsNumber; i++) {
@@ -1188,7 +1188,8 @@ namespace Solbevel.DaqSys {
         /// <summary>
         /// During memory read-back, this watches channel 0 of sensor 0 in set 1 for separator
         /// sequences reported by MemoryMarkerFinder and blanks them to zero. It does nothing unless
-        /// sensor 0 is an X6. Each sample is truncated to ushort before being passed to the finder.
+        /// sensor 0 is an INERTIAL_SENSOR. Each sample is truncated to ushort before being passed
+        /// to the finder.
         /// </summary>
         private void FindSeparatorSeq1() {
             if (_dataTransfer._sensorType[0] == SensorType.INERTIAL_SENSOR) {

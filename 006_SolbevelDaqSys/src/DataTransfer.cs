@@ -245,10 +245,11 @@ namespace Solbevel.DaqSys
 		}
 
 		/// <summary>
-		/// Returns errorOnStartRequest unless State is Idle; otherwise it returns whatever
-		/// callStart reports. The scan period is the reciprocal of the rate helper's result: for
-		/// example, a result of 2000 gives 1/2000 = 0.0005 s. Both full-scale arrays need at least
-		/// MAX_N_OF_SENSOR entries, or the loop below throws IndexOutOfRangeException.
+		/// Returns ActionNotAllowedInTheCurrentDataTransferState unless State is Idle; otherwise it
+		/// returns whatever callStart reports. The scan period is the reciprocal of the rate
+		/// helper's result: for example, a result of 2000 gives 1/2000 = 0.0005 s. Both full-scale
+		/// arrays need at least MAX_N_OF_SENSOR entries, or the loop below throws
+		/// IndexOutOfRangeException.
 		/// </summary>
 		internal DeviceError Start(bool isExternalTriggerEnabled,
 									int externalTriggerActiveLevel,
@@ -266,7 +267,7 @@ namespace Solbevel.DaqSys
 				_imuAcqType = imuAcqType;
 
 				// Magnetometer interpolation for mixed IMU acquisition stays on only for the
-				// Normal and Long periods and is switched off for the two shortest ones.
+				// ms_50 and ms_100 periods and is switched off for the two shortest ones.
 				if ((dataAvailableEventPeriod == DataAvailableEventPeriod.ms_25) || (dataAvailableEventPeriod == DataAvailableEventPeriod.ms_10))
 				{
 					_magInterpolationInImuMixedAcq = false;
@@ -336,8 +337,8 @@ namespace Solbevel.DaqSys
 		{
 			// allocate buffers
 			int _circularBufferLevelIndicator = 70;
-			// These defaults equal the Long case, so an event period not matched below behaves
-			// like Long. Shorter periods use a smaller level indicator, and so smaller transfers,
+			// These defaults equal the ms_100 case, so an event period not matched below behaves
+			// like ms_100. Shorter periods use a smaller level indicator, and so smaller transfers,
 			// with a longer queue and no sleep.
 			_endPointBufferQueueLen = 100;
 			_executeSleep = true;
@@ -366,7 +367,7 @@ namespace Solbevel.DaqSys
 					break;
 			}
 
-			// Example with a MaxPktSize of 512 and the Long indicator 70: bufferSamplesSize =
+			// Example with a MaxPktSize of 512 and the ms_100 indicator 70: bufferSamplesSize =
 			// (int)(512 × 70 / 178) + 1 = 201 + 1 = 202 samples per channel, and the circular
 			// buffer holds 512 × 70 × 10 = 358400 words.
 			int bufferSamplesSize = (int)(((double)_device.DataEndpoint.MaxPktSize
@@ -522,7 +523,7 @@ namespace Solbevel.DaqSys
 			_dataEndPointBufferSize = _device.DataEndpoint.MaxPktSize
 									* _circularBufferLevelIndicator;
 			// The transfer size equals MaxPktSize × indicator, for example 512 × 70 = 35840 bytes
-			// for Long. It is set before Abort and Reset, so the endpoint is aborted and reset
+			// for ms_100. It is set before Abort and Reset, so the endpoint is aborted and reset
 			// before the listener thread is created.
 			_device.DataEndpoint.XferSize = _dataEndPointBufferSize;
 
@@ -549,7 +550,7 @@ namespace Solbevel.DaqSys
 				Thread.Sleep(10);
 				count++;
 			}
-			// On timeout, cannotStartListenThread is returned and State stays Idle.
+			// On timeout, DataTransferThreadStartingTimeout is returned and State stays Idle.
 			if (count >= 200)
 			{
 			    return DeviceError.DataTransferThreadStartingTimeout;

@@ -36,7 +36,7 @@ namespace Solbevel.DaqSys
 
             _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.UpdatingFirmware), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.UpDateDeviceFirmware)] = true;
 
-            // Only the five actions in this row are accepted in UpdateMode. Capture, sensor and
+            // Only the five actions in this row are accepted in UpdatingFirmware. Capture, sensor and
             // memory actions all stay false here.
             _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.UpdatingFirmware), DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceFirmwareVersion)] = true;
 
@@ -60,7 +60,7 @@ namespace Solbevel.DaqSys
             _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                           DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StartCapturing)] = true;
 
-            // From here on, each entry adds one accepted action to the NoSensorSessionStarted row.
+            // From here on, each entry adds one accepted action to the Idle row.
             // This is the widest row, and it is the only row that allows StartCapturing,
             // UpDateDeviceFirmware, the memory recording, clearing and formatting actions, and RF
             // channel changes.
@@ -112,7 +112,7 @@ namespace Solbevel.DaqSys
             _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceType)] = true;
 
-            // This row allows starting a firmware update, which the UpdateMode row also accepts.
+            // This row allows starting a firmware update, which the UpdatingFirmware row also accepts.
             // No other row lists it.
             _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.UpDateDeviceFirmware)] = true;
@@ -129,8 +129,8 @@ namespace Solbevel.DaqSys
             _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.FormatSensorMemory)] = true;
 
-            // Starting and stopping memory reads are allowed here and in StoringEnvelope. They are
-            // not allowed in SensorSessionStarted.
+            // Starting and stopping memory reads are allowed here and in ReadingSensorMemory. They are
+            // not allowed in Capturing.
             _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                      DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StartReadingSensorMemory)] = true;
 
@@ -170,7 +170,7 @@ namespace Solbevel.DaqSys
             _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.SaveMPStatus)] = true;
 
-            // GetDeviceDependentFunctAvailability is listed for all states except UpdateMode.
+            // GetDeviceDependentFunctAvailability is listed for all states except UpdatingFirmware.
             _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Idle),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceDependentFunctAvailability)] = true;
 
@@ -186,7 +186,7 @@ namespace Solbevel.DaqSys
             _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                     DeviceActionHelper.ConvertEnumToUShort(DeviceAction.StopCapturing)] = true;
 
-            // Rows that are not listed here are untouched, so the SensorSessionStarted row is
+            // Rows that are not listed here are untouched, so the Capturing row is
             // limited to these entries. StartCapturing is absent, so a second start is rejected
             // while a session runs.
             _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
@@ -219,7 +219,7 @@ namespace Solbevel.DaqSys
             _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceType)] = true;
 
-            // ChangeInternalTriggerStatus is set only in the SensorSessionStarted row, so it is
+            // ChangeInternalTriggerStatus is set only in the Capturing row, so it is
             // rejected in every other state.
             _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.ChangeInternalTriggerStatus)] = true;
@@ -239,7 +239,7 @@ namespace Solbevel.DaqSys
             _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
                                         DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetDeviceDependentFunctAvailability)] = true;
 
-            // ConfigureSensor is accepted here as well as in NoSensorSessionStarted.
+            // ConfigureSensor is accepted here as well as in Idle.
             // ConfigureCapture is not, so the capture setup cannot be changed while this state
             // holds.
             _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.Capturing),
@@ -258,7 +258,7 @@ namespace Solbevel.DaqSys
             _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ReadingSensorMemory),
                                       DeviceActionHelper.ConvertEnumToUShort(DeviceAction.GetCaptureConfiguration)] = true;
 
-            // The StoringEnvelope row holds only queries, audio configuration and the start/stop
+            // The ReadingSensorMemory row holds only queries, audio configuration and the start/stop
             // memory read pair. No capture, sensor configuration or memory write action is set
             // true for this state.
             _actionsAllowedTable[DeviceStateHelper.ConvertEnumToUShort(DeviceState.ReadingSensorMemory),

@@ -17,7 +17,7 @@ namespace Solbevel.DaqSys
         private const short PODO_ACTIVE_VALUE = 21845;
 
         /// <summary>
-        /// Summands for TIPTOE_HEELS. Each active sensor adds its own value. With all four active
+        /// Summands for QuarterFoot. Each active sensor adds its own value. With all four active
         /// the total is 11649 + 5827 + 2911 + 1458 = 21845, which equals PODO_ACTIVE_VALUE, so it
         /// stays inside short.
         /// </summary>
@@ -30,7 +30,7 @@ namespace Solbevel.DaqSys
         }
 
         /// <summary>
-        /// In PODOBAR, 14582 + 7263 = 21845, so PODO and BAR together also reach the full-scale
+        /// In HalfFoot, 14582 + 7263 = 21845, so PODO and BAR together also reach the full-scale
         /// value.
         /// </summary>
         private enum footSodyPodoBarValues : short
@@ -63,7 +63,7 @@ namespace Solbevel.DaqSys
 
             switch (captureConfiguration.FootSwProtocol)
             {
-                // PODO is a plain OR: any enabled sensor above its threshold sets the whole value.
+                // FullFoot is a plain OR: any enabled sensor above its threshold sets the whole value.
                 // Repeated hits assign the same constant, so check order does not matter.
                 case FootSwProtocol.FullFoot:
                     {

@@ -19,7 +19,7 @@ namespace Solbevel.DaqSys.Helpers
 				case 8: return AccelerometerFullScale.g_8;
 				case 16: return AccelerometerFullScale.g_16;
 				// Any other number, such as 3 or 0, throws DaqDeviceException with
-				// accelerometerFsNotFound instead of picking the nearest range.
+				// WrongSensorConfigurationAccelerometerFullScale instead of picking the nearest range.
 				default: throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.WrongSensorConfigurationAccelerometerFullScale);
 			}
 		}

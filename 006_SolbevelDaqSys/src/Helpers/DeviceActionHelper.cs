@@ -63,7 +63,7 @@ namespace Solbevel.DaqSys.Helpers
 				case DeviceAction.GetDeviceDependentFunctAvailability: return 35;
 
 				// Any action without a case, including an undefined integer cast to DeviceAction,
-				// raises DaqDeviceException typed unableToConvertParameter with internalError
+				// raises DaqDeviceException typed unableToConvertParameter with UnspecifiedError
 				// rather than returning a default code.
 				default: throw new DaqDeviceException(DaqDeviceExceptionType.unableToConvertParameter, DeviceError.UnspecifiedError);
 			}

@@ -7,7 +7,7 @@ namespace Solbevel.DaqSys.Helpers
     {
         /// <summary>
         /// Maps each state to its fixed device code 0..7; an unlisted state throws with
-        /// ErrorBadState.
+        /// WrongDeviceState.
         /// </summary>
         public static ushort ConvertEnumToUShort(DeviceState value)
         {
