@@ -40,7 +40,7 @@ namespace EvroLin
 		public void ReadXMLConfigFile(string configFolder)
 		{
 
-			s_configFolder = configFolder;
+			s_configFolder = configFolder ?? "";
 			string xmlSettingsPath = Path.Combine( s_configFolder, "SyntheticSensors.xml" );
 
 			// Any parse failure causes the file to be replaced with defaults: 32 IMU channels and

@@ -157,9 +157,7 @@ namespace EvroLin
                     quaternion.SetTWXYZ(   (decimal)time, (float)data.m_proc_quatW  , (float)data.m_proc_quatX  , (float)data.m_proc_quatY  , (float)data.m_proc_quatZ  );
                     locA.SetTXYZ(          (decimal)time, (float)data.m_conv_accX   , (float)data.m_conv_accY   , (float)data.m_conv_accZ   );
                     RlocA.SetTXYZ(         (decimal)time,       data.m_raw_accX     ,       data.m_raw_accY     ,       data.m_raw_accZ     );
-                    // The converted gyro values are multiplied by 180/pi (radians to degrees) before
-                    // they are stored.
-                    locG.SetTXYZ(          (decimal)time, (float)data.m_conv_gyroX * (float)(180.0 / Math.PI), (float)data.m_conv_gyroY * (float)(180.0 / Math.PI), (float)data.m_conv_gyroZ * (float)(180.0 / Math.PI));
+                    locG.SetTXYZ(          (decimal)time, (float)data.m_conv_gyroX  , (float)data.m_conv_gyroY  , (float)data.m_conv_gyroZ  );
                     RlocG.SetTXYZ(         (decimal)time,       data.m_raw_gyroX    ,       data.m_raw_gyroY    ,       data.m_raw_gyroZ    );
                     locM.SetTXYZ(          (decimal)time, (float)data.m_conv_magX   , (float)data.m_conv_magY   , (float)data.m_conv_magZ   );
                     RlocM.SetTXYZ(         (decimal)time,       data.m_raw_magX     ,       data.m_raw_magY     ,       data.m_raw_magZ     );
@@ -285,6 +283,8 @@ namespace EvroLin
             {
                 if (freq != 0)
                 {
+                    // The rate is set for the calculation mode that StartAcquisition will use.
+                    m_gyroAPI.SetCalculationMode(m_performCalculationOnClient ? GyroSensorAPI_space.CalculationMode.Calculation_On_Client : GyroSensorAPI_space.CalculationMode.Calculation_On_Sensor);
                     freq = m_gyroAPI.SetHardwareFreq(freq);
                 }
 

@@ -94,6 +94,8 @@ namespace SkeletonCalibrationWizard
             {
                 m_currentStep--;
             }
+            m_imageSlideTimer.Stop();
+            m_countDown.Stop();
             Visible = false;
         }
 
@@ -130,6 +132,8 @@ namespace SkeletonCalibrationWizard
         unsafe private void m_cancelButton_Click(object A_0, EventArgs A_1)
         {
             *m_pLastButtonClicked = 4;
+            m_imageSlideTimer.Stop();
+            m_countDown.Stop();
             Visible = false;
         }
 

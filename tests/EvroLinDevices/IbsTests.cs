@@ -68,6 +68,16 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinDevices
 			Assert.True(m_sensor.Connect(Discover().GetConnectionInfo(Address)));
 		}
 
+		// Acquires until more than 100 quaternions, and samples of every type the sensor stores, have come.
+		DataStorage Acquire()
+		{
+			DataStorage storage = new DataStorage(10);
+			Assert.True(m_sensor.StartAcquisition(storage));
+			Assert.True(Poll.Until(() => storage.HasDataFromEachType() && storage.GetLastDataIndex(typeof(QuaternionData)) > 100, 20000), "timed out");
+			Assert.True(m_sensor.StopAcquisition());
+			return storage;
+		}
+
 		[Fact]
 		public void DiscoveryNamesTheRelaySensorWithItsAlias()
 		{
@@ -92,9 +102,9 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinDevices
 			Assert.StartsWith("Stand in sensor firmware 0.0.7", firmware);
 			// The serial becomes the alias in the alias file.
 			Assert.Contains("<Alias>STANDIN</Alias>", File.ReadAllText(Path.Combine(m_folder, "IBSAlias.txt")));
-			// Raw rates are 1000 Hz over a counter of 4 to 40: 60 Hz gives 1000 / 17.
-			Assert.Equal(1000.0 / 17, m_sensor.SetAcquisitionFreq(typeof(LocalRawAccelerometerData), 60), 6);
-			Assert.Equal(1000.0 / 17, m_sensor.GetAcquisitionFreq(typeof(QuaternionData)), 6);
+			// The rate is set for the default calculation on the sensor, 200 Hz over a counter: 60 Hz gives 200 / 3.
+			Assert.Equal(200.0 / 3, m_sensor.SetAcquisitionFreq(typeof(LocalRawAccelerometerData), 60), 6);
+			Assert.Equal(200.0 / 3, m_sensor.GetAcquisitionFreq(typeof(QuaternionData)), 6);
 
 			Assert.True(m_sensor.Disconnect());
 			Assert.False(m_sensor.IsConnected());
@@ -108,46 +118,35 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinDevices
 		}
 
 		[Fact]
-		public void CalculationOnTheSensorStoresItsQuaternions()
+		public void AcquiresOnTheSensorAtTheRateSetAndOnTheClientEveryType()
 		{
 			WriteCalibrationIntoTheSensor();
 			Connect();
-			Assert.True(m_sensor.SetProperty(Sensor.SensorProperties.PerformCalculationOnClient, false));
-			DataStorage storage = new DataStorage(10);
-
-			Assert.True(m_sensor.StartAcquisition(storage));
-			Assert.True(Poll.Until(() => storage.HasData(typeof(QuaternionData)) && storage.GetLastDataIndex(typeof(QuaternionData)) > 20, 20000), "timed out");
-			Assert.True(m_sensor.StopAcquisition());
-
+			// The default, calculation on the sensor: the rate is set for it, and only quaternions come.
+			Assert.Equal(100, m_sensor.SetAcquisitionFreq(typeof(QuaternionData), 100));
+			DataStorage storage = Acquire();
+			Assert.Equal(100, m_sensor.GetAcquisitionFreq(typeof(QuaternionData)));
 			QuaternionData q = new QuaternionData();
 			storage.GetData(20, q);
 			// The sensor lies flat, its accelerometer at most 19 counts off its Z axis.
 			Assert.InRange(q.w, 0.9999f, 1f);
 			Assert.InRange(q.y, -0.01f, 0.0001f);
 			Assert.False(storage.HasType(typeof(LocalRawAccelerometerData)));
-		}
 
-		[Fact]
-		public void CalculationOnTheClientStoresEveryType()
-		{
-			WriteCalibrationIntoTheSensor();
-			Connect();
 			Assert.True(m_sensor.SetProperty(Sensor.SensorProperties.PerformCalculationOnClient, true));
-			DataStorage storage = new DataStorage(10);
-
-			Assert.True(m_sensor.StartAcquisition(storage));
-			Assert.True(Poll.Until(() => storage.HasDataFromEachType() && storage.GetLastDataIndex(typeof(QuaternionData)) > 100, 20000), "timed out");
-			Assert.True(m_sensor.StopAcquisition());
-
+			storage = Acquire();
 			LocalRawAccelerometerData raw = new LocalRawAccelerometerData();
 			LocalAccelerometerData acc = new LocalAccelerometerData();
-			QuaternionData q = new QuaternionData();
+			LocalGyroscopeData gyro = new LocalGyroscopeData();
 			storage.GetData(100, raw);
 			storage.GetData(100, acc);
+			storage.GetData(100, gyro);
 			storage.GetData(100, q);
 			Assert.Equal(33768f, raw.z);
-			// Converted with the sensor's own calibration, so gravity and the orientation are there.
+			// Converted with the sensor's own calibration, so gravity, the turn rate in deg/s (100
+			// counts at 10 a deg/s) and the orientation are there.
 			Assert.True(acc.z > 0);
+			Assert.Equal(10.0, gyro.z, 4);
 			Assert.Equal(1.0, Math.Sqrt(q.w * q.w + q.x * q.x + q.y * q.y + q.z * q.z), 3);
 			Assert.Equal(9, new[] { typeof(QuaternionData), typeof(LocalAccelerometerData), typeof(LocalGyroscopeData), typeof(LocalMagnetometerData),
 				typeof(TemperatureData), typeof(LocalRawAccelerometerData), typeof(LocalRawGyroscopeData), typeof(LocalRawMagnetometerData),

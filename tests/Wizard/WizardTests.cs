@@ -82,7 +82,7 @@ namespace EmbeddedHardwareRobotics.Tests.Wizard
 		}
 
 		[Fact]
-		public void CountdownAtItsLimitEndsTheStepAsNext()
+		public void CountdownAtItsLimitEndsTheStepAsNextAndCancelStopsIt()
 		{
 			Assert.True(InitModel(1));
 			m_wizard.SetTimeLimit(1);
@@ -95,6 +95,14 @@ namespace EmbeddedHardwareRobotics.Tests.Wizard
 			Assert.Equal("1", shown);
 			Assert.Equal(1, code);
 			Assert.InRange(watch.ElapsedMilliseconds, 900, 3900);
+
+			// Cancelled with the countdown running, the hidden wizard reports nothing more while
+			// the host's message loop runs on.
+			m_wizard.ActiveCountDown(true);
+			Assert.Equal(4, Show(() => Click("m_cancelButton")));
+			for (watch.Restart(); watch.ElapsedMilliseconds < 1500; System.Threading.Thread.Sleep(10))
+				Application.DoEvents();
+			Assert.Equal(4, *m_lastClicked);
 		}
 
 		[Fact]
