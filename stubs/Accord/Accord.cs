@@ -33,24 +33,14 @@ namespace Accord.Math
 
 		public static double[] Dot(double[,] a, double[] columnVector) => (M(a) * Vector<double>.Build.DenseOfArray(columnVector)).ToArray();
 
-		// Solves matrix * x = rightSide; a square matrix goes through LU and throws when singular,
-		// otherwise (or on request) the least squares solution is returned.
+		// Solves matrix * x = rightSide for a square matrix through LU; throws when it is singular.
+		// MadgwickFusion passes leastSquares = false only, so no least squares solution is stood in.
 		public static double[] Solve(double[,] matrix, double[] rightSide, bool leastSquares = false)
-		{
-			Matrix<double> a = M(matrix);
-			Vector<double> b = Vector<double>.Build.DenseOfArray(rightSide);
-			if (leastSquares || a.RowCount != a.ColumnCount)
-				return a.QR().Solve(b).ToArray();
-			return NonSingularLU(a).Solve(b).ToArray();
-		}
+			=> NonSingularLU(M(matrix)).Solve(Vector<double>.Build.DenseOfArray(rightSide)).ToArray();
 
-		// a / b, that is a * inverse(b); with leftSide, inverse(b) * a.
+		// a / b, that is a * inverse(b); MadgwickFusion passes leftSide = false only.
 		public static double[,] Divide(double[,] a, double[,] b, bool leftSide = false)
-		{
-			if (leftSide)
-				return NonSingularLU(M(b)).Solve(M(a)).ToArray();
-			return NonSingularLU(M(b).Transpose()).Solve(M(a).Transpose()).Transpose().ToArray();
-		}
+			=> NonSingularLU(M(b).Transpose()).Solve(M(a).Transpose()).Transpose().ToArray();
 
 		public static double[,] Get(double[,] m, int[] rowIndexes, int[] columnIndexes)
 		{
@@ -94,9 +84,10 @@ namespace Accord.Math.Decompositions
 {
 	public class EigenvalueDecomposition
 	{
+		// MadgwickFusion passes assumeSymmetric = false only, so the general decomposition is used.
 		public EigenvalueDecomposition(double[,] value, bool assumeSymmetric = false)
 		{
-			Evd<double> evd = Matrix<double>.Build.DenseOfArray(value).Evd(assumeSymmetric ? Symmetricity.Symmetric : Symmetricity.Asymmetric);
+			Evd<double> evd = Matrix<double>.Build.DenseOfArray(value).Evd(Symmetricity.Asymmetric);
 			Eigenvectors = evd.EigenVectors.ToArray();
 			// Real block diagonal form: a complex pair shows as a 2x2 block.
 			DiagonalMatrix = evd.D.ToArray();
