@@ -33,11 +33,6 @@ namespace NgimuApi.SearchForConnections
 			DeviceDescriptor = deviceDescriptor;
 			ConnectionInfo = connectionInfo;
 		}
-
-		public override string ToString()
-		{
-			return DeviceDescriptor;
-		}
 	}
 
 	public class SearchForConnections : IEnumerable<ConnectionSearchResult>, IDisposable

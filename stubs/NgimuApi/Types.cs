@@ -32,8 +32,6 @@ namespace NgimuApi
 
 	public enum MessageDirection
 	{
-		Receive,
-		Transmit,
 	}
 
 	public class MessageEventArgs : EventArgs

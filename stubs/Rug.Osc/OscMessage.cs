@@ -32,11 +32,6 @@ namespace Rug.Osc
 			get { return m_arguments[index]; }
 		}
 
-		public object[] ToArray()
-		{
-			return (object[])m_arguments.Clone();
-		}
-
 		static char TypeTag(object arg)
 		{
 			if (arg == null) return 'N';

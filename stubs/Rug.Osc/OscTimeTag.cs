@@ -5,7 +5,7 @@ using System;
 
 namespace Rug.Osc
 {
-	public struct OscTimeTag : IEquatable<OscTimeTag>
+	public struct OscTimeTag
 	{
 		static readonly DateTime BaseDate = new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
@@ -45,21 +45,6 @@ namespace Rug.Osc
 			ulong seconds = (ulong)(ticks / TimeSpan.TicksPerSecond);
 			ulong fraction = (ulong)(ticks % TimeSpan.TicksPerSecond) * 4294967296UL / TimeSpan.TicksPerSecond;
 			return new OscTimeTag((seconds << 32) | fraction);
-		}
-
-		public bool Equals(OscTimeTag other)
-		{
-			return Value == other.Value;
-		}
-
-		public override bool Equals(object obj)
-		{
-			return obj is OscTimeTag && Equals((OscTimeTag)obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return Value.GetHashCode();
 		}
 	}
 }
