@@ -1,6 +1,7 @@
 // Stands in for the OSC library's packet base (Rug.Osc.OscPacket), which is not served: OSC 1.0
-// packets read from and written to bytes (big-endian, 4-byte aligned), and parsed from and
-// formatted to text such as "/auxserial, { Blob: 0x2450 }" or "#bundle, { Time: 1 }, { /a, 1 }".
+// packets read from and written to bytes (big-endian, 4-byte aligned), formatted to text such as
+// "#bundle, { Time: 1 }, { /a, 1 }", and parsed from the text of a message with blob arguments,
+// "/auxserial, { Blob: 0x2450 }", the one form the code parses.
 // Argument types: i int, h long, f float, d double, s string, b blob (byte[]), t time tag,
 // T/F bool, c char, N null.
 using System;
@@ -42,23 +43,6 @@ namespace Rug.Osc
 			List<string> parts = SplitTopLevel(text.Trim());
 			if (parts.Count == 0 || parts[0].Length == 0)
 				throw new FormatException("Empty OSC packet text.");
-			if (parts[0] == "#bundle")
-			{
-				if (parts.Count < 2)
-					throw new FormatException("A bundle needs a time tag.");
-				object time = ParseArgument(parts[1]);
-				if (!(time is OscTimeTag))
-					throw new FormatException("A bundle needs a time tag: " + parts[1]);
-				List<OscPacket> packets = new List<OscPacket>();
-				for (int i = 2; i < parts.Count; i++)
-				{
-					string part = parts[i];
-					if (!part.StartsWith("{") || !part.EndsWith("}"))
-						throw new FormatException("A bundle element must be in braces: " + part);
-					packets.Add(Parse(part.Substring(1, part.Length - 2)));
-				}
-				return new OscBundle((OscTimeTag)time, packets.ToArray());
-			}
 			if (!parts[0].StartsWith("/"))
 				throw new FormatException("An OSC address starts with '/': " + parts[0]);
 			object[] args = new object[parts.Count - 1];
@@ -72,22 +56,9 @@ namespace Rug.Osc
 			List<string> parts = new List<string>();
 			StringBuilder current = new StringBuilder();
 			int depth = 0;
-			char quote = '\0';
-			for (int i = 0; i < text.Length; i++)
+			foreach (char c in text)
 			{
-				char c = text[i];
-				if (quote != '\0')
-				{
-					current.Append(c);
-					if (c == '\\' && i + 1 < text.Length)
-						current.Append(text[++i]);
-					else if (c == quote)
-						quote = '\0';
-					continue;
-				}
-				if (c == '"' || c == '\'')
-					quote = c;
-				else if (c == '{')
+				if (c == '{')
 					depth++;
 				else if (c == '}')
 					depth--;
@@ -99,8 +70,8 @@ namespace Rug.Osc
 				}
 				current.Append(c);
 			}
-			if (quote != '\0' || depth != 0)
-				throw new FormatException("Unbalanced quotes or braces in: " + text);
+			if (depth != 0)
+				throw new FormatException("Unbalanced braces in: " + text);
 			string last = current.ToString().Trim();
 			if (last.Length > 0 || parts.Count > 0)
 				parts.Add(last);
@@ -109,55 +80,13 @@ namespace Rug.Osc
 
 		static object ParseArgument(string token)
 		{
-			CultureInfo inv = CultureInfo.InvariantCulture;
-			if (token.Length == 0)
-				throw new FormatException("Empty OSC argument.");
-			if (token[0] == '"')
-				return Unescape(token.Substring(1, token.Length - 2));
-			if (token[0] == '\'')
-			{
-				string c = Unescape(token.Substring(1, token.Length - 2));
-				if (c.Length != 1)
-					throw new FormatException("Bad char argument: " + token);
-				return c[0];
-			}
-			if (token[0] == '{')
-			{
-				string inner = token.Substring(1, token.Length - 2).Trim();
-				int colon = inner.IndexOf(':');
-				if (colon < 0)
-					throw new FormatException("Bad argument: " + token);
-				string kind = inner.Substring(0, colon).Trim().ToLowerInvariant();
-				string value = inner.Substring(colon + 1).Trim();
-				if (kind == "blob")
-					return ParseHex(value);
-				if (kind == "time")
-					return new OscTimeTag(ulong.Parse(value, inv));
-				throw new FormatException("Unknown argument kind: " + kind);
-			}
-			switch (token.ToLowerInvariant())
-			{
-				case "true": return true;
-				case "false": return false;
-				case "null": return null;
-			}
-			char suffix = char.ToLowerInvariant(token[token.Length - 1]);
-			string body = token.Substring(0, token.Length - 1);
-			int i;
-			long l;
-			float f;
-			double d;
-			if (int.TryParse(token, NumberStyles.Integer, inv, out i))
-				return i;
-			if (suffix == 'l' && long.TryParse(body, NumberStyles.Integer, inv, out l))
-				return l;
-			if (suffix == 'f' && float.TryParse(body, NumberStyles.Float, inv, out f))
-				return f;
-			if (suffix == 'd' && double.TryParse(body, NumberStyles.Float, inv, out d))
-				return d;
-			if (float.TryParse(token, NumberStyles.Float, inv, out f))
-				return f;
-			throw new FormatException("Bad OSC argument: " + token);
+			if (!token.StartsWith("{") || !token.EndsWith("}"))
+				throw new FormatException("Bad OSC argument: " + token);
+			string inner = token.Substring(1, token.Length - 2).Trim();
+			int colon = inner.IndexOf(':');
+			if (colon < 0 || inner.Substring(0, colon).Trim().ToLowerInvariant() != "blob")
+				throw new FormatException("Bad argument: " + token);
+			return ParseHex(inner.Substring(colon + 1).Trim());
 		}
 
 		static byte[] ParseHex(string value)
@@ -170,25 +99,6 @@ namespace Rug.Osc
 			for (int i = 0; i < bytes.Length; i++)
 				bytes[i] = byte.Parse(value.Substring(i * 2, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
 			return bytes;
-		}
-
-		static string Unescape(string s)
-		{
-			StringBuilder sb = new StringBuilder();
-			for (int i = 0; i < s.Length; i++)
-			{
-				char c = s[i];
-				if (c == '\\' && i + 1 < s.Length)
-				{
-					c = s[++i];
-					if (c == 'n') c = '\n';
-					else if (c == 'r') c = '\r';
-					else if (c == 't') c = '\t';
-					else if (c == '0') c = '\0';
-				}
-				sb.Append(c);
-			}
-			return sb.ToString();
 		}
 
 		static string Escape(string s, char quote)
