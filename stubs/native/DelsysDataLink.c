@@ -14,7 +14,7 @@
 static struct {
 	pthread_mutex_t lock;
 	delsys_rec_t rec;
-	int initialised, mode, running;
+	int initialised, running;
 	struct timespec start;
 	double stopped_at;
 } g = { PTHREAD_MUTEX_INITIALIZER };
@@ -37,10 +37,6 @@ int callInit(void *h, const char *configFile)
 
 int callSetMode(void *h, int mode)
 {
-	pthread_mutex_lock(&g.lock);
-	if (g.initialised)
-		g.mode = mode;
-	pthread_mutex_unlock(&g.lock);
 	return g.initialised;
 }
 
