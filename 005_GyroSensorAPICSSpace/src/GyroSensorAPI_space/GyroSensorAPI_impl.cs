@@ -1838,7 +1838,7 @@ public override bool ResetMagnetometerBias()
 						} // unlock the needed variables
 
 						m_messageForProcessingThread.Set();
-						if (m_lastPacketUniqueID > 0)
+						if (m_lastPacketUniqueID >= 0)
 							m_missingPackets += ((int)pUniqueId-(m_lastPacketUniqueID+1));
 						m_lastPacketUniqueID = (int)pUniqueId;
 					}
