@@ -162,12 +162,11 @@ namespace EvroLin
             // frames of the current pass before Join() returns.
             while (!_stop_IMU)
             {
-                // stop if num channel unconsistency
+                // skip if num channel unconsistency
                 int sizeChannel = DelsysApiManagerSingleton.DelsysApiManager.getNumChannels();
-                // A zero or negative channel count ends the loop after this pass; sizeChannel is
-                // still used below, so a negative value would throw when the array is sized.
+                // A zero or negative channel count skips this pass; polling goes on until Stop().
                 if (sizeChannel <= 0)
-                    _stop_IMU = true;
+                    continue;
 
                 // how many data have been received
                 // send event if number of samples changed
@@ -222,11 +221,11 @@ namespace EvroLin
             // Checked once per pass, so Stop() may wait for the current batch of frames to finish.
             while (!_stop_EMG)
             {
-                // stop if num channel unconsistency
+                // skip if num channel unconsistency
                 int sizeChannel = DelsysApiManagerSingleton.DelsysApiManager.getNumChannels();
-                // A zero or negative channel count stops the loop after this pass.
+                // A zero or negative channel count skips this pass.
                 if (sizeChannel <= 0)
-                    _stop_EMG = true;
+                    continue;
 
                 // how many data have been received
                 // send event if number of samples changed
@@ -337,13 +336,15 @@ namespace EvroLin
                     // Thread IMU
                     if (t_imu.ThreadState == ThreadState.Stopped)
                     { t_imu = new Thread(new ThreadStart(workerIMU)); }
-                    // Thread.Start throws if this thread is still running. That can happen only if
-                    // a worker stopped itself on a zero channel count and has not finished.
+                    // Thread.Start throws if this thread is still running. Stop() joins both
+                    // workers before recording can start again.
+                    t_imu.IsBackground = true;
                     t_imu.Start();
 
                     // Thread EMG
                     if (t_emg.ThreadState == ThreadState.Stopped)
                     { t_emg = new Thread(new ThreadStart(workerEMG)); }
+                    t_emg.IsBackground = true;
                     t_emg.Start();
                 }
 
@@ -815,7 +816,11 @@ namespace EvroLin
             }
             // Does it can stop
             if (!DelsysApiManagerSingleton.DelsysApiManager.isRecording())
-            { return (false); }
+            {
+                DelsysApiManagerSingleton.DelsysApiManager.EMGReceivedEvent -= new EventHandler<DelsysApiManager.EMGReceivedEventArgs>(ActiveConnection_EMG);
+                DelsysApiManagerSingleton.DelsysApiManager.QuaternionReceivedEvent -= new EventHandler<DelsysApiManager.QuaternionReceivedEventArgs>(ActiveConnection_Quaternion);
+                return (false);
+            }
             // Count it
             DelsysApiManagerSingleton.DelsysApiManager.removeSensorConnected();
             // Send command stop
@@ -849,6 +854,8 @@ namespace EvroLin
         }
         public override bool Disconnect()
         {
+            DelsysApiManagerSingleton.DelsysApiManager.EMGReceivedEvent -= new EventHandler<DelsysApiManager.EMGReceivedEventArgs>(ActiveConnection_EMG);
+            DelsysApiManagerSingleton.DelsysApiManager.QuaternionReceivedEvent -= new EventHandler<DelsysApiManager.QuaternionReceivedEventArgs>(ActiveConnection_Quaternion);
             m_connected = false;
             //
             return true;
