@@ -48,10 +48,15 @@ namespace EvroLin
             }
             catch (Exception)
             {
-                // Any read or parse failure writes the default file but does not reload it.
-                // m_config keeps whatever values it had, possibly partly updated from the failed
-                // read.
+                // Any read or parse failure writes the default file and reloads it.
+                // If that reload also fails, m_config keeps whatever values it had, possibly
+                // partly updated from the failed read.
                 WriteDefaultXMLConfigFile(xmlSettingsPath);
+                try
+                {
+                    ReadXMLConfig(xmlSettingsPath);
+                }
+                catch (Exception) { }
             }
         }
 
