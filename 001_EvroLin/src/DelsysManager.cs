@@ -82,11 +82,10 @@ namespace EvroLin
                 // The channel count is read again on every pass, so the length of each event array
                 // can change between frames.
                 int sensorNum = DelsysManagerSingleton.DelsysManager.getNumChannels();
-                // No channels ends the loop after this pass instead of leaving the thread
-                // spinning.
+                // No channels skips this pass; polling goes on until Stop().
                 if (sensorNum <= 0)
                 {
-                    _stop_IMU = true;
+                    continue;
                 }
                 int nframes_imu = DelsysManagerSingleton.DelsysManager.getNumFrames(SensorBehaviour.IMU);
                 if (nframes_imu > 0)
@@ -130,7 +129,7 @@ namespace EvroLin
                 int sensorNum = DelsysManagerSingleton.DelsysManager.getNumChannels();
                 if (sensorNum <= 0)
                 {
-                    _stop_EMG = true;
+                    continue;
                 }
                 int nframes_emg = DelsysManagerSingleton.DelsysManager.getNumFrames(SensorBehaviour.EMG);
                 if (nframes_emg > 0)
@@ -233,9 +232,11 @@ namespace EvroLin
                     _recording = true;
                     if(t_imu.ThreadState == ThreadState.Stopped)
                         t_imu = new Thread(workerIMU);
+                    t_imu.IsBackground = true;
                     t_imu.Start();
                     if(t_emg.ThreadState == ThreadState.Stopped)
                         t_emg = new Thread(workerEMG);
+                    t_emg.IsBackground = true;
                     t_emg.Start();
                 }
                 return ret;
