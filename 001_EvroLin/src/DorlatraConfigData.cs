@@ -593,6 +593,8 @@ namespace EvroLin
             m_dorlatraSensorConnectionDataList.Clear();
 
             XmlReader xmlReader = XmlReader.Create(xmlSettingsPath);
+            try
+            {
             while (xmlReader.Read())
             {
                 //element node
@@ -612,7 +614,11 @@ namespace EvroLin
                     }
                 }
             }
-            xmlReader.Close();
+            }
+            finally
+            {
+                xmlReader.Close();
+            }
         }
 
         /// <summary>
