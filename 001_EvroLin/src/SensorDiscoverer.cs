@@ -250,12 +250,12 @@ namespace EvroLin
         }
 
         /// <summary>
-        /// Does nothing unless the last LookForDevices call was for IWS and a search is running. It
-        /// is safe to call more than once.
+        /// Does nothing unless an IWS search is running, whatever model LookForDevices was called
+        /// for since. It is safe to call more than once.
         /// </summary>
         public void QuitSearch()
         {
-            if (m_sensorModel == SensorModel.IXVATO_IWS)
+            if (m_sensorModel == SensorModel.IXVATO_IWS || m_searchForConnections != null)
             {
                 if (m_searchForConnections != null && m_searchStarted)
                 {
@@ -272,7 +272,7 @@ namespace EvroLin
         /// </summary>
         public int UpdateDiscovered()
         {
-            if (m_sensorModel == SensorModel.IXVATO_IWS)
+            if (m_sensorModel == SensorModel.IXVATO_IWS && m_searchForConnections != null)
             {
                 // Takes a snapshot of the search results. It relies on m_searchForConnections
                 // being set by the IWS search.
