@@ -294,7 +294,12 @@ namespace EvroLin
                 return false;
 
             if (!DelsysManagerSingleton.DelsysManager.isRecording())
+            {
+                DelsysManagerSingleton.DelsysManager.removeSensorConnected();
+                DelsysManagerSingleton.DelsysManager.EMGReceivedEvent -= ActiveConnection_EMG;
+                DelsysManagerSingleton.DelsysManager.QuaternionReceivedEvent -= ActiveConnection_Quaternion;
                 return false;
+            }
 
             // Stop halts the shared manager for every Delsys sensor, not only this one, whatever
             // the counter holds.
@@ -333,6 +338,8 @@ namespace EvroLin
 
         public override bool Disconnect()
         {
+            DelsysManagerSingleton.DelsysManager.EMGReceivedEvent -= ActiveConnection_EMG;
+            DelsysManagerSingleton.DelsysManager.QuaternionReceivedEvent -= ActiveConnection_Quaternion;
             m_connected = false;
 
             return true;
