@@ -375,6 +375,7 @@ namespace EvroLin
 
         public override bool Disconnect()
         {
+            StopAcquisition();
             m_connectionInfo = null;
             GyroSensorAPI_space.GyroSensorAPI.DeleteGyroSensorAPI(m_gyroAPI);
             m_gyroAPI = null;
