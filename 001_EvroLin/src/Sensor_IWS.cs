@@ -62,6 +62,8 @@ namespace EvroLin
                 return true;
             if (type == typeof(BarometerData))
                 return true;
+            if (type == typeof(TemperatureData))
+                return true;
             if (type == typeof(HumidityData))
                 return true;
             if (type == typeof(BatteryData))
@@ -549,17 +551,17 @@ namespace EvroLin
                         -s_gravityAcc * data.Accelerometer.Z,
                          s_gravityAcc * data.Accelerometer.Y);
 
-            // Gyroscope and magnetometer use the same Y, Z, X ordering as the accelerometer, but
-            // without the sign flips.
+            // Gyroscope and magnetometer use the same axis remapping as the accelerometer, but
+            // without the scaling.
             gyro.SetTXYZ(data.Timestamp.SecondsDecimal,
-                         data.Gyroscope.Y,
-                         data.Gyroscope.Z,
-                         data.Gyroscope.X);
+                         -data.Gyroscope.X,
+                         -data.Gyroscope.Z,
+                         data.Gyroscope.Y);
 
             mag.SetTXYZ(data.Timestamp.SecondsDecimal,
-                        data.Magnetometer.Y,
-                        data.Magnetometer.Z,
-                        data.Magnetometer.X);
+                        -data.Magnetometer.X,
+                        -data.Magnetometer.Z,
+                        data.Magnetometer.Y);
 
             barometer.SetTV(data.Timestamp.SecondsDecimal,
                             data.Barometer);
@@ -720,7 +722,7 @@ namespace EvroLin
                     // equal the adapter address. Example: port 8012 expects an address ending in
                     // .12. Otherwise ConfigureUniqueUdpConnection is used, with the values 500 and
                     // 20.
-                    if (cInfo.SendIPAddress.GetAddressBytes()[3] != cInfo.SendPort - 8000 || cInfo.SendIPAddress != cInfo.AdapterIPAddress)
+                    if (cInfo.SendIPAddress.GetAddressBytes()[3] != cInfo.SendPort - 8000 || !cInfo.SendIPAddress.Equals(cInfo.AdapterIPAddress))
                     {
                         NgimuApi.UdpConnectionInfo connectionInfoConfigureUnique = NgimuApi.Connection.ConfigureUniqueUdpConnection(cInfo, null, 500, 20);
                         m_imuConnection = new NgimuApi.Connection(connectionInfoConfigureUnique);
@@ -774,10 +776,15 @@ namespace EvroLin
             }catch(Exception e)
             {
                 ConsoleDisplay.WriteException("An exception occurred during connection.", e);
+                Dispose();
                 return false;
             }
             Mute();
-            ReadAllSettings();
+            if (!ReadAllSettings())
+            {
+                Disconnect();
+                return false;
+            }
             Mute();
             if (!SetAllSendingRatesToZero())
             {
@@ -797,6 +804,7 @@ namespace EvroLin
             m_sensorFreqs.localGyro = 0;
             m_sensorFreqs.localMag = 0;
             m_sensorFreqs.barometer = 0;
+            m_gps_freq = 0;
 
             return true;
         }
@@ -859,7 +867,7 @@ namespace EvroLin
         }
         public override bool IsConnected()
         {
-            return m_imuConnection.IsConnected;
+            return m_imuConnection != null && m_imuConnection.IsConnected;
         }
 
         /// <summary>
@@ -943,7 +951,8 @@ namespace EvroLin
 
         public void Dispose()
         {
-            m_imuConnection.Dispose();
+            if (m_imuConnection != null)
+                m_imuConnection.Dispose();
         }
 
         public static int GetNumberOfFrequencies()

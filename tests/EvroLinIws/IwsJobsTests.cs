@@ -90,7 +90,7 @@ namespace EmbeddedHardwareRobotics.Tests.EvroLinIws
 			storage.GetData(1, acc);
 			Assert.Equal(new[] { -4.905f, -9.81f, 0f }, new[] { acc.x, acc.y, acc.z });
 			LocalMagnetometerData mag = Last<LocalMagnetometerData>(storage);
-			Assert.Equal(new[] { 20f, 30f, 10f }, new[] { mag.x, mag.y, mag.z });
+			Assert.Equal(new[] { -10f, -30f, 20f }, new[] { mag.x, mag.y, mag.z });
 			Assert.Equal(0.8f, Last<AnalogueInput8Data>(storage).values[7]);
 			Assert.Equal(90f, Last<BatteryData>(storage).value);
 			Assert.True(Last<QuaternionData>(storage).time > 3.8e9m);
