@@ -279,7 +279,9 @@ namespace EvroLin {
         /// </summary>
         public override bool StartAcquisition(DataStorage dataStorage) {
             if (!m_connected) {
-                Sensor_IWS2Native.callDisconnectSpecificSensorNative(Sensor_IWS2Native.iws2_singleton_ptr, m_connectionInfo.GetCommunicationSystem(), m_friendly_name);
+                if (m_connectionInfo != null) {
+                    Sensor_IWS2Native.callDisconnectSpecificSensorNative(Sensor_IWS2Native.iws2_singleton_ptr, m_connectionInfo.GetCommunicationSystem(), m_friendly_name);
+                }
                 return false;
             }
             m_dataStorage = dataStorage;
@@ -366,6 +368,12 @@ namespace EvroLin {
         }
         public override bool ConnectSerial(string portName) { return false; }
         public override bool Disconnect() {
+            Sensor_IWS2_ManagerSingleton.Sensor_IWS2_Manager.QuaternionReceivedEvent -= ActiveConnection_Quaternion;
+            Sensor_IWS2_ManagerSingleton.Sensor_IWS2_Manager.LocalAccelerometerReceivedEvent -= ActiveConnection_Accelerometer;
+            Sensor_IWS2_ManagerSingleton.Sensor_IWS2_Manager.LocalMagnetometerReceivedEvent -= ActiveConnection_Magnetometer;
+            Sensor_IWS2_ManagerSingleton.Sensor_IWS2_Manager.TemperatureReceivedEvent -= ActiveConnection_Temperature;
+            Sensor_IWS2_ManagerSingleton.Sensor_IWS2_Manager.BatteryReceivedEvent -= ActiveConnection_Battery;
+            Sensor_IWS2_ManagerSingleton.Sensor_IWS2_Manager.RssiReceivedEvent -= ActiveConnection_Rssi;
             // Assumes Connect has already set m_connectionInfo; otherwise this line throws
             // NullReferenceException.
             Sensor_IWS2Native.callDisconnectSpecificSensorNative(Sensor_IWS2Native.iws2_singleton_ptr, m_connectionInfo.GetCommunicationSystem(), m_friendly_name);
