@@ -259,10 +259,9 @@ namespace EvroLin
                         {
                             ulong t = timestampToRetrieve;
                             ulong lastTimestampToRetrieve = latestCircularInterfaceTimestamp;
-                            // A return of 0 ends the walk. t + 1 here and another + 1 in
-                            // getNextTimestampNative make the search start two past the last
-                            // timestamp.
-                            while ((t = Sensor_IWS2_ManagerSingleton.Sensor_IWS2_Manager.getNextTimestampNative(j, i, t + 1, lastTimestampToRetrieve)) != 0)
+                            // A return of 0 ends the walk. The + 1 in getNextTimestampNative
+                            // makes the search start one past the last timestamp.
+                            while ((t = Sensor_IWS2_ManagerSingleton.Sensor_IWS2_Manager.getNextTimestampNative(j, i, t, lastTimestampToRetrieve)) != 0)
                             {
                                 ProcessSensorData(j, t, i);
                             }
@@ -375,9 +374,11 @@ namespace EvroLin
         {
             lock (m_lockAcqStartStop)
             {
-                // if already recording return immediately
-                if (_recording)
+                // if already recording return immediately, unless the worker ended on its own
+                if (_recording && !_stop_IMU)
                     return 0;
+                if (t_imu.IsAlive)
+                    t_imu.Join();
 
                 // Native streaming starts before the worker so its buffers are filling when the
                 // worker takes its starting timestamps.
