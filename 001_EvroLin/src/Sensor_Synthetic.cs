@@ -197,7 +197,8 @@ namespace EvroLin
       public override bool Disconnect( )
       {
          // Clearing the connection makes every getter and setter fail afterwards. Any running
-         // threads are left untouched.
+         // threads are stopped and joined first.
+         StopAcquisition( );
          m_connectionInfo = null;
          return true;
       }
