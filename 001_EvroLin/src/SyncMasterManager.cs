@@ -140,6 +140,10 @@ namespace EvroLin
 
       public bool TryToDisableAllSyncMasters( List<Sensor> sensorList )
       {
+         if ( m_sensorModel != Sensor.SensorModel.IXVATO_IWS )
+         {
+            return true;
+         }
          // During warm-up the count is -1, not 0, so the disable pass still runs.
          if ( GetNumberOfDetectedSyncMasters( ) == 0 )
          {
