@@ -1088,7 +1088,7 @@ internal partial class Module1
 
 	internal static unsafe void DeleteSyncMasterManager(PrilaRen.SyncMasterManager* pntr)
 	{
-		delete(pntr, 8ul);
+		delete(pntr, 16ul);
 	}
 
 	internal static int GetSensorFrequencyCount(PrilaRen.Sensor.SensorModel sensorModel)
