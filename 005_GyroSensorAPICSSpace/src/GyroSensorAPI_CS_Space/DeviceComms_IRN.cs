@@ -1211,7 +1211,7 @@ namespace GyroSensorAPI_CS_Space
 			Int32 loopCounter = (Int32)Math.Floor( (double)(delay/65535.0) );
 
 			// find the best low and high bytes from these to play with.
-			byte[] lowHighBytes = BitConverter.GetBytes((short)(delay/(loopCounter+1)));
+			byte[] lowHighBytes = BitConverter.GetBytes((ushort)(delay/(loopCounter+1)));
 
 			// send them to the hardware itself.
 			byte newJitterLow = lowHighBytes[0];
