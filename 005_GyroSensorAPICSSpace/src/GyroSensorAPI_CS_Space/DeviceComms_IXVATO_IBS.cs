@@ -114,9 +114,8 @@ namespace GyroSensorAPI_CS_Space
 				{
 					emptyMessages++;
 
-					// Giving up here does not fail the call. CompareEcho and the copy below still
-					// run on whatever partial answer was received.
-					if (emptyMessages > 1) break;
+					// Giving up here fails the call, since the answer is incomplete.
+					if (emptyMessages > 1) return (false);
 				}
 			}
 
