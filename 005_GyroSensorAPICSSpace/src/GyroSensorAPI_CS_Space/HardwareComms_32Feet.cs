@@ -255,10 +255,11 @@ namespace GyroSensorAPI_CS_Space
 					// matches every device.
 					if (btDev[i].DeviceName.Contains(btDeviceName))
 					{
+						BluetoothClient
+							cliConnect = null;
 						try
 						{
-							BluetoothClient
-								cliConnect = new BluetoothClient();
+							cliConnect = new BluetoothClient();
 							// Pairing with the PIN during discovery lets a later OpenConnection
 							// connect to this device without user input.
 							BluetoothSecurity.PairRequest(btDev[i].DeviceAddress, "0000");
@@ -266,14 +267,19 @@ namespace GyroSensorAPI_CS_Space
 							// The device is added only if no exception was thrown before this
 							// point, so a device that fails is skipped without stopping the loop.
 							list.Add(btDev[i]);
-
-							cliConnect.Close();
-							cliConnect.Dispose();
 						}
 						catch
 						{
 							// This device caused a problem - most commonly seen as a time-out exception.
 							// (Doesn't impact the next device...)
+						}
+						finally
+						{
+							if (cliConnect != null)
+							{
+								cliConnect.Close();
+								cliConnect.Dispose();
+							}
 						}
 					}
 				}
