@@ -103,11 +103,13 @@ namespace GyroSensorAPI_CS_Space
 			m_inputRawData.Clear();
 			
 			// Read the data
+			try
+			{
 			while ((line = sr.ReadLine()) != null)
 			{
 				// Each line is ';'-separated: fields 4 to 6 are magnet X/Y/Z and field 10 is
 				// temperature, parsed with the invariant culture so '.' is the decimal point. A
-				// short line or a bad number throws.
+				// short line or a bad number makes the read fail.
 				string[] input = line.Split(';');
 				double	mX = Double.Parse(input[4], CultureInfo.InvariantCulture);
 				double	mY = Double.Parse(input[5], CultureInfo.InvariantCulture);
@@ -134,7 +136,15 @@ namespace GyroSensorAPI_CS_Space
 				m_inputRawData.Add(rawFrameData);
 			}
 			
-			sr.Close();
+			}
+			catch
+			{
+				return false;
+			}
+			finally
+			{
+				sr.Close();
+			}
 			return true;
 		}		// End of method ReadRawData.
 		
