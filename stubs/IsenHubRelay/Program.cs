@@ -264,7 +264,7 @@ namespace IsenHubRelay
 		/// <summary>
 		/// The words of one processed frame: the count (13 bits), then the quaternion w x y z from
 		/// 0..65535 onto -1..1 (at most 65534, since FF FF reads as a separator), and for "$t%" the
-		/// time since the start in 0.1 ms, its bytes in the order _ProcTimed_bin puts them back.
+		/// time since the start in 0.1 ms, big-endian (each word goes low byte first).
 		/// </summary>
 		ushort[] Processed(ushort[] frame)
 		{
@@ -284,8 +284,8 @@ namespace IsenHubRelay
 				words[i + 1] = (ushort)Math.Min(65534.0, Math.Round((q[i] + 1) / 2 * 65535));
 			if (words.Length == 7)
 			{
-				words[5] = (ushort)((time >> 24) | ((time >> 8) & 0xFF) << 8);
-				words[6] = (ushort)((time & 0xFF) | ((time >> 16) & 0xFF) << 8);
+				words[5] = (ushort)((time >> 24) | ((time >> 16) & 0xFF) << 8);
+				words[6] = (ushort)(((time >> 8) & 0xFF) | (time & 0xFF) << 8);
 			}
 			return words;
 		}

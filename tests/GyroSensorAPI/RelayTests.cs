@@ -145,6 +145,26 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 		}
 
 		[Fact]
+		public void OrientationOnTheSensorComesWithItsTime()
+		{
+			// Firmware 0.0.7 and a calibration in memory format 4 make the sensor stamp its frames; the
+			// first 500 (two seconds at the nominal 250 Hz) are skipped.
+			string[] frames = Enumerable.Range(0, 700).Select(i => GyroInput.Line(i, 32768, 32768, 33768, 33768, 32768, 31036, 32868, 32768, 32668, 250)).ToArray();
+			Connect(CommsType.IiSenHub, "STANDIN", frames);
+			Assert.True(m_api.WriteCalibrationParametersToSensor(GyroInput.Write(m_folder, "s.cal", GyroInput.Cal3.Replace("8192", "32768"))));
+			Assert.Equal(4, m_api.CalibrationDataFormatInMemory());
+			m_api.SetCalculationMode(CalculationMode.Calculation_On_Sensor);
+			Assert.True(m_api.StartSerialAcquisition());
+			Assert.True(Poll.Until(() => m_api.GetNumberOfProcessedData() > 100, 20000));
+			m_api.StopAcquisition();
+			// 200 frames a second, stamped in 0.1 ms.
+			ProcessedData first = new ProcessedData(), later = new ProcessedData();
+			Assert.True(m_api.GetProcessedData(0, ref first));
+			Assert.True(m_api.GetProcessedData(100, ref later));
+			Assert.Equal(0.5, later.m_time - first.m_time, 4);
+		}
+
+		[Fact]
 		public void MagnetometerBiasIsWrittenToAndResetInTheSensor()
 		{
 			Connect(GyroInput.Frames(1, 0, 0));

@@ -79,9 +79,9 @@ namespace GyroSensorAPI_CS_Space
 			m_maskedPacket[8] = buffer[index+8];
 			// The timestamp bytes are reordered so that wire bytes 10,11,12,13 form a big-endian
 			// uint32 that ToUInt32 reads little-endian.
-			m_maskedPacket[10] = buffer[index+12];
-			m_maskedPacket[11] = buffer[index+11];
-			m_maskedPacket[12] = buffer[index+13];
+			m_maskedPacket[10] = buffer[index+13];
+			m_maskedPacket[11] = buffer[index+12];
+			m_maskedPacket[12] = buffer[index+11];
 			m_maskedPacket[13] = buffer[index+10];
 	    	
 			// Convert to unsigned numbers
