@@ -140,9 +140,10 @@ namespace GyroSensorAPI_space
         {
             try
             {
-                // StreamWriter overwrites an existing file; if a write throws, Close is skipped
-                // and the handle stays open until finalization.
-                StreamWriter file = new StreamWriter(pathFileName);
+                // StreamWriter overwrites an existing file; if a write throws, the using block
+                // still closes the handle.
+                using (StreamWriter file = new StreamWriter(pathFileName))
+                {
                 file.WriteLine(@"<?xml version=""1.0"" encoding=""utf-8""?>");
                 file.WriteLine(@"");
                 file.WriteLine(@"<AliasDataList>");
@@ -161,6 +162,7 @@ namespace GyroSensorAPI_space
                 }
                 file.WriteLine(@"</AliasDataList>");
                 file.Close();
+                }
             }
             catch
             {
