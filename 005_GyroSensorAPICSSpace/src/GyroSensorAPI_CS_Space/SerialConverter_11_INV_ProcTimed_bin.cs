@@ -67,7 +67,7 @@ namespace GyroSensorAPI_CS_Space
 			processedFrameData = new ProcessedFrameData();
 			
 			// Get output packet.
-			m_maskedPacket[1] = (byte)buffer[index+0];
+			m_maskedPacket[1] = buffer[index+0];
 			m_maskedPacket[0] = buffer[index+1];
 			m_maskedPacket[3] = buffer[index+2+1];
 			m_maskedPacket[2] = buffer[index+2];
