@@ -33,7 +33,10 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 		}
 
 		// An IXVATO sensor at rest, counts around 32768: 1 g on z, -10 degree/s about z by the calibration of the tests.
-		static readonly string[] IxvatoFrames = Enumerable.Range(0, 60).Select(i => GyroInput.Line(i, 32768, 32768, 33768, 33768, 32768, 31036, 32868, 32768, 32668, 250)).ToArray();
+		static string[] IxvatoFrames(int count = 60)
+		{
+			return Enumerable.Range(0, count).Select(i => GyroInput.Line(i, 32768, 32768, 33768, 33768, 32768, 31036, 32868, 32768, 32668, 250)).ToArray();
+		}
 
 		void Connect(params string[] frames)
 		{
@@ -129,7 +132,7 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 		{
 			// Diagonal matrices go into the sensor as format 1, one gain an axis.
 			string cal = GyroInput.Write(m_folder, "s.cal", GyroInput.Cal3.Replace("0.00001", "0").Replace("8192", "32768"));
-			string[] frames = IxvatoFrames;
+			string[] frames = IxvatoFrames();
 			Connect(CommsType.IiSenHub, "STANDIN", frames);
 			Assert.True(m_api.WriteCalibrationParametersToSensor(cal));
 			Assert.Equal(1, m_api.CalibrationDataFormatInMemory());
@@ -149,8 +152,7 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 		{
 			// Firmware 0.0.7 and a calibration in memory format 4 make the sensor stamp its frames; the
 			// first 500 (two seconds at the nominal 250 Hz) are skipped.
-			string[] frames = Enumerable.Range(0, 700).Select(i => GyroInput.Line(i, 32768, 32768, 33768, 33768, 32768, 31036, 32868, 32768, 32668, 250)).ToArray();
-			Connect(CommsType.IiSenHub, "STANDIN", frames);
+			Connect(CommsType.IiSenHub, "STANDIN", IxvatoFrames(700));
 			Assert.True(m_api.WriteCalibrationParametersToSensor(GyroInput.Write(m_folder, "s.cal", GyroInput.Cal3.Replace("8192", "32768"))));
 			Assert.Equal(4, m_api.CalibrationDataFormatInMemory());
 			m_api.SetCalculationMode(CalculationMode.Calculation_On_Sensor);
@@ -207,7 +209,7 @@ namespace EmbeddedHardwareRobotics.Tests.Gyro
 		{
 			// The same sensor as the other tests, its counts moved from 8192 up to 32768.
 			Assert.True(m_api.SetCalibrationFile(GyroInput.Write(m_folder, "s.cal", GyroInput.Cal3.Replace("8192", "32768"))));
-			string[] frames = IxvatoFrames;
+			string[] frames = IxvatoFrames();
 			Connect(CommsType.IiSenHub, "STANDIN", frames);
 			Assert.Equal("STANDIN", m_api.GetSerialVersion());
 			Assert.Equal(250.0, m_api.GetHardwareFreq(), 6);
