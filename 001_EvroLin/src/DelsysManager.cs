@@ -118,7 +118,8 @@ namespace EvroLin
         }
 
         /// <summary>
-        /// Same loop as the IMU worker, but it reads one float per channel and frame.
+        /// Same loop as the IMU worker, but over the EMG channels, and it reads one float per
+        /// channel and frame.
         /// </summary>
         private static void workerEMG()
         {
@@ -126,7 +127,7 @@ namespace EvroLin
             while (!_stop_EMG)
             {
 
-                int sensorNum = DelsysManagerSingleton.DelsysManager.getNumChannels();
+                int sensorNum = DelsysDataLinkNative.callGetNumChannelsEMGNative(DelsysDataLinkNative.delsys_singleton_ptr);
                 if (sensorNum <= 0)
                 {
                     continue;

@@ -53,6 +53,11 @@ int callGetNumChannelsIMU(void *h)
 	return g.rec.sensors;
 }
 
+int callGetNumChannelsEMG(void *h)
+{
+	return g.rec.sensors;
+}
+
 int callStartReadingData(void *h)
 {
 	pthread_mutex_lock(&g.lock);
