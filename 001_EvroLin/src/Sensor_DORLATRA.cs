@@ -956,6 +956,11 @@ namespace EvroLin
 
         public override bool Disconnect()
         {
+            // A sensor that is not connected holds no channel, registration or manager reference.
+            if (!IsConnected())
+            {
+                return (true);
+            }
             // This must run before m_connectionInfoDORLATRA and the hooks are cleared, because it
             // needs the channel and the exact hook instances.
             s_dorlatraManager.Disconnect(m_connectionInfoDORLATRA.GetChannel(), m_hookFunction, m_hookSensorMemoryFunction);

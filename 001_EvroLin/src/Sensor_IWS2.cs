@@ -368,14 +368,15 @@ namespace EvroLin {
         }
         public override bool ConnectSerial(string portName) { return false; }
         public override bool Disconnect() {
+            if (!m_connected) {
+                return true;
+            }
             Sensor_IWS2_ManagerSingleton.Sensor_IWS2_Manager.QuaternionReceivedEvent -= ActiveConnection_Quaternion;
             Sensor_IWS2_ManagerSingleton.Sensor_IWS2_Manager.LocalAccelerometerReceivedEvent -= ActiveConnection_Accelerometer;
             Sensor_IWS2_ManagerSingleton.Sensor_IWS2_Manager.LocalMagnetometerReceivedEvent -= ActiveConnection_Magnetometer;
             Sensor_IWS2_ManagerSingleton.Sensor_IWS2_Manager.TemperatureReceivedEvent -= ActiveConnection_Temperature;
             Sensor_IWS2_ManagerSingleton.Sensor_IWS2_Manager.BatteryReceivedEvent -= ActiveConnection_Battery;
             Sensor_IWS2_ManagerSingleton.Sensor_IWS2_Manager.RssiReceivedEvent -= ActiveConnection_Rssi;
-            // Assumes Connect has already set m_connectionInfo; otherwise this line throws
-            // NullReferenceException.
             Sensor_IWS2Native.callDisconnectSpecificSensorNative(Sensor_IWS2Native.iws2_singleton_ptr, m_connectionInfo.GetCommunicationSystem(), m_friendly_name);
             m_connected = false;
             return true;

@@ -121,6 +121,7 @@ S1 rssi 300000 -40
         {
             Sensor sensor = Sensor.CreateSensor(Sensor.SensorModel.IXVATO_IWS2);
             Assert.Equal(-1, sensor.SetAcquisitionFreq(typeof(QuaternionData), 100));
+            Assert.True(sensor.Disconnect());
             sensor = Connect("S1");
             Assert.Equal(50, sensor.SetAcquisitionFreq(typeof(QuaternionData), 60));
             Assert.Equal(200, sensor.SetAcquisitionFreq(typeof(RssiData), 2));
