@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 
@@ -553,22 +554,22 @@ namespace EvroLin
                                     if (name.ToLower() == "a")
                                     {
                                         sensorData.transducerA_Enabled = enabled.ToLower() == "yes";
-                                        sensorData.transducerA_Threshold = System.Convert.ToDouble(threshold);
+                                        sensorData.transducerA_Threshold = System.Convert.ToDouble(threshold, CultureInfo.InvariantCulture);
                                     }
                                     else if (name.ToLower() == "1st")
                                     {
                                         sensorData.transducer1_Enabled = enabled.ToLower() == "yes";
-                                        sensorData.transducer1_Threshold = System.Convert.ToDouble(threshold);
+                                        sensorData.transducer1_Threshold = System.Convert.ToDouble(threshold, CultureInfo.InvariantCulture);
                                     }
                                     else if (name.ToLower() == "5th")
                                     {
                                         sensorData.transducer5_Enabled = enabled.ToLower() == "yes";
-                                        sensorData.transducer5_Threshold = System.Convert.ToDouble(threshold);
+                                        sensorData.transducer5_Threshold = System.Convert.ToDouble(threshold, CultureInfo.InvariantCulture);
                                     }
                                     else if (name.ToLower() == "t")
                                     {
                                         sensorData.transducerT_Enabled = enabled.ToLower() == "yes";
-                                        sensorData.transducerT_Threshold = System.Convert.ToDouble(threshold);
+                                        sensorData.transducerT_Threshold = System.Convert.ToDouble(threshold, CultureInfo.InvariantCulture);
                                     }
                                 }
                             }
