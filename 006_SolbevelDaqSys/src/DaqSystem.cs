@@ -3091,7 +3091,7 @@ namespace Solbevel.DaqSys
                 Device1.Capture.SensorMemoryDataAvailable -= SensorMemoryDataAvailableHandler1;
                 Device1.StateChanged -= StateChangedHandler1;
                 // Type lists enabled receivers only, so index 0 here is the first enabled
-                // receiver.
+                // receiver, and device 2 is the last entry.
                 if ((_device1Enabled) && (Type[0] == DeviceType.SolbevelLight))
                 {
                     Device1.Sensor.DisableAllDeviceSensors();
@@ -3102,7 +3102,7 @@ namespace Solbevel.DaqSys
                 Device2.Capture.DataAvailable -= DataAvailableHandler2;
                 Device2.Capture.SensorMemoryDataAvailable -= SensorMemoryDataAvailableHandler2;
                 Device2.StateChanged -= StateChangedHandler2;
-                if ((_device2Enabled) && (Type[1] == DeviceType.SolbevelLight))
+                if ((_device2Enabled) && (Type[Type.Count - 1] == DeviceType.SolbevelLight))
                 {
                     Device2.Sensor.DisableAllDeviceSensors();
                 }
