@@ -219,8 +219,8 @@ namespace GyroSensorAPI_CS_Space
 		{
 			// 0 byte read
 			if (length == 0) return(false);
-			// Checking the index range
-			if ((position < 1) || ((position + length - 1) > 2048)) return(false);
+			// Checking the index range; the position and the length are sent as three digits each
+			if ((position < 1) || (position > 999) || (length > 999) || ((position + length - 1) > 2048)) return(false);
 
 			// Preparing the command
 			this.PrepareCommandStruct(IXVATO_IBS_CommandsID.IXVATO_IBS_READ_MEMORY_BLOCK);
