@@ -2062,8 +2062,13 @@ public override bool ResetMagnetometerBias()
 				ret = m_deviceComms.SendGoRaw();
 			}
 
+			// Neither thread was started, so StopAcquisition and IsRecording must not find them.
 			if (ret == false)
+			{
+				m_rawProcessingThread = null;
+				m_rawAcquisitionThread = null;
 				return false;
+			}
 
 			// The processing thread starts first so it is waiting before data arrives. Bytes
 			// received before the input buffer is cleared are discarded, and only then does the
