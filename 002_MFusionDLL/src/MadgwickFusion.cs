@@ -402,7 +402,9 @@ namespace MFusion_DLL
             if(!File.Exists(generalFile))
                 WriteDefaultGeneralFusionParameters(generalFile);
 			
-            if(!ReadGeneralFusionParameters(generalFile))
+            // A default file that could not be written is still missing, and the in-memory
+            // defaults stay.
+            if(!File.Exists(generalFile) || !ReadGeneralFusionParameters(generalFile))
                 return false;
 
 
@@ -411,7 +413,7 @@ namespace MFusion_DLL
             if (!File.Exists(singleSensorFile))
                 WriteDefaultSingleSensorFusionParameters(singleSensorFile);
 
-            if(!ReadSingleSensorFusionParameters(singleSensorFile))
+            if(!File.Exists(singleSensorFile) || !ReadSingleSensorFusionParameters(singleSensorFile))
                 return false;
 
             return true;

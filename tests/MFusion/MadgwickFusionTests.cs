@@ -133,6 +133,11 @@ namespace EmbeddedHardwareRobotics.Tests.MFusion
 			MadgwickFusion edited = new MadgwickFusion();
 			edited.Initialize(m_folder);
 			Assert.Equal(0.0, TiltedStep(edited)[2], 5);
+
+			// A folder that is not there gets no files, and the defaults stay.
+			MadgwickFusion unwritten = new MadgwickFusion();
+			Assert.True(unwritten.Initialize(Path.Combine(m_folder, "missing")));
+			Assert.True(Math.Abs(TiltedStep(unwritten)[2]) > 1e-3);
 		}
 
 		static float[] TiltedStep(MadgwickFusion fusion)
